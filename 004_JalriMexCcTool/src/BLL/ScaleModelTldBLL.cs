@@ -1,0 +1,102 @@
+using JalriMex.CcTool.IBLL;
+using JalriMex.CcTool.Model;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+using JalriMex.CcTool.Utility;
+
+namespace JalriMex.CcTool.BLL
+{
+    public class ScaleModelTldBLL : BaseBLL, IScaleModelBaseBLL
+    {
+        [DllImport(@"Cache\Dll\SCALE\TLD\TransferEth.dll", CharSet = CharSet.Ansi, EntryPoint = "Transfer_Ethernet")]
+        public static extern int Transfer_Ethernet(StringBuilder str, int nkey);
+
+        public event MessagedHandle MessageChange;
+
+        public BaseResult Send(Hashtable ht)
+        {
+            BaseResult result = new BaseResult { Success = false, Message = new List<string> { "下传失败" } };
+            try
+            {
+                Ts_IpAddress ips = (Ts_IpAddress)ht["ips"];
+                List<Tb_Shopsp> list = (List<Tb_Shopsp>)ht["items"];
+                string tempDir = DirUtil.TempDir;
+                var dzc_bs = BaseUtil.ini.GetValue("PRODUCT","DZCBS");
+                if (ht.Contains("dzc_bs"))
+                {
+                    dzc_bs = ht["dzc_bs"].ToString();
+                }
+                // All items go into one file, with no barcode checks and no paging.
+                string plu_file = tempDir + "plu.txt";
+                foreach (var item in list)
+                {
+                    var barcode = item.barcode;
+                    // The price is rounded to 2 decimals and then printed with 7; for example
+                    // 12.345 becomes 12.3500000.
+                    string dj = Math.Round(Convert.ToDouble(item.dj_ls),2).ToString("f7");
+                    string yxq = item.yxq.ToString()??"";
+                    string _type = item.flag_czfs == 1 ? "0" : "1";
+                    string mc = item.mc;
+                    var line = $"{barcode},{barcode},0,{dj},0,0,1,{yxq},0,0,{_type},0,0,{mc},,0,0,0,1,1,0,0,0,0,0";
+                    // Only the first item's line is written with flag true, so the file is written
+                    // fresh at the first item and the later lines add to it.
+                    bool b = item.Equals(list[0]) ? true : false;
+                    TextUtil.WriteToFile(plu_file, line, b, null);
+                }
+
+                if (ht.ContainsKey("export"))
+                {
+                    result.Success = true;
+                    result.Data = plu_file;
+                    result.Message.Clear();
+                    result.Message.Add("导出成功");
+                    return result;
+                }
+                int index = 0;
+
+                // Only one scale is configured, as section 1, and the port is always 3001 whatever
+                // the entry's port is.
+                IniUtil ini = new IniUtil(tempDir + "scaleaddress.ini");
+                ini.SetValue("CONFIG", "THREADNUM", "100");
+                ini.SetValue("CONFIG", "COMPORT", "0");
+                ini.SetValue("CONFIG", "MEDIA", "1");
+                string str_0 = tempDir + "scaletrans.ini";
+                ini.SetValue($"{index + 1}", "NAME", "TEST" + (index + 1).ToString());
+                ini.SetValue($"{index + 1}", "IP", ips.ip);
+                ini.SetValue($"{index + 1}", "PORT", "3001");
+                TextUtil.WriteToFile(str_0, $"{index + 1}:" + plu_file, true, null);
+                StringBuilder str = new StringBuilder();
+                str.Append(str_0);
+                // The scale is pinged first, so an unreachable scale returns before the transfer
+                // is attempted.
+                BaseResult result1 = PingIP(ips.ip);
+                if (!result1.Success)
+                {
+                    MessageChange.Invoke(result1.Message.FirstOrDefault());
+                    return result1;
+                }
+                // The transfer's return code is not checked, so success is reported whenever the
+                // call returns.
+                Transfer_Ethernet(str, 0);
+                MessageChange.Invoke($"下传成功总数：{list.Count}");
+                result.Success = true;
+                result.Message.Clear();
+                result.Message.Add("下传完成");
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Info("Exception=>" + ex.Message);
+                MessageChange.Invoke(ex.Message);
+                return result;
+            }
+        }
+    }
+}

@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Web;
+
+namespace JalriMex.CcTool.Utility
+{
+  public class HttpClientUtil : BaseUtil, IDisposable
+  {
+    private readonly HttpClient client;
+
+    public HttpClientUtil()
+    {
+      this.client = new HttpClient()
+            {
+          Timeout = TimeSpan.FromMinutes(3.0)
+            };
+      ServicePointManager.Expect100Continue = true;
+      ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+      this.AddDefaultHeader("Accept-Language", "zh-CN,zh;q=0.8,zh-TW;q=0.7,zh-HK;q=0.5,en-US;q=0.3,en;q=0.2");
+      this.AddDefaultHeader("Connection", "keep-alive");
+      this.AddDefaultHeader("User-Agent", "Mozilla/5.0 (X11; Linux x86_64; rv:60.0) Gecko/20100101 Firefox/60.0");
+      this.AddDefaultHeader("Upgrade-Insecure-Requests", "1");
+      this.AddDefaultHeader("Accept-Encoding", "gzip");
+    }
+
+    public void AddDefaultHeader(string name, string value)
+    {
+      if (string.IsNullOrEmpty(name))
+      {
+        throw new ArgumentNullException("name");
+      }
+
+      this.client.DefaultRequestHeaders.Add(name, value);
+    }
+
+    public string BuildQuery(IDictionary<string, string> parameters, bool urlencode = true)
+    {
+      if (parameters == null || parameters.Count <= 0)
+      {
+        return string.Empty;
+      }
+
+      var enumerator = new SortedDictionary<string, string>(parameters).GetEnumerator();
+      StringBuilder stringBuilder = new StringBuilder();
+      while (enumerator.MoveNext())
+      {
+        string key = enumerator.Current.Key;
+        string value = enumerator.Current.Value;
+        if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(value))
+        {
+          if (urlencode)
+          {
+            value = HttpUtility.UrlEncode(value, Encoding.UTF8);
+            value = value.Replace("+", "%20");
+          }
+
+          stringBuilder.AppendFormat("{0}={1}&", key, value);
+        }
+      }
+
+      if (stringBuilder.Length <= 0)
+      {
+        return string.Empty;
+      }
+
+      return stringBuilder.Remove(stringBuilder.Length - 1, 1).ToString();
+    }
+
+    public string GetAsync(string url)
+    {
+      if (string.IsNullOrEmpty(url))
+      {
+        throw new ArgumentNullException("url");
+      }
+
+      HttpResponseMessage result = this.client.GetAsync(url).Result;
+      result.EnsureSuccessStatusCode();
+      if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
+      {
+        using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+        {
+          using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+          {
+            using (StreamReader streamReader = new StreamReader(result3))
+            {
+              return streamReader.ReadToEndAsync().Result;
+            }
+          }
+        }
+      }
+
+      return result.Content.ReadAsStringAsync().Result;
+    }
+
+    public string PostAsync(string url, string parameters)
+    {
+      try
+      {
+        if (string.IsNullOrEmpty(url))
+        {
+          throw new ArgumentNullException("url");
+        }
+
+        StringContent content = new StringContent(parameters, Encoding.UTF8, "application/x-www-form-urlencoded");
+        HttpResponseMessage result = this.client.PostAsync(url, content).Result;
+        result.EnsureSuccessStatusCode();
+        if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
+        {
+          using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+          {
+            using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+            {
+              using (StreamReader streamReader = new StreamReader(result3))
+              {
+                return streamReader.ReadToEndAsync().Result;
+              }
+            }
+          }
+        }
+
+        return result.Content.ReadAsStringAsync().Result;
+      }
+      catch (Exception ex)
+      {
+        Log.Info(ex.Message);
+        return string.Empty;
+      }
+    }
+
+    public string PutAsync(string url, string parameters)
+    {
+      try
+      {
+        if (string.IsNullOrEmpty(url))
+        {
+          throw new ArgumentNullException("url");
+        }
+
+        if (string.IsNullOrEmpty(parameters))
+        {
+          throw new ArgumentNullException("parameters");
+        }
+
+        StringContent content = new StringContent(parameters, Encoding.UTF8, "application/json");
+        HttpResponseMessage result = this.client.PutAsync(url, content).Result;
+        result.EnsureSuccessStatusCode();
+        if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
+        {
+          using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+          {
+            using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+            {
+              using (StreamReader streamReader = new StreamReader(result3))
+              {
+                return streamReader.ReadToEndAsync().Result;
+              }
+            }
+          }
+        }
+
+        return result.Content.ReadAsStringAsync().Result;
+      }
+      catch (Exception ex)
+      {
+        Log.Info(ex.Message);
+        return string.Empty;
+      }
+    }
+
+    public string DeleteAsync(string url)
+    {
+      try
+      {
+        if (string.IsNullOrEmpty(url))
+        {
+          throw new ArgumentNullException("url");
+        }
+
+        HttpResponseMessage result = this.client.DeleteAsync(url).Result;
+        result.EnsureSuccessStatusCode();
+        if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
+        {
+          using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+          {
+            using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+            {
+              using (StreamReader streamReader = new StreamReader(result3))
+              {
+                return streamReader.ReadToEndAsync().Result;
+              }
+            }
+          }
+        }
+
+        return result.Content.ReadAsStringAsync().Result;
+      }
+      catch (Exception ex)
+      {
+        Log.Info(ex.Message);
+        return string.Empty;
+      }
+    }
+
+    public string PostUploadAsync(string url, Dictionary<string, string> parameters, string fileName)
+    {
+      try
+      {
+        using (MultipartFormDataContent multipartFormDataContent = new MultipartFormDataContent())
+        {
+          foreach (var parameter in parameters)
+          {
+            multipartFormDataContent.Add(new StringContent(parameter.Value), string.Format("\"{0}\"", parameter.Key));
+          }
+
+          string text = Path.GetFileNameWithoutExtension(fileName);
+          string fileName2 = Path.GetFileName(fileName);
+          multipartFormDataContent.Add(new ByteArrayContent(File.ReadAllBytes(fileName)), text, Uri.EscapeDataString(fileName2));
+          HttpResponseMessage result = this.client.PostAsync(url, multipartFormDataContent).Result;
+          result.EnsureSuccessStatusCode();
+          if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
+          {
+            using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+            {
+              using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+              {
+                using (StreamReader streamReader = new StreamReader(result3))
+                {
+                  return streamReader.ReadToEndAsync().Result;
+                }
+              }
+            }
+          }
+
+          return result.Content.ReadAsStringAsync().Result;
+        }
+      }
+      catch (Exception ex)
+      {
+        Log.Info(ex.Message);
+        return string.Empty;
+      }
+    }
+
+    public Stream GetStreamAsync(string url)
+    {
+      try
+      {
+        if (string.IsNullOrEmpty(url))
+        {
+          throw new ArgumentNullException("url");
+        }
+
+        return client.GetStreamAsync(url).Result;
+      }
+      catch (Exception ex)
+      {
+        Log.Info(ex.Message);
+        return null;
+      }
+    }
+    
+    public void DownloadAsync(string fileUrl, string fileName)
+    {
+      try
+      {
+        long num = 0L;
+        long? num2 = 0;
+        if (File.Exists(fileName))
+        {
+          num = new FileInfo(fileName).Length;
+        }
+
+        using (HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Head, fileUrl))
+        {
+          using (var httpResponseMessage = client.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead).Result)
+          {
+            httpResponseMessage.EnsureSuccessStatusCode();
+            num2 = httpResponseMessage.Content.Headers.ContentLength ?? -1;
+            if (num2.GetValueOrDefault() == num & num2.HasValue)
+            {
+              return;
+            }
+          }
+        }
+
+        Log.Info("正在下载=>" + fileUrl);
+        using (var httpResponseMessage = client.GetAsync(fileUrl, HttpCompletionOption.ResponseHeadersRead).Result)
+        {
+          using (FileStream stream = new FileStream(fileName, FileMode.Append, FileAccess.Write))
+          {
+            using (Stream result = httpResponseMessage.Content.ReadAsStreamAsync().Result)
+            { 
+              byte[] array = new byte[8192];
+              int num6;
+              long num7 = num;
+              while ((num6 = result.ReadAsync(array, 0, array.Length).Result) > 0)
+              {
+                stream.WriteAsync(array, 0, num6).Wait();
+                num7 += num6;
+                if (num2.HasValue)
+                {
+                  double num8 = (double)num7 / (double)num2.Value * 100.0;
+                  string.Format("正在下载，总{0}KB，已下载：{1}KB，进度：{2:F2}%", num2 / 1024L, num7 / 1024L, num8);
+                }
+              }
+            }
+          }
+        }
+
+        Log.Info("完成下载=>" + fileName);
+      }
+      catch (Exception ex2)
+      {
+        Log.Info(ex2);
+      }
+    }
+
+    public void Dispose()
+    {
+      HttpClient httpClient = client;
+      if (httpClient != null)
+      {
+        httpClient.Dispose();
+      }
+    }
+  }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Web;
+using JalriMex.CcTool.Model.Enums;
+
+namespace JalriMex.CcTool.Utility
+{
+  public class HttpUtil : BaseUtil
+  {
+    public static string HttpWebRequestWithCertificate(string url, string content, string certificatePath, string certPassword)
+    {
+      GC.Collect();
+      string result = string.Empty;
+      HttpWebRequest httpWebRequest = null;
+      HttpWebResponse httpWebResponse = null;
+      try
+      {
+        ServicePointManager.DefaultConnectionLimit = 200;
+        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+        httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+        httpWebRequest.Method = "POST";
+        httpWebRequest.Timeout = 30000;
+        httpWebRequest.ContentType = "text/xml";
+        byte[] bytes = Encoding.UTF8.GetBytes(content);
+        httpWebRequest.ContentLength = bytes.Length;
+        X509Certificate2 certificate = new X509Certificate2(certificatePath, certPassword);
+        httpWebRequest.ClientCertificates.Add(certificate);
+        Stream requestStream = httpWebRequest.GetRequestStream();
+        requestStream.Write(bytes, 0, bytes.Length);
+        requestStream.Close();
+        httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+        StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8);
+        result = streamReader.ReadToEnd().Trim();
+        streamReader.Close();
+      }
+      catch (Exception ex)
+      {
+        string message = ex.Message;
+      }
+      finally
+      {
+        httpWebResponse?.Close();
+        httpWebRequest?.Abort();
+      }
+
+      return result;
+    }
+
+    public static string Post(string httpUrl,string jsonData)
+    {
+      string resut = "";
+      Log.Debug("请求报文：" + httpUrl);
+      HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(httpUrl);
+      httpWebRequest.Method = "POST";
+      httpWebRequest.ContentType = "application/json";
+      byte[] bytes = Encoding.UTF8.GetBytes(jsonData.ToString());
+      httpWebRequest.ContentLength = bytes.Length;
+      using (Stream stream = httpWebRequest.GetRequestStream())
+      {
+        stream.Write(bytes, 0, bytes.Length);
+      }
+
+      try
+      {
+        using (HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
+        {
+          resut = HttpUtility.UrlDecode(new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8).ReadToEnd());
+        }
+      }
+      catch (WebException ex)
+      {
+        Log.Error("HttpUtil=>PostJson=>WebException：" + ex.Message);
+        return resut;
+      }
+
+      return resut;
+    }
+  }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Reflection;
+
+namespace JalriMex.CcTool.Utility
+{
+    /// <summary>
+    /// 版本
+    /// </summary>
+    public class VersionUtil
+    {
+        private string _version;
+
+        /// <summary>
+        /// Product attribute of the executing assembly, cached per instance. A missing attribute
+        /// throws.
+        /// </summary>
+        private string version
+        {
+            get
+            {
+                if (_version == null)
+                {
+                    AssemblyProductAttribute attribute =
+                        (AssemblyProductAttribute) Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(),
+                            typeof(AssemblyProductAttribute));
+                    _version = attribute.Product;
+                }
+
+                return _version;
+            }
+        }
+
+        public static string _winversion;
+
+        public static string winversion
+        {
+            get
+            {
+                if (_winversion == null)
+                {
+                    string version = new VersionUtil().version;
+                    // The first number is years since 2020; the others are the two-digit pieces at
+                    // positions 4 and 6. E.g. "xxxx0512" read in 2024 gives "4.5.12". Non-numeric
+                    // pieces become 0, and fewer than 8 characters throws.
+                    int _year_ = 2020;
+                    int _white_ = DateTime.Now.Year - _year_;
+                    int _blue_ = 0;
+                    int.TryParse(version.Substring(4, 2), out _blue_);
+                    int _red_ = 0;
+                    int.TryParse(version.Substring(6, 2), out _red_);
+                    // Cached on first read, so the year part stays fixed while the process runs.
+                    _winversion = string.Format("{0}.{1}.{2}", _white_, _blue_, _red_);
+                }
+
+                return _winversion;
+            }
+        }
+
+        private static string _upversion;
+
+        public static string upversion
+        {
+            get
+            {
+                if (_upversion == null)
+                {
+                    // Raw product string with no reformatting.
+                    _upversion = new VersionUtil().version ?? "";
+                }
+
+                return _upversion;
+            }
+        }
+    }
+}
