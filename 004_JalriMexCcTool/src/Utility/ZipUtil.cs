@@ -42,7 +42,7 @@ namespace JalriMex.CcTool.Utility
                     System.IO.Directory.CreateDirectory(To);
                 }
                 // Names are read as gb2312 to match archives with Chinese entry names.
-                using (ZipFile zip = ZipFile.Read(From, Encoding.GetEncoding("gb2312")))
+                using (ZipFile zip = ZipFile.Read(From, new ReadOptions { Encoding = Encoding.GetEncoding("gb2312") }))
                 {
                     foreach (ZipEntry z in zip)
                     {
