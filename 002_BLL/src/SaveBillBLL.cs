@@ -349,14 +349,14 @@ namespace BLL
                 }
 
                 //商品整单优惠总金额
-                var je_yh_total = head.je_yh_total.Digit(this.je_digit);
+                var je_yh_total_body = head.je_yh_total.Digit(this.je_digit);
                 // Expected whole-bill discount = amount due on lines that allow discount × (1 −
                 // header zk) + manual bill discount + line discounts. Example: eligible 100, zk
                 // 0.9, je_yhzd 2, line discounts 5 gives 10 + 2 + 5 = 17.
                 var je_zdyh = (body.Where(s => s.flag_nozk == 0).Sum(t => t.je_ys) * (1 - head.zk) + head.je_yhzd + je_yh_mxtotal_body).Digit(this.je_digit);
-                if (Math.Abs(je_yh_total) != Math.Abs(je_zdyh))
+                if (Math.Abs(je_yh_total_body) != Math.Abs(je_zdyh))
                 {
-                    var temp = string.Format("整单总优惠：{0}\r与其他优惠汇总不相等：{1}", je_yh_total, je_zdyh);
+                    var temp = string.Format("整单总优惠：{0}\r与其他优惠汇总不相等：{1}", je_yh_total_body, je_zdyh);
                     Log.Info(temp);
                     br.Message.Add(temp);
                     br.Success = false;
@@ -367,10 +367,10 @@ namespace BLL
                 var je_ys_body = head.je_ys.Digit(this.je_digit);
                 // Amount due must equal the header line total minus the whole-bill discount.
                 // Example: 200 − 17 = 183.
-                var je_ys1 = (je_mxtotal_body - je_yh_total).Digit(this.je_digit);
-                if (Math.Abs(je_ys_body) != Math.Abs(je_ys1))
+                var je_ys_total = (je_mxtotal_body - je_yh_total_body).Digit(this.je_digit);
+                if (Math.Abs(je_ys_body) != Math.Abs(je_ys_total))
                 {
-                    var temp = string.Format("应收金额：{0}\r不等于明细总金额减整单总优惠：{1}", je_ys_body, je_ys1);
+                    var temp = string.Format("应收金额：{0}\r不等于明细总金额减整单总优惠：{1}", je_ys_body, je_ys_total);
                     Log.Info(temp);
                     br.Message.Add(temp);
                     br.Success = false;
@@ -378,7 +378,7 @@ namespace BLL
                 }
 
                 //表足单优惠金额合计额 跟 明细总整单优惠金额 进行比较
-                var je_zdyh_body = (je_yh_total - je_yh_mxtotal_body).Digit(this.je_digit);
+                var je_zdyh_body = (je_yh_total_body - je_yh_mxtotal_body).Digit(this.je_digit);
                 var je_zdyh1 = body.Sum(t => t.je_yh_fp).Digit(this.je_digit);
                 if (Math.Abs(je_zdyh1) != Math.Abs(je_zdyh_body))
                 {
@@ -390,10 +390,10 @@ namespace BLL
                 }
 
                 //收款方式金额的合计额 对 单据应收进行比较
-                var je = sks.Sum(t => t.je).Digit(this.je_digit);
-                if (Math.Abs(je_ys_body) != Math.Abs(je))
+                var je_sk = sks.Sum(t => t.je).Digit(this.je_digit);
+                if (Math.Abs(je_ys_body) != Math.Abs(je_sk))
                 {
-                    var temp = string.Format("POS收款表金额汇总：{0}\r不等于表头商品应收：{1}", je, je_ys_body);
+                    var temp = string.Format("POS收款表金额汇总：{0}\r不等于表头商品应收：{1}", je_sk, je_ys_body);
                     Log.Info(temp);
                     br.Message.Add(temp);
                     br.Success = false;

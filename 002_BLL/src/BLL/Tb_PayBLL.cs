@@ -1,0 +1,14 @@
+using DAL;
+using Model;
+using System.Collections.Generic;
+
+namespace BLL
+{
+    public class Tb_PayBLL : BaseBLL
+    {
+        public List<Tb_Pay> Get()
+        {
+            return new Tb_PayDAL(dbType).Get();
+        }
+    }
+}

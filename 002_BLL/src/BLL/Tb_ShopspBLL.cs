@@ -1,0 +1,14 @@
+using DAL;
+using Model;
+using System.Collections.Generic;
+
+namespace BLL
+{
+    public class Tb_ShopspBLL : BaseBLL
+    {
+        public List<Tb_Shopsp> GetList(object where)
+        {
+            return new Tb_ShopspDAL(dbType).Get(where);
+        }
+    }
+}

@@ -1,0 +1,95 @@
+namespace Model
+{
+    /// <summary>
+    /// 支付方式（tb_pay）
+    /// </summary>
+    public class Tb_Pay
+    {
+        public string id { get; set; }
+        public string mc { get; set; }
+        /// <summary>
+        /// 1 现金，3 储值卡，88 线上支付 …
+        /// </summary>
+        public int flag_type { get; set; }
+        /// <summary>
+        /// 1：此支付方式不积分
+        /// </summary>
+        public int flag_nojf { get; set; }
+    }
+
+    /// <summary>
+    /// 本机参数（ts_local）
+    /// </summary>
+    public class Ts_Local
+    {
+        public string bm { get; set; }
+        public string value { get; set; }
+    }
+
+    /// <summary>
+    /// 用户（tb_user）
+    /// </summary>
+    public class Tb_User
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+    }
+
+    /// <summary>
+    /// 门店（tb_shop）
+    /// </summary>
+    public class Tb_Shop
+    {
+        public string id { get; set; }
+        public string mc { get; set; }
+    }
+
+    /// <summary>
+    /// 门店商品（tb_shopsp）
+    /// </summary>
+    public class Tb_Shopsp
+    {
+        public string id { get; set; }
+        public string id_sp { get; set; }
+        public string id_spfl { get; set; }
+    }
+
+    /// <summary>
+    /// 不上传的零售单（td_noload_ls）
+    /// </summary>
+    public class Td_Noload_Ls
+    {
+        public string id { get; set; }
+        public string dh { get; set; }
+        public string rq { get; set; }
+        public string bz { get; set; }
+    }
+
+    /// <summary>
+    /// 收银行（购物车中的商品）
+    /// </summary>
+    public class Line
+    {
+        public string id { get; set; }
+        public string id_sp { get; set; }
+        public string id_spfl { get; set; }
+        public string barcode { get; set; }
+        public decimal sl { get; set; }
+        public decimal je_ys { get; set; }
+        public decimal jf_sp { get; set; }
+        public decimal jf_yd { get; set; }
+    }
+
+    /// <summary>
+    /// 支付时上送的商品
+    /// </summary>
+    public class PayGoods
+    {
+        public string goods_id { get; set; }
+        public int quantity { get; set; }
+        /// <summary>
+        /// 分
+        /// </summary>
+        public int price { get; set; }
+    }
+}
