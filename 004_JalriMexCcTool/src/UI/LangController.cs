@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using MiniExcelLibs;
+using System.Windows.Forms.Utility;
+using MultiLang = JalriMex.CcTool.Model.Enums.MultiLang;
 
 namespace JalriMex.CcTool.UI
 {

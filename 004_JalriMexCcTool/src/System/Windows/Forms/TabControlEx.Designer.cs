@@ -2,7 +2,7 @@ namespace System.Windows.Forms
 {
     partial class TabControlEx
     {
-        private ComponentModel.IContainer components = null;
+        private System.ComponentModel.IContainer components = null;
 
         protected override void Dispose(bool disposing)
         {
