@@ -162,7 +162,7 @@ namespace JalriMex.CcTool.BLL
         // Scale rows are left-joined to goods, so scale items with no goods row still appear, with
         // their goods fields null.
         var sps = DAL.QueryList<Tb_Shopsp>(@"SELECT db.id id, db.zh spzh, db.rj rj, sp.barcode plu, sp.barcode barcode, sp.bm bm, db.pz tare, sp.mc mc, sp.zjm zjm, sp.dw, sp.gg gg, db.ccj dj_ls, db.dj_tj dj_tj, sp.dj_ls dj_yj, db.mc_spfl mc_spfl, db.yxq yxq, sp.cd cd, sp.flag_czfs flag_czfs,db.flag_czfs mc_czfs, db.bz bz FROM tb_dzc db LEFT JOIN tb_shopsp sp ON db.id = sp.id");
-        TextUtil.WriteToFile(DirUtil.ItemsDir + "items_cc.json", JsonConvert.SerializeObject(sps, ""));
+        TextUtil.WriteToFile(DirUtil.ItemsDir + "items_cc.json", JsonConvert.SerializeObject(sps, ""), true);
 
         // Maps the pp brand code to a driver folder name. Unknown codes become the text 'NULL',
         // not a database NULL.
@@ -187,7 +187,7 @@ namespace JalriMex.CcTool.BLL
         var spgroup = sps.LastOrDefault()?.spzh;
 
 
-        TextUtil.WriteToFile(DirUtil.IPConfig, JsonConvert.SerializeObject(ipaddresses, ""));
+        TextUtil.WriteToFile(DirUtil.IPConfig, JsonConvert.SerializeObject(ipaddresses, ""), true);
 
         //记住上传商品组
         BaseUtil.ini.SetValue("REMEMBER", "SPGROUP", spgroup);

@@ -123,10 +123,10 @@ namespace JalriMex.CcTool.BLL
                 }
             });
 
-            // Any applied price-label change ends the call here, so none of the non-mqtt records
-            // in the same batch are merged. A batch that should do both has to be split into two
-            // calls.
-            if (countUpdateMqtt > 0) {
+            // A batch with price-label (mqtt) rows ends here, applied or not, so an older mqtt row
+            // never reaches the merge below and none of the non-mqtt records in the same batch are
+            // merged. A batch that should do both has to be split into two calls.
+            if (listUpdateMqtt.Any()) {
                 return;
             }
 
@@ -592,7 +592,7 @@ namespace JalriMex.CcTool.BLL
             try
             {
                 var sql = @"select ( case when sp.flag_czfs = 1 then '称重' when sp.flag_czfs = 2 then '计件' else '普通' end ) mc_czfs, 
-sp.id, sp.bm, sp.mc, sp.color, sp.size, sp.dw, sp.gg, sp.barcode, sp.dj_ls as dj_yj, sp.dj_hy, sp.dj_jh, promote.result_1 dj_tj, promote.day_b rq_tj_b, promote.day_e rq_tj_e
+sp.id, sp.bm, sp.mc, sp.color, sp.size, sp.dw, sp.gg, sp.barcode, sp.dj_ls, sp.dj_ls as dj_yj, sp.dj_hy, sp.dj_jh, promote.result_1 dj_tj, promote.day_b rq_tj_b, promote.day_e rq_tj_e
 , sp.dj_hy2, sp.dj_hy3, sp.dj_pf, sp.yxq yxq, sp.cd, sp.bz, sp.rq_create, sp.flag_czfs, sp.zjm, sp.id_spfl, sp.id_gys, spfl.mc mc_spfl, spfl.bm bm_spfl, spfl.path path_spfl, gys.mc mc_gys, gys.bm bm_gys
 , shop.mc name_shop, shop.bm bm_shop
 from tb_shopsp sp
@@ -797,6 +797,9 @@ and ( sp.flag_czfs = 1 or sp.flag_czfs = 2 )
             this.DAL.ExecTransaction((conn, tran) => {
                 conn.Execute("delete from tb_shopsp", tran);
                 res = conn.BatchInsert(dbList, 500, tran);
+                //分类表中没有的分类随商品加入
+                var ids = conn.Query<Tb_Spfl>("select id from tb_spfl", null, tran).Select(t => t.id).ToList();
+                conn.BatchInsert(listSpfl.Where(t => !ids.Contains(t.id)).ToList(), 500, tran);
 
                 //更新商品关联分类
                 conn.Execute("update tb_shopsp set id_spfl = (select id from tb_spfl where tb_shopsp.id_spfl = tb_spfl.bm);");

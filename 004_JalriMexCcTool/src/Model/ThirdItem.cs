@@ -72,46 +72,8 @@ namespace JalriMex.CcTool.Model
     /// <summary>
     /// 价签商品校验结果（error 为不合格原因）
     /// </summary>
-    public class CyESLModel
+    public class CyESLModel : ThirdItem
     {
-        public string barcode { get; set; }
-
-        public string bm { get; set; }
-
-        public string mc { get; set; }
-
-        public string dw { get; set; }
-
-        public string gg { get; set; }
-
-        public string cd { get; set; }
-
-        public string bzq { get; set; }
-
-        public string brand { get; set; }
-
-        public string bz { get; set; }
-
-        public string qrcode { get; set; }
-
-        public decimal dj_ls { get; set; }
-
-        public decimal dj_cx { get; set; }
-
-        public decimal dj_hy { get; set; }
-
-        public int flag_czfs { get; set; }
-
-        public int flag_state { get; set; }
-
-        public string cx_start { get; set; }
-
-        public string cx_end { get; set; }
-
-        public string cx_time_b { get; set; }
-
-        public string cx_time_e { get; set; }
-
         public string error { get; set; }
     }
 
