@@ -163,9 +163,9 @@ namespace UI
                 Anchor = AnchorStyles.Right,
                 BackColor = Color.Transparent,
                 FlowDirection = FlowDirection.RightToLeft,
-                Location = new Point(626, 25),
+                Location = new Point(619, 25),
                 Name = "funcAreasPanle",
-                Size = new Size(398, 45)
+                Size = new Size(405, 45)
             };
             int count = titlemenus.Count;
             // Only as many 45-pixel icons as fit across the bar's width are shown: a 300-pixel bar
@@ -183,6 +183,7 @@ namespace UI
                     BackColor = Color.Transparent,
                     Name = titlemenus[i].Code,
                     Image = titlemenus[i].Image,
+                    Margin = new Padding(0),
                     TabIndex = titlemenus[i].Sort,
                     Size = new Size(45, 45)
                 };

@@ -13,6 +13,11 @@ namespace BLL
             return new Tb_HyDAL(dbType).GetItem(new { id });
         }
 
+        public List<Tb_Hy> GetList()
+        {
+            return new Tb_HyDAL(dbType).Get();
+        }
+
         /// <summary>
         /// 计算会员应得积分：按会员类别的积分规则（每 je 元积 1 分），
         /// 只算可积分的收款（sks_exclusive；为空时为整单应收），按各行应收金额分到各行的 jf_yd，合计加到 jf_yd

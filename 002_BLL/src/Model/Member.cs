@@ -15,6 +15,9 @@ namespace Model
     {
         public string id { get; set; }
         public string id_hyfl { get; set; }
+        public string membercard { get; set; }
+        public string name { get; set; }
+        public string phone { get; set; }
     }
 
     /// <summary>

@@ -33,6 +33,7 @@ namespace Model
     {
         public string id { get; set; }
         public string name { get; set; }
+        public string pwd { get; set; }
     }
 
     /// <summary>
@@ -52,6 +53,12 @@ namespace Model
         public string id { get; set; }
         public string id_sp { get; set; }
         public string id_spfl { get; set; }
+        public string bm { get; set; }
+        public string barcode { get; set; }
+        public string mc { get; set; }
+        public string dw { get; set; }
+        public decimal dj_ls { get; set; }
+        public decimal sl_kc { get; set; }
     }
 
     /// <summary>

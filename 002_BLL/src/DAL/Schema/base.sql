@@ -114,9 +114,11 @@ create table ts_lszd ( id varchar(40) not null, mc nvarchar(60) null,
  constraint PK_TS_LSZD primary key (id) );
 create table ts_lszd_tmp ( id varchar(40) not null, mc nvarchar(60) null,
  constraint PK_TS_LSZD_TMP primary key (id) );
-create table tb_user ( id varchar(40) not null, code varchar(40) null, name nvarchar(40) null,
+create table tb_user ( id varchar(40) not null, code varchar(40) null, name nvarchar(40) null, pwd varchar(40) null,
  constraint PK_TB_USER primary key (id) );
-create table tb_user_tmp ( id varchar(40) not null, code varchar(40) null, name nvarchar(40) null,
+-- 新库的默认收银员（程序按 appSettings 的 User 登录，见 README）
+insert into tb_user (id, code, name, pwd) values ('1', '001', '管理员', '123');
+create table tb_user_tmp ( id varchar(40) not null, code varchar(40) null, name nvarchar(40) null, pwd varchar(40) null,
  constraint PK_TB_USER_TMP primary key (id) );
 create table tb_spfl ( id varchar(40) not null, bm varchar(40) null, mc nvarchar(60) null,
  constraint PK_TB_SPFL primary key (id) );
@@ -124,11 +126,11 @@ create table tb_spfl_tmp ( id varchar(40) not null, bm varchar(40) null, mc nvar
  constraint PK_TB_SPFL_TMP primary key (id) );
 create table tb_shopsp ( id varchar(40) not null, id_shop varchar(40) null, id_sp varchar(40) null, id_spfl varchar(40) null, bm varchar(40) null,
  barcode varchar(40) null, mc nvarchar(100) null, zjm varchar(40) null, dw nvarchar(20) null, gg nvarchar(40) null, cd nvarchar(40) null,
- dj_ls decimal(28, 7) null default 0, flag_czfs int null default 0,
+ dj_ls decimal(28, 7) null default 0, flag_czfs int null default 0, sl_kc decimal(28, 7) null default 0,
  constraint PK_TB_SHOPSP primary key (id) );
 create table tb_shopsp_tmp ( id varchar(40) not null, id_shop varchar(40) null, id_sp varchar(40) null, id_spfl varchar(40) null, bm varchar(40) null,
  barcode varchar(40) null, mc nvarchar(100) null, zjm varchar(40) null, dw nvarchar(20) null, gg nvarchar(40) null, cd nvarchar(40) null,
- dj_ls decimal(28, 7) null default 0, flag_czfs int null default 0,
+ dj_ls decimal(28, 7) null default 0, flag_czfs int null default 0, sl_kc decimal(28, 7) null default 0,
  constraint PK_TB_SHOPSP_TMP primary key (id) );
 create table tb_promote ( id varchar(40) not null, style varchar(30) null, id_object varchar(40) null,
  constraint PK_TB_PROMOTE primary key (id) );
@@ -152,3 +154,14 @@ create table tb_hy_timecard ( id varchar(40) not null, mc varchar(40) null, sort
 create table tb_hy_timecard_tmp ( id varchar(40) not null, mc varchar(40) null, sort_id int null, id_sp varchar(40) null, dj_xs decimal(28, 7), times int null,
  flag_use tinyint null, use_ts int null, day_b varchar(30) null, day_e varchar(30) null, rq_create varchar(30) null, flag_delete tinyint null, nlast bigint,
  constraint PK_TB_HY_TIMECARD_TMP primary key (id) );
+
+-- 本机收到的线上订单，接单时转成零售单（SaveBillBLL.SaveOnline）
+create table td_ls_dd_1 ( id varchar(40) not null, dh varchar(40) not null, rq varchar(40) not null, bm_djlx varchar(20) null, flag_type int null default 0,
+ id_hy varchar(40) null, id_jbr varchar(40) null, je_mxtotal decimal(28, 7) null default 0, je_ys decimal(28, 7) null default 0, je_yh decimal(28, 7) null default 0,
+ je_pay decimal(28, 7) null default 0, je_fy_ps decimal(28, 7) null default 0, bz nvarchar(500) null default '',
+ constraint PK_TD_LS_DD_1 primary key (id) );
+create table td_ls_dd_2 ( id varchar(40) not null, id_bill varchar(40) not null, xh int null, id_shopsp varchar(40) null default '', id_sp varchar(40) null, dw nvarchar(20) null,
+ sl decimal(28, 7) null default 0, dj decimal(28, 7) null default 0, zk decimal(28, 7) null default 1, je decimal(28, 7) null default 0, je_yh_fp decimal(28, 7) null default 0,
+ sl_cx decimal(28, 7) null default 0, id_billcx varchar(40) null, rulename_cx nvarchar(100) null, je_yh_cx decimal(28, 7) null default 0,
+ sl_cx_zsz decimal(28, 7) null default 0, id_billcx_zsz varchar(40) null, je_yh_cx_zsz decimal(28, 7) null default 0, rulename_cx_zsz nvarchar(100) null, bz nvarchar(200) null,
+ constraint PK_TD_LS_DD_2 primary key (id) );

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace UI
+{
+    /// <summary>
+    /// 主界面与其页面：页面按编码（窗体类名）建立一次后保留
+    /// </summary>
+    public class MainController
+    {
+        private static FrmMain _FrmMain;
+        private static readonly Dictionary<string, Form> pages = new Dictionary<string, Form>();
+
+        public FrmMain FrmMain
+        {
+            get { return _FrmMain; }
+            set { _FrmMain = value; }
+        }
+
+        /// <summary>
+        /// 编码对应的页面；没有该窗体时为 null
+        /// </summary>
+        public Form Page(string code)
+        {
+            if (!pages.TryGetValue(code, out Form page) || page.IsDisposed)
+            {
+                Type type = typeof(MainController).Assembly.GetType("UI." + code);
+                if (type == null || !typeof(Form).IsAssignableFrom(type))
+                {
+                    return null;
+                }
+                page = pages[code] = (Form)Activator.CreateInstance(type);
+            }
+            return page;
+        }
+    }
+}

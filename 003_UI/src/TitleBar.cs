@@ -1,0 +1,151 @@
+using DAL;
+using System;
+using System.Configuration;
+using System.Drawing;
+using System.Net;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Utility;
+
+namespace UI
+{
+    /// <summary>
+    /// 标题栏：更多、帮助、联网状态、锁屏、最小化、退出，及日期时间。
+    /// 上传、下载与打印小票的图标尚无功能，不绑定。
+    /// </summary>
+    public class TitleBar
+    {
+        private readonly FrmMain _form;
+        private readonly Panel _titleBar;
+        private readonly ToolTip _tip;
+        private readonly Timer timer = new Timer { Interval = 1000 };
+
+        public TitleBar(FrmMain form, Panel titleBar, Panel mainBody, ToolTip tip)
+        {
+            _form = form;
+            _titleBar = titleBar;
+            _tip = tip;
+        }
+
+        public void BindEvent()
+        {
+            Bind("btnMore", "更多功能", btnMore_Click);
+            Bind("btnyiwen", "帮助", btnyiwen_Click);
+            Bind("lblWLAN", "是否联网", lblWLAN_Click);
+            Bind("btnlock", "锁屏", btnlock_Click);
+            Bind("btnMinimized", "最小化", (s, e) => _form.WindowState = FormWindowState.Minimized);
+            Bind("btnExit", "关闭", btnExit_Click);
+            foreach (Control lblDate in _titleBar.Controls.Find("lblDATE", false))
+            {
+                timer.Tick += (s, e) => lblDate.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                _form.FormClosed += (s, e) => timer.Dispose();
+                timer.Start();
+            }
+            ShowNetState();
+        }
+
+        private void Bind(string code, string text, EventHandler click)
+        {
+            foreach (Control label in _titleBar.Controls.Find(code, true))
+            {
+                _tip.SetToolTip(label, text);
+                label.Cursor = Cursors.Hand;
+                label.Click += click;
+            }
+        }
+
+        /// <summary>
+        /// 更多功能：列出导航栏的全部页面
+        /// </summary>
+        private void btnMore_Click(object sender, EventArgs e)
+        {
+            ContextMenuStrip menu = new ContextMenuStrip();
+            foreach (Control flpMenu in _form.navigationbarpanle.Controls.Find("flpMenu", false))
+            {
+                foreach (Control label in flpMenu.Controls)
+                {
+                    menu.Items.Add(label.Text, null, (s, a) => NavigationBar.Open(label.Name));
+                }
+            }
+            Control btn = (Control)sender;
+            menu.Show(btn, new Point(0, btn.Height));
+        }
+
+        private void btnyiwen_Click(object sender, EventArgs e)
+        {
+            string text = "收银系统 " + VersionUtil.APIVERSION + "\r\n"
+                + "门店：" + LogonModel.shop?.mc + "  收银员：" + LogonModel.user?.name + "\r\n"
+                + "数据目录：" + DbHelper.Folder + "\r\n"
+                + "导航栏打开各页面，锁屏后输入收银员密码解锁。";
+            using (Messages msg = new Messages(text))
+            {
+                msg.ShowDialog(_form);
+            }
+        }
+
+        private async void lblWLAN_Click(object sender, EventArgs e)
+        {
+            bool online = await ShowNetState();
+            using (Messages msg = new Messages(online ? "已连接总部" : "无法连接总部：" + ConfigurationManager.AppSettings["ApiUrl"]))
+            {
+                msg.ShowDialog(_form);
+            }
+        }
+
+        private async Task<bool> ShowNetState()
+        {
+            string url = ConfigurationManager.AppSettings["ApiUrl"];
+            bool online = await Task.Run(() => Online(url));
+            foreach (Control label in _titleBar.Controls.Find("lblWLAN", true))
+            {
+                _tip.SetToolTip(label, online ? "已联网" : "未联网");
+                label.BackColor = online ? Color.Transparent : Color.FromArgb(200, 80, 60);
+            }
+            return online;
+        }
+
+        /// <summary>
+        /// 总部地址有应答（任何 HTTP 响应）
+        /// </summary>
+        public static bool Online(string url)
+        {
+            if (string.IsNullOrEmpty(url))
+            {
+                return false;
+            }
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                request.Timeout = 3000;
+                using (request.GetResponse())
+                {
+                    return true;
+                }
+            }
+            catch (WebException ex)
+            {
+                ex.Response?.Dispose();
+                return ex.Response != null;
+            }
+        }
+
+        private void btnlock_Click(object sender, EventArgs e)
+        {
+            using (FrmLock frm = new FrmLock())
+            {
+                frm.ShowDialog(_form);
+            }
+        }
+
+        private void btnExit_Click(object sender, EventArgs e)
+        {
+            using (Messages msg = new Messages("确定退出收银系统吗？", false))
+            {
+                if (msg.ShowDialog(_form) == DialogResult.OK)
+                {
+                    _form.Close();
+                }
+            }
+        }
+    }
+}
