@@ -38,7 +38,7 @@ namespace UI
             foreach (Control lblDate in _titleBar.Controls.Find("lblDATE", false))
             {
                 timer.Tick += (s, e) => lblDate.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                _form.FormClosed += (s, e) => timer.Dispose();
+                _form.Disposed += (s, e) => timer.Dispose();
                 timer.Start();
             }
             ShowNetState();

@@ -112,7 +112,7 @@ namespace JalriMex.Tests.Pos.UI
         }
 
         [Fact]
-        public void NetworkStateIsOnlineOnlyWhenTheHeadOfficeAddressAnswers()
+        public async Task NetworkStateIsOnlineOnlyWhenTheHeadOfficeAddressAnswers()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -129,7 +129,7 @@ namespace JalriMex.Tests.Pos.UI
             });
 
             Assert.True(TitleBar.Online(url));
-            server.Wait();
+            await server;
             listener.Stop();
             Assert.False(TitleBar.Online(url));
         }
