@@ -73,7 +73,7 @@ namespace JalriMex.CcTool.BLL
             {
                 if (string.IsNullOrEmpty(_Url))
                 {
-                    var _url = new IniUtil().GetValue("Product", "Url");
+                    var _url = ini.GetValue("Product", "Url");
                     if (!string.IsNullOrEmpty(_url))
                     {
                         _Url = _url;

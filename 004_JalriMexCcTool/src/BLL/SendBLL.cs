@@ -715,7 +715,7 @@ namespace JalriMex.CcTool.BLL
                     BaseUtil.ini.SetValue("PRODUCT", "DZCBS", list.FirstOrDefault()?.identity_code);
                     // The local IP file is replaced with only the enabled, undeleted server
                     // scales, so the server is the source of truth.
-                    TextUtil.WriteToFile(DirUtil.IPConfig, JsonConvert.SerializeObject(resList));
+                    TextUtil.WriteToFile(DirUtil.IPConfig, JsonConvert.SerializeObject(resList), true);
                 }
                 return result;
             }

@@ -42,8 +42,12 @@ namespace JalriMex.CcTool.BLL
         }
         public bool ExecUpdate(byte[] bytes)
         {
-            //获取版本升级内容的链接地址
-            var url = $"http://update.example/esb.axd/upgrade";
+            //获取版本升级内容的链接地址（设置 Update Url，缺省为升级服务器）
+            var url = ini.GetValue("Update", "Url");
+            if (string.IsNullOrEmpty(url))
+            {
+                url = $"http://update.example/esb.axd/upgrade";
+            }
             //获取程序名称
             var producename = PNameUtil.GetPName();
             //获取当前应用程序路径

@@ -380,7 +380,7 @@ namespace JalriMex.CcTool.BLL
         public List<CyESLModel> AddESL(List<Tb_Shopsp> listNeedUpdate) {
             List<CyESLModel> list = new List<CyESLModel>();
             try {
-                string id_shop = BaseUtil.ini.GetValue("PRODUCT", "ESLSHOP");
+                string id_shop = BaseUtil.ini.GetValue("ESLSETTING", "ESLSHOP");
 
                 List<ThirdItem> listTmp = new List<ThirdItem>();
                 foreach (var item in listNeedUpdate) {
