@@ -29,11 +29,11 @@ namespace JalriMex.CcTool.UI
                 Log.Info("Exception=>" + error.Message);
             }
         }
-        public static void SetLang()
+        public static Task SetLang()
         {
-            // Runs on a background task so writing the spreadsheet does not block the UI;
-            // exceptions are logged, never rethrown.
-            Task.Run(() =>
+            // Runs on a background task so writing the spreadsheet does not block the UI; the
+            // returned task lets the closing window wait for it. Exceptions are logged, never rethrown.
+            return Task.Run(() =>
             {
                 try
                 {

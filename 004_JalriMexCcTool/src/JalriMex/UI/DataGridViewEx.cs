@@ -125,6 +125,18 @@ namespace JalriMex.UI
                     column.Width = att.Width;
                 }
 
+                // 恢复 ColumnChanged 保存的列宽与列顺序
+                string id = (ParentForm?.Name + Name).ToLower();
+                foreach (var style in StyleUtil._dgv_style_list.Where(t => t.Id == id).OrderBy(t => t.DisplayIndex))
+                {
+                    var column = dgv.Columns.Cast<DataGridViewColumn>().FirstOrDefault(t => t.DataPropertyName == style.ColumnName);
+                    if (column != null && style.DisplayIndex < dgv.Columns.Count)
+                    {
+                        column.Width = style.ColumnWidth;
+                        column.DisplayIndex = style.DisplayIndex;
+                    }
+                }
+
                 if (!string.IsNullOrEmpty(hideColumns))
                 {
                     for (int i = 0; i < dgv.ColumnCount; i++)
@@ -242,6 +254,8 @@ namespace JalriMex.UI
             });
             dgv.CellClick += DataGridView_CellClick;
             dgv.Sorted += DataGridView_Sorted;
+            dgv.ColumnWidthChanged += DataGridView_ColumnWidthChanged;
+            dgv.ColumnDisplayIndexChanged += DataGridView_ColumnDisplayIndexChanged;
             dgv.GridColor = Color.FromArgb(240, 240, 240);
         }
 
@@ -289,7 +303,7 @@ namespace JalriMex.UI
                     StyleUtil._dgv_style_list.Remove(remove);
                 }
                 StyleUtil._dgv_style_list.Add(style);
-                TextUtil.WriteToFile(DirUtil.DgvConfig, JsonConvert.SerializeObject(StyleUtil._dgv_style_list.OrderBy(t => t.DisplayIndex)));
+                TextUtil.WriteToFile(DirUtil.DgvConfig, JsonConvert.SerializeObject(StyleUtil._dgv_style_list.OrderBy(t => t.DisplayIndex)), true);
             }
             catch (Exception ex)
             {
