@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.Linq;
 using IBLL;
+using DAL;
 using Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -81,7 +81,7 @@ namespace BLL
                     title = ht["_title"].ToString();
                 }
                 Ts_Print_ConfigBLL print_configBLL = new Ts_Print_ConfigBLL();
-                Ts_Print_Config print_config = print_configBLL.Get(new { close = "100" }).FirstOrDefault();
+                Ts_Print_Config print_config = print_configBLL.Get(new { id = "100" }).FirstOrDefault();
                 if (print_config == null)
                 {
                     result.Success = false;

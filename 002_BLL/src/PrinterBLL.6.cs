@@ -69,9 +69,9 @@ namespace BLL
                 // which the catch turns into a failed result.
                 var orderId = ht["dh"].ToString();
                 var name = ht["title"].ToString();
-                // The operator is looked up by the current user's code; if no row comes back, the
+                // The operator is looked up by the current user's id; if no row comes back, the
                 // later dbUser.name access throws.
-                var dbUser = new Tb_UserBLL().GetItem(new { code = id_user });
+                var dbUser = new Tb_UserBLL().GetItem(new { id = id_user });
                 var time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 decimal je = 0;
                 if (ht.ContainsKey("je"))
@@ -355,7 +355,7 @@ namespace BLL
 
                 var orderId = ht["dh"].ToString();
                 var name = ht["title"].ToString();
-                var dbUser = new Tb_UserBLL().GetItem(new { code = id_user });
+                var dbUser = new Tb_UserBLL().GetItem(new { id = id_user });
                 var time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 var output_image = "0";
@@ -526,7 +526,7 @@ namespace BLL
                 var member = ht["member"] as Member;
                 var orderId = ht["dh"].ToString();
                 var name = ht["title"].ToString();
-                var dbUser = new Tb_UserBLL().GetItem(new { code = id_user });
+                var dbUser = new Tb_UserBLL().GetItem(new { id = id_user });
                 var time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 Tb_User jbr = null;
@@ -700,7 +700,7 @@ namespace BLL
                             }
                             else//非无码商品接着处理
                             {
-                                var shopsp = db_shopsp.GetItem(new { code = xxx.id_shopsp });
+                                var shopsp = db_shopsp.GetItem(new { id = xxx.id_shopsp });
                                 xxx.mc = shopsp?.mc;
                                 xxx.id_spfl = shopsp?.id_spfl;
                                 xxx.gg = shopsp?.gg;

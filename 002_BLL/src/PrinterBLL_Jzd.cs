@@ -64,7 +64,7 @@ namespace BLL
 					Log.Info("请先开启收款后打印小票");
 					return ret;
 				}
-				Model.Ts_Print_Config config = new BLL.Ts_Print_ConfigBLL().Get(id_user).FirstOrDefault();
+				Model.Ts_Print_Config config = new BLL.Ts_Print_ConfigBLL().Get(new { id = "100" }).FirstOrDefault();
 				//1、先判断本地是否设置了小票打印的配置
 				if (config == null)
 				{
@@ -166,7 +166,7 @@ namespace BLL
 					list_spfl = new BLL.Tb_SpflBLL().GetList();
 				}
 				List<Model.Tb_Pay> paylist = new BLL.Tb_PayBLL().Get();
-				Model.Ts_Shop shop = mc_shop;
+				var shop = mc_shop;
 				Model.Tb_User user = new BLL.Tb_UserBLL().GetItem(new Where<Model.Tb_User>().And(t => t.id == head.id_jbr));
 
 				Model.Baseinfo baseInfo = null;

@@ -1774,7 +1774,7 @@ namespace BLL
                 //组装打印数据
                 Log.Info($"打印会员充值单-后台模板" + string.Format(", 单号:" + dh + " "));
                 var paylist = new Tb_PayBLL().Get();
-                Baseinfo baseinfo = mc_shop;
+                var baseinfo = mc_shop;
                 if (ht.ContainsKey("_title"))
                 {
                     title = ht["_title"].ToString();
@@ -2163,7 +2163,7 @@ namespace BLL
                 }
                 Log.Info($"打印-后台模板 {printtype.ToString()}" + string.Format(", 单号:" + dh + " "));
                 var paylist = new Tb_PayBLL().Get();
-                Baseinfo baseinfo = mc_shop;
+                var baseinfo = mc_shop;
                 if (ht.ContainsKey("_title"))
                 {
                     title = ht["_title"].ToString();

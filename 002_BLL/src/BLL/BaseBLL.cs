@@ -13,7 +13,7 @@ namespace BLL
     /// <summary>
     /// 业务基类：门店、终端、交班与小数位取自 ts_local，用户为当前登录用户
     /// </summary>
-    public class BaseBLL
+    public partial class BaseBLL
     {
         public static ILog Log = LogManager.GetLogger("SYSLOG");
 

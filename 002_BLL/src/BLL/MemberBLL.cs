@@ -6,7 +6,7 @@ using Utility;
 
 namespace BLL
 {
-    public class MemberBLL : BaseBLL
+    public partial class MemberBLL : BaseBLL
     {
         public Tb_Hy GetItem(string id)
         {

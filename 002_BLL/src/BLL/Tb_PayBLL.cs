@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace BLL
 {
-    public class Tb_PayBLL : BaseBLL
+    public partial class Tb_PayBLL : BaseBLL
     {
         public List<Tb_Pay> Get()
         {

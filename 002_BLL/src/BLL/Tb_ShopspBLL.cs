@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace BLL
 {
-    public class Tb_ShopspBLL : BaseBLL
+    public partial class Tb_ShopspBLL : BaseBLL
     {
         public List<Tb_Shopsp> GetList(object where)
         {

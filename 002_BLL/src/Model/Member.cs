@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Model
 {
     /// <summary>
@@ -5,16 +7,26 @@ namespace Model
     /// </summary>
     public class Member
     {
-        public Tb_Hy baseinfo { get; set; }
+        public Baseinfo baseinfo { get; set; }
+
+        /// <summary>
+        /// 储值余额
+        /// </summary>
+        public Hy_Je je { get; set; }
+
+        /// <summary>
+        /// 积分
+        /// </summary>
+        public Hy_Jf jf { get; set; }
+
+        public List<Timescard_Query> timescard { get; set; }
     }
 
     /// <summary>
     /// 会员资料（tb_hy）
     /// </summary>
-    public class Tb_Hy
+    public class Tb_Hy : Baseinfo
     {
-        public string id { get; set; }
-        public string id_hyfl { get; set; }
     }
 
     /// <summary>

@@ -33,6 +33,12 @@ namespace Model
     {
         public string id { get; set; }
         public string name { get; set; }
+        public string code { get; set; }
+        /// <summary>
+        /// 编码，即 code
+        /// </summary>
+        public string bm { get { return code; } set { code = value; } }
+        public string username { get; set; }
     }
 
     /// <summary>
@@ -42,6 +48,9 @@ namespace Model
     {
         public string id { get; set; }
         public string mc { get; set; }
+        public string bm { get; set; }
+        public string address { get; set; }
+        public string bz { get; set; }
     }
 
     /// <summary>
@@ -52,6 +61,11 @@ namespace Model
         public string id { get; set; }
         public string id_sp { get; set; }
         public string id_spfl { get; set; }
+        public string bm { get; set; }
+        public string barcode { get; set; }
+        public string mc { get; set; }
+        public string gg { get; set; }
+        public string dw { get; set; }
     }
 
     /// <summary>
@@ -68,7 +82,7 @@ namespace Model
     /// <summary>
     /// 收银行（购物车中的商品）
     /// </summary>
-    public class Line
+    public partial class Line
     {
         public string id { get; set; }
         public string id_sp { get; set; }

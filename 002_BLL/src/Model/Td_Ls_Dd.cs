@@ -27,6 +27,13 @@ namespace Model
         /// </summary>
         public decimal je_fy_ps { get; set; }
         public string bz { get; set; }
+        /// <summary>
+        /// 收货人、电话、地址，配送方式
+        /// </summary>
+        public string shr { get; set; }
+        public string shr_phone { get; set; }
+        public string shr_address { get; set; }
+        public string fs_wl_mc { get; set; }
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ namespace Utility
         /// <summary>
         /// 按同名属性复制成新类型的列表（类型不同的属性不复制）
         /// </summary>
-        public static List<T> Mapper<T, S>(IEnumerable<S> list) where T : new()
+        public static List<T> Mapper<T, S>(this IEnumerable<S> list) where T : new()
         {
             var pairs = (from s in typeof(S).GetProperties()
                          join t in typeof(T).GetProperties() on s.Name equals t.Name
