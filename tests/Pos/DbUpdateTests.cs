@@ -33,7 +33,7 @@ namespace JalriMex.Tests.Pos
             using (var conn = DbHelper.Open(FlagDbType.Self_SQLite))
             {
                 Assert.Equal(10, conn.Count("select count(0) from ts_key"));
-                Assert.Equal(2, conn.Count("select count(0) from ts_print_config"));
+                Assert.Equal(3, conn.Count("select count(0) from ts_print_config"));
                 Assert.Equal("30", conn.ExecuteScalar("select value from ts_local where bm='delete_fordays'"));
             }
             repository.ResetConfiguration();

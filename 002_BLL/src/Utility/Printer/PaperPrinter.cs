@@ -40,6 +40,11 @@ namespace Utility
         protected readonly PaperWidth width;
         protected readonly string fontFamily;
 
+        /// <summary>
+        /// Mono 的打印页把以磅计的字号放大了 96/72 倍，这里缩回
+        /// </summary>
+        private static readonly float printFontScale = Type.GetType("Mono.Runtime") != null ? 72f / 96 : 1f;
+
         private static readonly object locker = new object();
         private static Graphics measure;
 
@@ -156,7 +161,7 @@ namespace Utility
                         var lines = Layout(cell.Text, cell.Family, cell.Size, style, w, cell.Padding);
                         if (g != null)
                         {
-                            using (var font = new Font(cell.Family, cell.Size, style, print ? GraphicsUnit.Point : GraphicsUnit.Pixel))
+                            using (var font = print ? new Font(cell.Family, cell.Size * printFontScale, style, GraphicsUnit.Point) : new Font(cell.Family, cell.Size, style, GraphicsUnit.Pixel))
                             {
                                 for (int i = 0; i < lines.Count; i++)
                                 {
