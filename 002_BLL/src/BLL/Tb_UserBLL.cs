@@ -1,5 +1,6 @@
 using DAL;
 using Model;
+using System.Linq;
 
 namespace BLL
 {
@@ -20,7 +21,7 @@ namespace BLL
 
         public Tb_User GetItem(Where<Tb_User> where)
         {
-            return where.Filter(new Tb_UserDAL(dbType).Get()).Find(t => true);
+            return where.Filter(new Tb_UserDAL(dbType).Get()).FirstOrDefault();
         }
     }
 }
