@@ -34,6 +34,12 @@ namespace Model
         public string id { get; set; }
         public string name { get; set; }
         public string pwd { get; set; }
+        public string code { get; set; }
+        /// <summary>
+        /// 编码，即 code
+        /// </summary>
+        public string bm { get { return code; } set { code = value; } }
+        public string username { get; set; }
     }
 
     /// <summary>
@@ -43,6 +49,9 @@ namespace Model
     {
         public string id { get; set; }
         public string mc { get; set; }
+        public string bm { get; set; }
+        public string address { get; set; }
+        public string bz { get; set; }
     }
 
     /// <summary>
@@ -56,6 +65,7 @@ namespace Model
         public string bm { get; set; }
         public string barcode { get; set; }
         public string mc { get; set; }
+        public string gg { get; set; }
         public string dw { get; set; }
         public decimal dj_ls { get; set; }
         public decimal sl_kc { get; set; }
@@ -75,7 +85,7 @@ namespace Model
     /// <summary>
     /// 收银行（购物车中的商品）
     /// </summary>
-    public class Line
+    public partial class Line
     {
         public string id { get; set; }
         public string id_sp { get; set; }
