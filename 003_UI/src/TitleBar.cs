@@ -2,6 +2,7 @@ using DAL;
 using System;
 using System.Configuration;
 using System.Drawing;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -10,8 +11,8 @@ using Utility;
 namespace UI
 {
     /// <summary>
-    /// 标题栏：更多、帮助、联网状态、锁屏、最小化、退出，及日期时间。
-    /// 上传、下载与打印小票的图标尚无功能，不绑定。
+    /// 标题栏：更多、帮助、联网状态、锁屏、补打小票、最小化、退出，及日期时间。
+    /// 上传、下载的图标尚无功能，不绑定。
     /// </summary>
     public class TitleBar
     {
@@ -33,6 +34,7 @@ namespace UI
             Bind("btnyiwen", "帮助", btnyiwen_Click);
             Bind("lblWLAN", "是否联网", lblWLAN_Click);
             Bind("btnlock", "锁屏", btnlock_Click);
+            Bind("btnPrint", "补打小票", btnPrint_Click);
             Bind("btnMinimized", "最小化", (s, e) => _form.WindowState = FormWindowState.Minimized);
             Bind("btnExit", "关闭", btnExit_Click);
             foreach (Control lblDate in _titleBar.Controls.Find("lblDATE", false))
@@ -80,6 +82,21 @@ namespace UI
             using (Messages msg = new Messages(text))
             {
                 msg.ShowDialog(_form);
+            }
+        }
+
+        /// <summary>
+        /// 补打最近一张单据
+        /// </summary>
+        private void btnPrint_Click(object sender, EventArgs e)
+        {
+            var result = new BLL.PrinterBLL().Print_LastBill();
+            if (!result.Success)
+            {
+                using (Messages msg = new Messages(result.Message.FirstOrDefault() ?? "补打失败"))
+                {
+                    msg.ShowDialog(_form);
+                }
             }
         }
 
