@@ -1699,7 +1699,8 @@ namespace JalriMex.AI
                     if (fileInfo.LastWriteTime < shijian)
                     {
                         Log.Info("自动更新AiLENZCDLL.dll");
-                        HttpUtil.DownLoad("http://203.0.113.10:89/AIDLL/AiLENZCDLL.dll", sPath, null, 30000);
+                        var dll_host = ini.GetValue(Global.IniKey, "dll_host");//更新服务器
+                        HttpUtil.DownLoad($"http://{(string.IsNullOrEmpty(dll_host) ? "127.0.0.1:89" : dll_host)}/AIDLL/AiLENZCDLL.dll", sPath, null, 30000);
                     }
                 }
             }

@@ -79,5 +79,36 @@ namespace JalriMex.CcTool.Utility
 
       return resut;
     }
+
+    /// <summary>
+    /// 下载文件（先写临时文件，完成后替换）；progress 报告百分比，可为null
+    /// </summary>
+    public static void DownLoad(string url, string fileName, Action<int> progress, int timeout)
+    {
+      HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+      request.Timeout = timeout;
+      using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+      using (Stream stream = response.GetResponseStream())
+      using (FileStream fs = new FileStream(fileName + ".tmp", FileMode.Create))
+      {
+        byte[] buffer = new byte[8192];
+        long done = 0;
+        int n;
+        while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+        {
+          fs.Write(buffer, 0, n);
+          done += n;
+          if (response.ContentLength > 0)
+          {
+            progress?.Invoke((int)(done * 100 / response.ContentLength));
+          }
+        }
+      }
+      if (File.Exists(fileName))
+      {
+        File.Delete(fileName);
+      }
+      File.Move(fileName + ".tmp", fileName);
+    }
   }
 }

@@ -1,4 +1,7 @@
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
 using System.Text;
 
 namespace JalriMex.CcTool.Utility
@@ -79,6 +82,39 @@ namespace JalriMex.CcTool.Utility
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// 图片转JPEG字节
+        /// </summary>
+        public static byte[] BitmapByte(Bitmap bitmap)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                bitmap.Save(ms, ImageFormat.Jpeg);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// 下载网络图片，失败返回null
+        /// </summary>
+        public static Bitmap UrlToBitmap(string url)
+        {
+            try
+            {
+                using (WebClient client = new WebClient())
+                using (MemoryStream ms = new MemoryStream(client.DownloadData(url)))
+                using (Image image = Image.FromStream(ms))
+                {
+                    return new Bitmap(image);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Log.Error("StreamUtil=>UrlToBitmap=>" + ex.Message);
+                return null;
+            }
         }
     }
 }

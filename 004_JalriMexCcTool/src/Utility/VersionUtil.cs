@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 
 namespace JalriMex.CcTool.Utility
@@ -69,6 +70,25 @@ namespace JalriMex.CcTool.Utility
                 }
 
                 return _upversion;
+            }
+        }
+
+        private static string _aiversion;
+
+        /// <summary>
+        /// AI组件（JalriMex.AI 程序集）的版本
+        /// </summary>
+        public static string aiversion
+        {
+            get
+            {
+                if (_aiversion == null)
+                {
+                    Assembly ai = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "JalriMex.AI");
+                    _aiversion = ai?.GetName().Version.ToString() ?? "";
+                }
+
+                return _aiversion;
             }
         }
     }

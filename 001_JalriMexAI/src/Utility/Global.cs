@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using AForge.Video.DirectShow;
+
+namespace JalriMex.AI
+{
+    /// <summary>
+    /// 全局
+    /// </summary>
+    public class Global
+    {
+        /// <summary>AI\Config\Setting.ini 的节点</summary>
+        public const string IniKey = "AI";
+
+        /// <summary>识别图片目录</summary>
+        public static string AIImageDirectory => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AI", "Image") + Path.DirectorySeparatorChar;
+
+        /// <summary>摄像头列表</summary>
+        public static FilterInfoCollection _FilterInfoCollection;
+
+        /// <summary>当前摄像头</summary>
+        public static VideoCaptureDevice _VideoCaptureDevice;
+    }
+}

@@ -1,0 +1,8 @@
+namespace JalriMex.AI
+{
+    // Placeholder so FrmMain compiles; issue 16's.
+    public class RecycleUtil
+    {
+        public static void ClearMemory() { }
+    }
+}
