@@ -33,7 +33,7 @@ namespace JalriMex.CcTool.BLL
                 {
                     var txt = JsonConvert.SerializeObject(list);
                     var file = DirUtil.TempDir + "plu.txt";
-                    TextUtil.WriteToFile(file, txt);
+                    TextUtil.WriteToFile(file, txt, true);
                     baseResult.Success = true;
                     baseResult.Data = file;
                     baseResult.Message.Clear();

@@ -210,7 +210,7 @@ namespace JalriMex.CcTool.BLL
                 if (ht.ContainsKey("export"))
                 {
                     // Only the last batch held in rdPlus is serialized, not the whole item list.
-                    TextUtil.WriteToFile(pluTXT, JsonConvert.SerializeObject(rdPlus, ""));
+                    TextUtil.WriteToFile(pluTXT, JsonConvert.SerializeObject(rdPlus, ""), true);
                     result.Success = true;
                     result.Data = pluTXT;
                     result.Message.Clear();

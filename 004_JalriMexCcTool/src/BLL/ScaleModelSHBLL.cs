@@ -70,6 +70,11 @@ namespace JalriMex.CcTool.BLL
                 // Maps the scale IP to the PLU data file that should be sent to it.
                 TextUtil.WriteToFile(downloadDefineFileName, $"{ips.ip}={pluTXT}");
 
+                if (File.Exists(pluTXT))
+                {
+                    File.Delete(pluTXT);
+                }
+
                 foreach (var item in items)
                 {
                     // A barcode shorter than 5 characters is zero-padded, so "12" becomes "00012";
@@ -81,8 +86,6 @@ namespace JalriMex.CcTool.BLL
                     string imn = item.mc.ToString();
                     //PLU编码,商品名,ATC码,单价,加工时间,加工号,保鲜期,称量单位类型,保鲜期格式,(分割符) 
                     string pluData = $"{atc},{imn},{atc},{upb},,,,{type},{shelf},1";
-                    // plu.txt is never deleted here, so if these writes append, the rows from
-                    // earlier runs stay in the file.
                     TextUtil.WriteToFile(pluTXT, pluData, false);
                 }
 

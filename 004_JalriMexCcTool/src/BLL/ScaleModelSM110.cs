@@ -117,7 +117,9 @@ namespace JalriMex.CcTool.BLL
                 if (File.Exists(cmdFile))
                 {
                     Process pro = new Process();
-                    pro.StartInfo.FileName = cmdFile;
+                    // The batch file runs in cmd, as the shell runs a .bat on Windows.
+                    pro.StartInfo.FileName = "cmd";
+                    pro.StartInfo.Arguments = "/c plu.bat";
                     pro.StartInfo.WorkingDirectory = digiDir;
                     pro.Start();
                     // Blocks until the batch file and digicon finish; the exit code is not

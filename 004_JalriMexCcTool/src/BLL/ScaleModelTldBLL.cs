@@ -46,9 +46,10 @@ namespace JalriMex.CcTool.BLL
                     string mc = item.mc;
                     var line = $"{barcode},{barcode},0,{dj},0,0,1,{yxq},0,0,{_type},0,0,{mc},,0,0,0,1,1,0,0,0,0,0";
                     // Only the first item's line is written with flag true, so the file is written
-                    // fresh at the first item and the later lines add to it.
+                    // fresh at the first item and the later lines add to it. WriteLine ends the
+                    // later lines; the first one gets its line end here.
                     bool b = item.Equals(list[0]) ? true : false;
-                    TextUtil.WriteToFile(plu_file, line, b, null);
+                    TextUtil.WriteToFile(plu_file, b ? line + Environment.NewLine : line, b, null);
                 }
 
                 if (ht.ContainsKey("export"))
