@@ -32,6 +32,7 @@ namespace JalriMex.Tests.CcTool.Scale
       // digicon and its template go beside plu.bat, as SettingBLL installs them
       foreach (var file in new[] { "digicon.exe", "plu_template.json" }) File.Copy(DirUtil.BaseDirectory + file, DirUtil.DigiDir + file, true);
       BaseUtil.ini.SetValue("PRODUCT", "DZCBS", "21");
+      BaseUtil.ini.SetValue("PRODUCT", "DZCENC", null); // HH's PLU file in UTF-8
       Exec(@"insert into tb_shopsp_cc (id, bm, barcode, plu, mc, dw, dj_ls, dj_tj, flag_czfs, yxq) values
         ('g1', 'A1', '10001', '10001', '苹果', '千克', 12.8, 0, 1, 7),
         ('g2', 'A2', '10002', '10002', '可乐', '瓶', 3.5, 0, 0, 365),
