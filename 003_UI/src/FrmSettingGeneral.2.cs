@@ -6,14 +6,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.Linq;
-using System.Printing;
 using System.Text;
 using System.Web;
 using System.Windows.Forms;
-using UI.Dialog;
-using UI.Resource;
 using Utility;
-using Utility.Common;
 
 namespace UI
 {
@@ -582,14 +578,11 @@ namespace UI
                 // the other.
                 List<string> printerNames1 = new List<string>();
                 List<string> printerNames2 = new List<string>();
-                LocalPrintServer localPrintServer = new LocalPrintServer();
-                // Only local print queues are enumerated, so printers connected over the network
-                // are not offered.
-                PrintQueueCollection queues = localPrintServer.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local });
-                foreach (PrintQueue queue in queues)
+                // Every printer installed on this machine is offered.
+                foreach (string queue in PrinterSettings.InstalledPrinters)
                 {
-                    printerNames1.Add(queue.Name);
-                    printerNames2.Add(queue.Name);
+                    printerNames1.Add(queue);
+                    printerNames2.Add(queue);
                 }
                 this.cb_printlable_barcode.DataSource = printerNames1;
                 // Setting Text to a name that is not in the list still shows that name, so a

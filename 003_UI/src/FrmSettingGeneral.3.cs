@@ -7,15 +7,12 @@ using System.Windows.Forms;
 using BLL;
 using Utility;
 using System.Security.Principal;
-using System.Printing;
 using System.Diagnostics;
 using System.ServiceProcess;
-using Model.Services;
 using Model.Enums;
 using System.Threading;
 using System.Security.Cryptography;
 using Model;
-using UI.Const;
 namespace UI
 {
     public partial class FrmSettingGeneral : FormBase
@@ -87,7 +84,7 @@ namespace UI
             {
                 #region 好用插件
                 new Model.Ts_Local(){bm="mergextsp",value=cb_xtsp_on.Checked?"1":"0"},
-                new Model.Ts_Local{bm="autopaihao",value=ck_base_sk_yhj.Checked?"1":"0"},
+                new Model.Ts_Local{bm="sk_show_yhj",value=ck_base_sk_yhj.Checked?"1":"0"},
                 new Model.Ts_Local{bm="is_auto_wlddjd",value=cb_order_hand.Checked?"0":"1"},
                 new Model.Ts_Local{bm="open_speech",value=ck_base_skbb.Checked?"1":"0"},
                 new Model.Ts_Local(){bm="open_smspok",value=cb_base_smspok.SelectedValue.ToString()},

@@ -1,4 +1,3 @@
-using AForge.Controls;
 using BLL;
 using JalriMex.CcTool;
 using Model;

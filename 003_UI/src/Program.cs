@@ -3,6 +3,7 @@ using log4net;
 using log4net.Config;
 using System;
 using System.Configuration;
+using System.IO;
 using System.Windows.Forms;
 using Utility;
 
@@ -22,6 +23,8 @@ namespace UI
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             new DbUpdateBLL().Update();
+            // 界面与标签打印的配置文件所在的 CACHE 目录
+            Directory.CreateDirectory(Path.GetDirectoryName(PublicUtil.UISettingIni));
             if (!Logon(ConfigurationManager.AppSettings["User"]))
             {
                 using (Messages msg = new Messages("用户 " + ConfigurationManager.AppSettings["User"] + " 不存在，请检查配置"))

@@ -4,6 +4,7 @@ using Model;
 using Model.Enums;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Linq;
 using Utility;
@@ -31,6 +32,11 @@ namespace BLL
         /// "1"：支付时带上第三方会员信息
         /// </summary>
         public static string flag_payment_use_hyid = "0";
+
+        /// <summary>
+        /// 总部地址（appSettings 的 ApiUrl）
+        /// </summary>
+        public static string ApiUrl = ConfigurationManager.AppSettings["ApiUrl"] ?? "http://127.0.0.1:18080/";
 
         protected List<Ts_Local> ts_locals;
         protected string id_shop;

@@ -19,6 +19,20 @@ namespace UI
         }
 
         /// <summary>
+        /// 设置菜单页：与导航“设置”打开的是同一页
+        /// </summary>
+        public static FrmSetting _FrmSetting
+        {
+            get { return (FrmSetting)new MainController().Page(nameof(UI.FrmSetting)); }
+            set { pages[nameof(UI.FrmSetting)] = value; }
+        }
+
+        public FrmSetting FrmSetting
+        {
+            get { return _FrmSetting; }
+        }
+
+        /// <summary>
         /// 编码对应的页面；没有该窗体时为 null
         /// </summary>
         public Form Page(string code)

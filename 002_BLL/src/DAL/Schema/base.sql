@@ -106,6 +106,8 @@ create table tb_pay ( id varchar(40) not null, mc nvarchar(40) null, flag_type i
  constraint PK_TB_PAY primary key (id) );
 create table tb_pay_tmp ( id varchar(40) not null, mc nvarchar(40) null, flag_type int null, sort_id int null,
  constraint PK_TB_PAY_TMP primary key (id) );
+create table tb_pay_config ( id varchar(40) not null, flag_type int null, parmcode varchar(60) null, parmvalue nvarchar(200) null,
+ constraint PK_TB_PAY_CONFIG primary key (id) );
 create table tb_shop ( id varchar(40) not null, mc nvarchar(60) null,
  constraint PK_TB_SHOP primary key (id) );
 create table tb_shop_tmp ( id varchar(40) not null, mc nvarchar(60) null,
