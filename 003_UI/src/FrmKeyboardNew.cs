@@ -1,16 +1,17 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Utility;
 
 namespace UI
 {
     /// <summary>
-    /// 屏幕键盘：按键把字写进打开键盘时活动窗口中有焦点的输入框（键盘本身不取焦点）
+    /// 屏幕键盘：按键把字写进打开键盘时活动窗口（没有时为第一个打开的窗口）中有焦点的输入框（键盘本身不取焦点）
     /// </summary>
     public class FrmKeyboardNew : Form
     {
-        private readonly Form target = Form.ActiveForm;
+        private readonly Form target = Form.ActiveForm ?? Application.OpenForms.Cast<Form>().FirstOrDefault(t => t.TopLevel && t.Visible);
         private readonly FlowLayoutPanel keys = new FlowLayoutPanel { Dock = DockStyle.Fill, Padding = new Padding(6) };
 
         public FrmKeyboardNew()
