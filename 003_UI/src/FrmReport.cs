@@ -524,6 +524,11 @@ namespace UI
             title.Padding = new Padding(15, 0, 0, 0);
             title.Size = new Size(954, 60);
             title.TabIndex = 1;
+            keyboard = new Label { Name = "keyboard", Text = "键盘", TextAlign = ContentAlignment.MiddleRight, Font = new Font("微软雅黑", 12F, FontStyle.Regular, GraphicsUnit.Pixel) };
+            keyboard.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            keyboard.Bounds = new Rectangle(954 - 75, 0, 60, 15);
+            keyboard.Click += keyboard_Click;
+            title.Controls.Add(keyboard);
             panel1.Dock = DockStyle.Fill;
             panel1.Location = new Point(0, 60);
             panel1.Name = "panel1";
@@ -545,5 +550,6 @@ namespace UI
         private IContainer components = null;
         private Panel title;
         private Panel panel1;
+        private Label keyboard;
     }
 }

@@ -18,6 +18,19 @@ namespace BLL
             {
                 head = conn.Query<Td_Pos_1>("select * from td_pos_1 order by rq desc, rq_create desc limit 1").FirstOrDefault();
             }
+            return Reprint(head);
+        }
+
+        /// <summary>
+        /// 补打一张单据（报表的零售单查询）
+        /// </summary>
+        public BaseResult Print_Bill(string id)
+        {
+            return Reprint(new Td_Pos_1DAL(dbType).GetItem(new { id }));
+        }
+
+        private BaseResult Reprint(Td_Pos_1 head)
+        {
             if (head == null)
             {
                 var result = new BaseResult();

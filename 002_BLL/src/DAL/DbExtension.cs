@@ -70,6 +70,33 @@ namespace DAL
             return list;
         }
 
+        /// <summary>
+        /// 查询结果为表，列名即查询的列名；整数与浮点数读为 decimal
+        /// </summary>
+        public static DataTable QueryTable(this IDbConnection conn, string sql, object param = null)
+        {
+            var table = new DataTable();
+            using (var cmd = Command(conn, sql, null, param))
+            using (var reader = cmd.ExecuteReader())
+            {
+                for (int i = 0; i < reader.FieldCount; i++)
+                {
+                    table.Columns.Add(reader.GetName(i), typeof(object));
+                }
+                while (reader.Read())
+                {
+                    var row = table.NewRow();
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        var value = reader.GetValue(i);
+                        row[i] = value is double || value is long ? Convert.ToDecimal(value) : value;
+                    }
+                    table.Rows.Add(row);
+                }
+            }
+            return table;
+        }
+
         public static int Insert<T>(this IDbConnection conn, T entity, IDbTransaction tran = null)
         {
             return conn.BatchInsert(new[] { entity }, tran);

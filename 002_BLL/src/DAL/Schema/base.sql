@@ -183,3 +183,12 @@ create table td_ls_dd_2 ( id varchar(40) not null, id_bill varchar(40) not null,
  sl_cx decimal(28, 7) null default 0, id_billcx varchar(40) null, rulename_cx nvarchar(100) null, je_yh_cx decimal(28, 7) null default 0,
  sl_cx_zsz decimal(28, 7) null default 0, id_billcx_zsz varchar(40) null, je_yh_cx_zsz decimal(28, 7) null default 0, rulename_cx_zsz nvarchar(100) null, bz nvarchar(200) null,
  constraint PK_TD_LS_DD_2 primary key (id) );
+
+-- 用户功能权限：bm_function 为 BmFunction 的名称，flag_grant 1 有权、2 需主管授权；无行即无权。新库的管理员有全部报表权限
+create table tb_user_grant ( id_user varchar(40) not null, bm_function varchar(40) not null, flag_grant int null default 1,
+ constraint PK_TB_USER_GRANT primary key (id_user, bm_function) );
+insert into tb_user_grant (id_user, bm_function) values ('1', 'BBLSHZ'), ('1', 'BBLSMX'), ('1', 'BBSYBB'), ('1', 'BBLSD'), ('1', 'YSRB'),
+ ('1', 'BBSPKCCX'), ('1', 'BBDQCXXX'), ('1', 'BBJBBB'), ('1', 'BBHYCZCX'), ('1', 'GNYK_BBGL_BBLSHZ');
+-- 进价（毛利报表的成本）
+alter table tb_shopsp add dj_jh decimal(28, 7) null default 0;
+alter table tb_shopsp_tmp add dj_jh decimal(28, 7) null default 0;
