@@ -1,89 +1,127 @@
 using System;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using Utility;
 
 namespace UI
 {
     /// <summary>
-    /// 屏幕键盘：按键把字写进打开键盘时活动窗口（没有时为第一个打开的窗口）中有焦点的输入框（键盘本身不取焦点）
+    /// 屏幕键盘：不取得焦点，按键写入其他窗体中最后获得焦点的输入框
     /// </summary>
     public class FrmKeyboardNew : Form
     {
-        private readonly Form target = Form.ActiveForm ?? Application.OpenForms.Cast<Form>().FirstOrDefault(t => t.TopLevel && t.Visible);
-        private readonly FlowLayoutPanel keys = new FlowLayoutPanel { Dock = DockStyle.Fill, Padding = new Padding(6) };
+        private const int KeySize = 52;
+        private TextBoxBase target;
 
         public FrmKeyboardNew()
         {
-            Controls.Add(keys);
-            FormBorderStyle = FormBorderStyle.None;
+            FormBorderStyle = FormBorderStyle.FixedToolWindow;
             ShowInTaskbar = false;
-            BackColor = Color.FromArgb(60, 60, 60);
+            BackColor = Color.FromArgb(240, 245, 253);
+            Text = "键盘";
             KeyboardStyle(false);
+            Application.Idle += Track;
         }
 
         protected override bool ShowWithoutActivation => true;
 
-        /// <summary>
-        /// numeric 为 true 时只有数字键，否则为数字、字母与常用符号
-        /// </summary>
-        public void KeyboardStyle(bool numeric)
+        protected override CreateParams CreateParams
         {
-            string[] rows = numeric
-                ? new[] { "789", "456", "123", "0.←" }
-                : new[] { "1234567890", "QWERTYUIOP", "ASDFGHJKL-", "ZXCVBNM.:←" };
-            keys.Controls.Clear();
-            Font font = new Font(PublicUtil.DefaultFontName, PublicUtil.DefaultFontSize18, GraphicsUnit.Pixel);
+            get
+            {
+                CreateParams cp = base.CreateParams;
+                cp.ExStyle |= 0x08000000; // WS_EX_NOACTIVATE
+                return cp;
+            }
+        }
+
+        /// <summary>
+        /// number 为 true 时是数字键盘，否则为数字与字母的全键盘
+        /// </summary>
+        public void KeyboardStyle(bool number)
+        {
+            Controls.Clear();
+            string[] rows = number ? new[] { "789", "456", "123", "0." } : new[] { "1234567890", "QWERTYUIOP", "ASDFGHJKL", "ZXCVBNM" };
+            int y = 4;
             foreach (string row in rows)
             {
-                foreach (char c in row)
+                for (int i = 0; i < row.Length; i++)
                 {
-                    Label key = new Label { Text = c.ToString(), Font = font, Size = new Size(56, 50), Margin = new Padding(3), TextAlign = ContentAlignment.MiddleCenter, BackColor = Color.White };
-                    key.Click += (s, e) => Press(((Label)s).Text);
-                    keys.Controls.Add(key);
+                    AddKey(row[i].ToString(), i, y, 1);
                 }
-                keys.SetFlowBreak(keys.Controls[keys.Controls.Count - 1], true);
+                y += KeySize + 4;
             }
-            Label close = new Label { Text = "关闭", Font = font, Size = new Size(RowWidth(rows) - 6, 44), Margin = new Padding(3), TextAlign = ContentAlignment.MiddleCenter, BackColor = Color.Silver };
-            close.Click += (s, e) => Close();
-            keys.Controls.Add(close);
-            ClientSize = new Size(RowWidth(rows) + 12, rows.Length * 56 + 62);
+            int width = number ? 1 : 2;
+            AddKey("退格", 0, y, width);
+            AddKey("清空", width, y, width);
+            AddKey("关闭", 2 * width, y, width);
+            ClientSize = new Size(rows[0].Length * (KeySize + 4) + 4, y + KeySize + 4);
         }
 
-        private static int RowWidth(string[] rows)
+        private void AddKey(string key, int column, int y, int width)
         {
-            return rows[0].Length * 62;
+            Label label = new Label
+            {
+                Name = "key" + key, Text = key, BackColor = Color.White, BorderStyle = BorderStyle.FixedSingle, TextAlign = ContentAlignment.MiddleCenter,
+                Font = new Font(PublicUtil.DefaultFontName, PublicUtil.DefaultFontSize18, GraphicsUnit.Pixel),
+                Location = new Point(4 + column * (KeySize + 4), y), Size = new Size(width * (KeySize + 4) - 4, KeySize)
+            };
+            label.Click += (s, e) => Press(key);
+            Controls.Add(label);
         }
 
         /// <summary>
-        /// 把一键写进目标窗口中有焦点的输入框（"←" 为退格）
+        /// 记下其他窗体中获得焦点的输入框
         /// </summary>
+        private void Track(object sender, EventArgs e)
+        {
+            foreach (Form form in Application.OpenForms)
+            {
+                Control control = form == this ? null : form.ActiveControl;
+                while (control is ContainerControl container && container.ActiveControl != null)
+                {
+                    control = container.ActiveControl;
+                }
+                if (control is TextBoxBase textBox && textBox.Focused)
+                {
+                    target = textBox;
+                    return;
+                }
+            }
+        }
+
         private void Press(string key)
         {
-            Control focused = target;
-            while (focused is ContainerControl container && container.ActiveControl != null)
+            Track(this, EventArgs.Empty);
+            if (key == "关闭")
             {
-                focused = container.ActiveControl;
+                Close();
+                return;
             }
-            if (!(focused is TextBoxBase box) || box.ReadOnly)
+            if (target == null || target.IsDisposed)
             {
                 return;
             }
-            if (key != "←")
+            if (key == "清空")
             {
-                box.SelectedText = key;
+                target.Clear();
+                return;
             }
-            else if (box.SelectionLength > 0)
+            if (key == "退格")
             {
-                box.SelectedText = "";
+                if (target.SelectionLength == 0 && target.SelectionStart > 0)
+                {
+                    target.Select(target.SelectionStart - 1, 1);
+                }
+                key = "";
             }
-            else if (box.SelectionStart > 0)
-            {
-                int start = box.SelectionStart - 1;
-                box.Text = box.Text.Remove(start, 1);
-                box.SelectionStart = start;
-            }
+            target.SelectedText = key;
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            Application.Idle -= Track;
+            base.OnFormClosed(e);
         }
     }
 }
