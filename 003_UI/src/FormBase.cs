@@ -1,7 +1,9 @@
 using log4net;
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
+using Utility;
 
 namespace UI
 {
@@ -30,6 +32,29 @@ namespace UI
                 completed?.Invoke(e.Result);
             };
             worker.RunWorkerAsync(arg);
+        }
+
+        /// <summary>
+        /// 对话框的外观：固定边框、居中、不进任务栏
+        /// </summary>
+        protected void Dialog(string title, Size clientSize)
+        {
+            ClientSize = clientSize;
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
+            StartPosition = FormStartPosition.CenterScreen;
+            Text = LangUtil.GetLanguageText(title);
+        }
+
+        /// <summary>
+        /// 模态提示
+        /// </summary>
+        protected void Tip(string message)
+        {
+            using (Messages msg = new Messages(LangUtil.GetLanguageText(message)))
+            {
+                msg.ShowDialog(this);
+            }
         }
     }
 }

@@ -1,10 +1,7 @@
 namespace UI
 {
-    using AForge.Video.DirectShow;
-    using AxWMPLib;
     using BLL;
     using JalriMex.CcTool;
-    using JalriMex.LabelTool.LBL;
     using log4net;
     using Model;
     using Model.Enums;

@@ -1,3 +1,4 @@
+using Model.Enums;
 using System.Collections.Generic;
 
 namespace Model
@@ -12,5 +13,10 @@ namespace Model
         public List<string> Message { get; } = new List<string>();
 
         public object Data { get; set; }
+
+        /// <summary>
+        /// 失败的级别
+        /// </summary>
+        public ErrorLevel Level { get; set; }
     }
 }

@@ -15,5 +15,10 @@ namespace Model
         /// 会员折扣，1 为不打折
         /// </summary>
         public decimal zk { get; set; } = 1;
+
+        /// <summary>
+        /// 会员优惠类型（YHLX）：1 会员折扣，2 会员价，3 拓展会员价1，其余 拓展会员价2
+        /// </summary>
+        public int flag_yhlx { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Model
     /// </summary>
     public class Hy_Je
     {
-        public decimal je_qm { get; set; }
-        public decimal je_qm_zs { get; set; }
+        public decimal? je_qm { get; set; }
+        public decimal? je_qm_zs { get; set; }
     }
 }

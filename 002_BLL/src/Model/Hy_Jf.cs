@@ -5,6 +5,6 @@ namespace Model
     /// </summary>
     public class Hy_Jf
     {
-        public decimal jf_qm { get; set; }
+        public decimal? jf_qm { get; set; }
     }
 }

@@ -38,7 +38,7 @@ namespace Model
         public decimal je_yh_fp { get; set; }
         public string rulename_cx { get; set; }
         public string rulename_cx_zsz { get; set; }
-        public string id_timecard { get; set; }
+        public string id_timecard { get; set; } = "";
 
         /// <summary>
         /// 赠品

@@ -6,6 +6,10 @@ namespace Model
     public class Tb_Pay
     {
         public string id { get; set; }
+        /// <summary>
+        /// 编码（99 积分抵现，97 会员券，94 团购券 …）
+        /// </summary>
+        public string bm { get; set; }
         public string mc { get; set; }
         /// <summary>
         /// 1 现金，3 储值卡，88 线上支付 …
@@ -69,6 +73,17 @@ namespace Model
         public string dw { get; set; }
         public decimal dj_ls { get; set; }
         public decimal sl_kc { get; set; }
+        /// <summary>
+        /// 会员价、拓展会员价1、拓展会员价2（0 为未设）
+        /// </summary>
+        public decimal dj_hy { get; set; }
+        public decimal dj_hy2 { get; set; }
+        public decimal dj_hy3 { get; set; }
+        /// <summary>
+        /// 最低售价（0 为不限）
+        /// </summary>
+        public decimal dj_ls_min { get; set; }
+        public int flag_czfs { get; set; }
     }
 
     /// <summary>

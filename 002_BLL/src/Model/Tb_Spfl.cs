@@ -10,6 +10,11 @@ namespace Model
         public string mc { get; set; }
 
         /// <summary>
+        /// 分类路径
+        /// </summary>
+        public string path { get; set; }
+
+        /// <summary>
         /// 1：小票上不打印此类称重商品的数量、单价
         /// </summary>
         public int flag_noprintzl { get; set; }

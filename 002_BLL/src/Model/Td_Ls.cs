@@ -125,5 +125,18 @@ namespace Model
     /// </summary>
     public class Td_Pos_Sk : Td_Ls_Sk
     {
+        /// <summary>
+        /// 支付方式编码（tb_pay.bm）
+        /// </summary>
+        public string bm_pay { get; set; }
+        /// <summary>
+        /// 本笔付款金额与其中的返利
+        /// </summary>
+        public decimal je_pay { get; set; }
+        public decimal je_rebate { get; set; }
+        /// <summary>
+        /// 1：扣款（按负数计）
+        /// </summary>
+        public int flag_kc { get; set; }
     }
 }

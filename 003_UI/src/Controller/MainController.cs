@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace UI
@@ -19,10 +20,14 @@ namespace UI
         }
 
         /// <summary>
-        /// 编码对应的页面；没有该窗体时为 null
+        /// 编码对应的页面；没有该窗体时为 null。收银（FrmLs）在 ts_local 的 ls_layout_template 为 "1" 时用表格布局 FrmLsTable
         /// </summary>
         public Form Page(string code)
         {
+            if (code == "FrmLs" && new BLL.Ts_LocalBLL().Get().FirstOrDefault(t => t.bm == "ls_layout_template")?.value == "1")
+            {
+                code = "FrmLsTable";
+            }
             if (!pages.TryGetValue(code, out Form page) || page.IsDisposed)
             {
                 Type type = typeof(MainController).Assembly.GetType("UI." + code);

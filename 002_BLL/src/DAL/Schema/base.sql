@@ -120,9 +120,9 @@ insert into ts_labelformat values ('1', '40x30', '157', '118', '0', '0', '0', '0
 insert into ts_print_config (id, name, printername, id_template, print_count, style) values ('400', '标签', '', '1', 1, '1');
 
 -- 资料（总部下载到 _tmp 后导入）
-create table tb_pay ( id varchar(40) not null, mc nvarchar(40) null, flag_type int null, sort_id int null,
+create table tb_pay ( id varchar(40) not null, bm varchar(40) null, mc nvarchar(40) null, flag_type int null, sort_id int null,
  constraint PK_TB_PAY primary key (id) );
-create table tb_pay_tmp ( id varchar(40) not null, mc nvarchar(40) null, flag_type int null, sort_id int null,
+create table tb_pay_tmp ( id varchar(40) not null, bm varchar(40) null, mc nvarchar(40) null, flag_type int null, sort_id int null,
  constraint PK_TB_PAY_TMP primary key (id) );
 create table tb_shop ( id varchar(40) not null, mc nvarchar(60) null, bm varchar(40) null, address nvarchar(200) null, bz nvarchar(200) null,
  constraint PK_TB_SHOP primary key (id) );
@@ -145,10 +145,12 @@ create table tb_spfl_tmp ( id varchar(40) not null, bm varchar(40) null, mc nvar
 create table tb_shopsp ( id varchar(40) not null, id_shop varchar(40) null, id_sp varchar(40) null, id_spfl varchar(40) null, bm varchar(40) null,
  barcode varchar(40) null, mc nvarchar(100) null, zjm varchar(40) null, dw nvarchar(20) null, gg nvarchar(40) null, cd nvarchar(40) null,
  dj_ls decimal(28, 7) null default 0, flag_czfs int null default 0, sl_kc decimal(28, 7) null default 0,
+ dj_hy decimal(28, 7) null default 0, dj_hy2 decimal(28, 7) null default 0, dj_hy3 decimal(28, 7) null default 0,
  constraint PK_TB_SHOPSP primary key (id) );
 create table tb_shopsp_tmp ( id varchar(40) not null, id_shop varchar(40) null, id_sp varchar(40) null, id_spfl varchar(40) null, bm varchar(40) null,
  barcode varchar(40) null, mc nvarchar(100) null, zjm varchar(40) null, dw nvarchar(20) null, gg nvarchar(40) null, cd nvarchar(40) null,
  dj_ls decimal(28, 7) null default 0, flag_czfs int null default 0, sl_kc decimal(28, 7) null default 0,
+ dj_hy decimal(28, 7) null default 0, dj_hy2 decimal(28, 7) null default 0, dj_hy3 decimal(28, 7) null default 0,
  constraint PK_TB_SHOPSP_TMP primary key (id) );
 create table tb_promote ( id varchar(40) not null, style varchar(30) null, id_object varchar(40) null,
  constraint PK_TB_PROMOTE primary key (id) );
@@ -159,8 +161,10 @@ create table tb_hyfl ( id varchar(40) not null, mc nvarchar(40) null,
 create table tb_hyfl_tmp ( id varchar(40) not null, mc nvarchar(40) null,
  constraint PK_TB_HYFL_TMP primary key (id) );
 create table tb_hy ( id varchar(40) not null, id_shop varchar(40) null, id_hyfl varchar(40) null, membercard varchar(40) null, name nvarchar(40) null, phone varchar(20) null,
+ zk decimal(28, 7) null default 1, flag_yhlx int null default 0,
  constraint PK_TB_HY primary key (id) );
 create table tb_hy_tmp ( id varchar(40) not null, id_shop varchar(40) null, id_hyfl varchar(40) null, membercard varchar(40) null, name nvarchar(40) null, phone varchar(20) null,
+ zk decimal(28, 7) null default 1, flag_yhlx int null default 0,
  constraint PK_TB_HY_TMP primary key (id) );
 create table tb_hy_jfrule ( id varchar(40) not null, id_hyfl varchar(40) null, je decimal(28, 7) null default 0,
  constraint PK_TB_HY_JFRULE primary key (id) );

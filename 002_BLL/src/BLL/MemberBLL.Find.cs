@@ -1,0 +1,18 @@
+using DAL;
+using Model;
+
+namespace BLL
+{
+    public partial class MemberBLL
+    {
+        /// <summary>
+        /// 按会员卡号或手机号找会员（本机会员资料）；没有时为 null
+        /// </summary>
+        public Member Find(string key)
+        {
+            Tb_HyDAL dal = new Tb_HyDAL(dbType);
+            Tb_Hy hy = dal.GetItem(new { membercard = key }) ?? dal.GetItem(new { phone = key });
+            return hy == null ? null : new Member { baseinfo = hy };
+        }
+    }
+}

@@ -1,0 +1,172 @@
+using Model;
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using UI;
+using Utility;
+using Xunit;
+
+namespace JalriMex.Tests.Pos.Checkout
+{
+    /// <summary>
+    /// 从主界面的“收银”起：条码加购、选会员、选营业员、收款，单据进 td_pos_*/td_ls_*，小票到网口小票机；结账前的各项拒绝
+    /// </summary>
+    public class CheckoutTests : Print.PrintStore
+    {
+        public CheckoutTests()
+        {
+            Sql("insert into tb_shopsp (id, id_sp, bm, barcode, mc, dw, dj_ls, dj_hy, sl_kc) values ('sp1', 'sp1', '0001', '6901', '牛奶', '盒', 12.5, 11, 10), ('sp2', 'sp2', '0002', '6902', '面包', '个', 3, 0, 10)");
+            Sql("insert into tb_hy (id, id_hyfl, membercard, name, phone, flag_yhlx) values ('hy1', 'fl1', 'K001', '张三', '13800000001', 2)");
+        }
+
+        private static Control Find(Control parent, string name) => parent.Controls.Find(name, true).First();
+
+        /// <summary>
+        /// 点一下：经典界面的按钮绑的是 MouseDown，表格界面的是 Click
+        /// </summary>
+        private static void Press(Control control)
+        {
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+            Application.DoEvents();
+        }
+
+        private static void Scan(Control screen, string barcode)
+        {
+            Control txt = Find(screen, "txtBarcode");
+            txt.Text = barcode;
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(txt, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
+
+        /// <summary>
+        /// 下一个打开的模态窗口 T 出现时对它做 act（在其模态循环中）
+        /// </summary>
+        private static Timer Modal<T>(Action<T> act) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal && f.Visible);
+                if (form != null)
+                {
+                    timer.Stop();
+                    act(form);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        private FrmLsBase OpenCashScreen(FrmMain main)
+        {
+            main.Show();
+            Press(Find(main.navigationbarpanle, "FrmLs"));
+            return Assert.IsAssignableFrom<FrmLsBase>(main.mainBody.Controls.Cast<Control>().Single());
+        }
+
+        [Theory]
+        [InlineData("0", "0")]
+        [InlineData("1", "0")]
+        [InlineData("0", "1")]
+        public void ACashSaleWithMemberAndSalespersonIsSavedPrintedAndClearsTheCart(string ls_layout_template, string payment_ui_type)
+        {
+            Local("ls_layout_template", ls_layout_template);
+            Local("payment_ui_type", payment_ui_type);
+            Template("100", "2", "", RawPrinter());
+            using (FrmMain main = new FrmMain())
+            {
+                FrmLsBase ls = OpenCashScreen(main);
+                Assert.IsType(ls_layout_template == "1" ? typeof(FrmLsTable) : typeof(FrmLs), ls);
+                Scan(ls, "6901");
+                Scan(ls, "0002");
+                Scan(ls, "6901");
+                Assert.Equal("28.00", Find(ls, "lblAmountTotal").Text);
+
+                using (Modal<FrmMember>(f => { Find(f, "txtKey").Text = "13800000001"; Press(Find(f, "btnSearch")); Press(Find(f, "btnOk")); }))
+                {
+                    Press(Find(ls, "btnMember"));
+                }
+                Assert.Equal("张三", Find(ls, "btnMember").Text);
+                Assert.Equal("25.00", Find(ls, "lblAmountTotal").Text);
+                using (Modal<FrmWaiter>(f => { ((ListBox)Find(f, "lstUser")).SelectedIndex = 1; Press(Find(f, "btnOk")); }))
+                {
+                    Press(Find(ls, "btnyyy"));
+                }
+                Assert.Equal("收银员", Find(ls, "btnyyy").Text);
+
+                Type dialog = null;
+                using (Modal<FrmPayment>(f =>
+                {
+                    dialog = f.GetType();
+                    Find(f, "txtAmount").Text = "50";
+                    Press(Find(f, "pay_cash"));
+                    if (!(f is FrmPaymentSimple))
+                    {
+                        Press(Find(f, "btnOk"));
+                    }
+                }))
+                {
+                    Press(Find(ls, "btnPayment"));
+                }
+
+                Assert.Equal(payment_ui_type == "1" ? typeof(FrmPaymentSimple) : typeof(FrmPayment), dialog);
+                Td_Ls_1 head = Rows<Td_Ls_1>("1=1").Single();
+                Assert.Equal((25m, 50m, 25m, "hy1", "user1"), (head.je_ys, head.je_ss, head.je_zh, head.id_hy, head.id_jbr));
+                Assert.Single(Rows<Td_Pos_1>("id=@id", new { head.id }));
+                Assert.Equal(new[] { (2m, 11m, 22m), (1m, 3m, 3m) }, Rows<Td_Ls_2>("id_bill=@id order by xh", new { head.id }).Select(t => (t.sl, t.dj, t.je_ys)));
+                Assert.Equal(("cash", 25m), Rows<Td_Ls_Sk>("id_bill=@id", new { head.id }).Select(t => (t.id_pay, t.je)).Single());
+                string receipt = Job();
+                Assert.Contains("单号:" + head.dh, receipt);
+                Assert.Contains("会员姓名:张三", receipt);
+                Assert.Contains("牛奶", receipt);
+                Assert.Contains("现金 25", receipt);
+                Assert.Contains("找零 25", receipt);
+                Assert.Empty(ls._lines);
+                Assert.Equal("0.00", Find(ls, "lblAmountTotal").Text);
+                Assert.Equal("选择会员", Find(ls, "btnMember").Text);
+            }
+        }
+
+        [Theory]
+        [InlineData("", "未选商品不允许结账")]
+        [InlineData("dj_ls_min", "商品[牛奶]折后单价低于最低售价11.5")]
+        [InlineData("zs_min_je", "消费满30元才能领取赠品")]
+        [InlineData("need_yyy", "选择营业员")]
+        [InlineData("no_fkc_xs", "商品[牛奶]库存不足，当前库存1")]
+        public void CheckoutIsRefusedBeforeThePaymentDialog(string rule, string refusal)
+        {
+            switch (rule)
+            {
+                case "dj_ls_min": Sql("update tb_shopsp set dj_ls_min = 11.5 where id = 'sp1'"); break;
+                case "zs_min_je": Local("zs_min_je", "30"); break;
+                case "need_yyy": Local("need_yyy", "1"); break;
+                case "no_fkc_xs":
+                    Sql("insert into ts_parm_pos (id_masteruser, id, parmcode, parmvalue) values ('m1', 'p1', 'no_fkc_xs', '1')");
+                    Sql("update tb_shopsp set sl_kc = 1 where id = 'sp1'");
+                    break;
+            }
+            using (FrmMain main = new FrmMain())
+            {
+                FrmLsBase ls = OpenCashScreen(main);
+                if (rule != "")
+                {
+                    Scan(ls, "6901");
+                    Scan(ls, "6902");
+                    Scan(ls, "6901");
+                    ls._member = new BLL.MemberBLL().Find("K001");
+                    ls._lines[1].isgiving = 1;
+                    ls.BindMember(true);
+                }
+                string seen = null;
+                using (Modal<Form>(f => { seen = f is Messages ? Find(f, "lblMessage").Text : f.Text; f.DialogResult = DialogResult.Cancel; }))
+                {
+                    Press(Find(ls, "btnPayment"));
+                }
+
+                Assert.Equal(refusal, seen);
+                Assert.Empty(Rows<Td_Pos_1>("1=1"));
+            }
+        }
+    }
+}
