@@ -74,6 +74,7 @@ namespace JalriMex.Tests.Pos.Checkout
             Local("ls_layout_template", ls_layout_template);
             Local("payment_ui_type", payment_ui_type);
             Template("100", "2", "", RawPrinter());
+            Sql("insert into tb_hy_jfrule (id, id_hyfl, je) values ('r1', 'fl1', 10)");
             using (FrmMain main = new FrmMain())
             {
                 FrmLsBase ls = OpenCashScreen(main);
@@ -112,7 +113,7 @@ namespace JalriMex.Tests.Pos.Checkout
 
                 Assert.Equal(payment_ui_type == "1" ? typeof(FrmPaymentSimple) : typeof(FrmPayment), dialog);
                 Td_Ls_1 head = Rows<Td_Ls_1>("1=1").Single();
-                Assert.Equal((25m, 50m, 25m, "hy1", "user1"), (head.je_ys, head.je_ss, head.je_zh, head.id_hy, head.id_jbr));
+                Assert.Equal((25m, 50m, 25m, "hy1", "user1", 2.5m), (head.je_ys, head.je_ss, head.je_zh, head.id_hy, head.id_jbr, head.jf_yd_mxtotal));
                 Assert.Single(Rows<Td_Pos_1>("id=@id", new { head.id }));
                 Assert.Equal(new[] { (2m, 11m, 22m), (1m, 3m, 3m) }, Rows<Td_Ls_2>("id_bill=@id order by xh", new { head.id }).Select(t => (t.sl, t.dj, t.je_ys)));
                 Assert.Equal(("cash", 25m), Rows<Td_Ls_Sk>("id_bill=@id", new { head.id }).Select(t => (t.id_pay, t.je)).Single());
@@ -167,6 +168,42 @@ namespace JalriMex.Tests.Pos.Checkout
                 Assert.Equal(refusal, seen);
                 Assert.Empty(Rows<Td_Pos_1>("1=1"));
             }
+        }
+
+        [Fact]
+        public void OnlyCashIsTakenAboveWhatIsDueAndSeveralPaymentsMakeOneBill()
+        {
+            Sql("insert into tb_pay (id, mc, flag_type) values ('bank', '银行卡', 2)");
+            string refusal = null, due = null;
+            using (FrmLs ls = new FrmLs())
+            {
+                ls.Show();
+                Scan(ls, "6901");
+                Scan(ls, "6902");
+                using (Modal<FrmPayment>(f =>
+                {
+                    Press(Find(f, "pay_bank"));
+                    Find(f, "txtAmount").Text = "30";
+                    using (Modal<Messages>(m => { refusal = Find(m, "lblMessage").Text; m.DialogResult = DialogResult.OK; }))
+                    {
+                        Press(Find(f, "btnOk"));
+                    }
+                    Find(f, "txtAmount").Text = "10";
+                    Press(Find(f, "btnOk"));
+                    due = Find(f, "lblDs").Text;
+                    Press(Find(f, "pay_cash"));
+                    Find(f, "txtAmount").Text = "20";
+                    Press(Find(f, "btnOk"));
+                }))
+                {
+                    Press(Find(ls, "btnPayment"));
+                }
+            }
+
+            Assert.Equal(("非现金收款不能大于待收金额", "5.50"), (refusal, due));
+            Td_Ls_1 head = Rows<Td_Ls_1>("1=1").Single();
+            Assert.Equal((15.5m, 30m, 14.5m), (head.je_ys, head.je_ss, head.je_zh));
+            Assert.Equal(new[] { ("bank", 10m), ("cash", 5.5m) }, Rows<Td_Ls_Sk>("id_bill=@id order by xh", new { head.id }).Select(t => (t.id_pay, t.je)));
         }
     }
 }
