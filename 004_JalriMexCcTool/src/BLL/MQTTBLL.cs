@@ -204,7 +204,8 @@ namespace JalriMex.CcTool.BLL
             username = "",
             password = "",
             productKey = "",
-            productSecret = ""
+            productSecret = "",
+            topic = ""
           };
           // An empty or null result gives a null object, and the exception is caught below.
           t = JsonConvert.DeserializeAnonymousType(resultInfo.Data?.ToString() ?? "", t);
@@ -223,6 +224,8 @@ namespace JalriMex.CcTool.BLL
           {
             return;
           }
+          // The broker only delivers to a subscriber: subscribe to the topic registration returned.
+          await mqtt.SubscribeAsync(t.topic);
            
         }
       }

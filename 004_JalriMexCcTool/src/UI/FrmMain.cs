@@ -10,7 +10,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using System.Windows.Forms.Utility;
 using DataGridViewEx = JalriMex.UI.DataGridViewEx;
 using MultiLang = JalriMex.CcTool.Model.Enums.MultiLang;
 
@@ -117,9 +116,8 @@ namespace JalriMex.CcTool.UI
             // 开启MQTT改价时连接并由定时器处理消息队列
             if (BaseUtil.ini.GetValue("ESLSETTING", "MQTT") == "1")
             {
-                // TODO issue 14: new MQTTBLL() once src/BLL/MQTTBLL.cs compiles; until then no class is found and MQTT stays off
-                mqttBLL = ReflectUtil.Create<IMQTTBLL>("MQTT", "", "BLL");
-                mqttBLL?.Connect();
+                mqttBLL = new MQTTBLL();
+                mqttBLL.Connect();
                 timer.Start();
             }
         }
