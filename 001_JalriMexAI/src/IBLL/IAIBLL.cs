@@ -12,9 +12,9 @@ namespace JalriMex.AI
 
         void Register();
 
-        void Add(AIResult model);
+        BaseResult Add(AIResult model);
 
-        void Reinforce(AIResult model);
+        BaseResult Reinforce(AIResult model);
 
         BaseResult Delete(List<string> skus, BackgroundWorker bw);
     }

@@ -1,6 +1,8 @@
 namespace JalriMex.AI
 {
-    // Placeholder so FrmMain compiles; issue 16's.
+    /// <summary>
+    /// 商品（tb_shopsp）
+    /// </summary>
     public class GoodsModel
     {
         /// <summary>名称</summary>

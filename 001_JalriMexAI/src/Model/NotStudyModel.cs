@@ -1,8 +1,13 @@
 namespace JalriMex.AI
 {
-    // Placeholder so FrmMain compiles; issue 16's.
+    /// <summary>
+    /// 不学习（不展示）的商品
+    /// </summary>
     public class NotStudyModel
     {
+        /// <summary>商品id（tb_shopsp.id）</summary>
+        public string id { get; set; }
+
         /// <summary>名称</summary>
         public string mc { get; set; }
     }

@@ -1,8 +1,18 @@
+using System;
+
 namespace JalriMex.AI
 {
-    // Placeholder so FrmMain compiles; issue 16's.
+    /// <summary>
+    /// 内存回收
+    /// </summary>
     public class RecycleUtil
     {
-        public static void ClearMemory() { }
+        /// <summary>回收已不用的内存（如识别用过的图片）</summary>
+        public static void ClearMemory()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+        }
     }
 }
