@@ -33,6 +33,10 @@ namespace JalriMex.Tests.AI
       ai?.Dispose();
       scale?.Dispose();
       engine.Dispose();
+      if (store != null)
+      {
+        File.Delete(store);
+      }
     }
 
     /// <summary>A fresh ini with these lines (the first of a key counts), pointing at the engine and a store of
