@@ -31,7 +31,18 @@ namespace JalriMex.Tests.Pos
 
         public void Dispose()
         {
-            Directory.Delete(folder, true);
+            // 打印等后台线程可能仍在写入：稍后重试
+            for (int i = 0; Directory.Exists(folder); i++)
+            {
+                try
+                {
+                    Directory.Delete(folder, true);
+                }
+                catch (IOException) when (i < 20)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
         }
 
         protected static void Local(string bm, string value)

@@ -32,6 +32,7 @@ namespace JalriMex.Tests.Pos.Print
             if (rawPrinter != null && !rawPrinter.HasExited)
             {
                 rawPrinter.Kill();
+                rawPrinter.WaitForExit();
             }
             Dispose();
         }
