@@ -55,6 +55,7 @@ namespace JalriMex.CcTool.Utility
         case MultiLang.en_us:
           Task.Run(delegate
           {
+            lock (multiLang)
             if (VerifyUtil.HasChinese(value) && !multiLang.langs.Exists((Lang t) => t.key.Replace("\r\n", "").Trim() == value.Replace("\r\n", "").Trim()))
             {
               multiLang.langs.Add(new Lang
