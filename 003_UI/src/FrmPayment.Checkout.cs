@@ -151,7 +151,7 @@ namespace UI
             return _lines.Sum(t => t.je_ys) - _sks.Sum(t => t.je);
         }
 
-        private void SelectPay(Tb_Pay pay)
+        protected void SelectPay(Tb_Pay pay)
         {
             _pay = pay;
             foreach (Control button in flpPays.Controls)
@@ -195,7 +195,7 @@ namespace UI
         }
 
         /// <summary>
-        /// 收一笔：金额要大于 0；只有现金可以多收（多出的为找零）
+        /// 收一笔：金额要大于 0；只有现金可以多收（多出的为找零）；会员支付方式先问清卡、密码或券（MemberTender）
         /// </summary>
         public bool Tender(decimal amount)
         {
@@ -207,12 +207,17 @@ namespace UI
                 return false;
             }
             decimal je = Math.Min(amount, due);
-            _je_zh = amount - je;
-            _sks.Add(new Td_Pos_Sk
+            Td_Pos_Sk sk = new Td_Pos_Sk
             {
                 id = Guid.NewGuid().ToString(), id_bill = _id_bill, xh = _sks.Count + 1, id_pay = _pay.id, bm_pay = _pay.bm, je = je, je_pay = je, flag_sk = 1,
                 dh_pay = _dh, rq_create = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
-            });
+            };
+            if (!MemberTender(sk))
+            {
+                return false;
+            }
+            _je_zh = amount - je;
+            _sks.Add(sk);
             RefreshAmount();
             return true;
         }
@@ -220,7 +225,7 @@ namespace UI
         /// <summary>
         /// 收齐后：保存单据、会员支付（失败时退回储值卡收款，单据留在 td_pos_*，可重新收款）、转入零售表、打印小票
         /// </summary>
-        private void Finish()
+        protected void Finish()
         {
             BuildBill();
             SaveBillBLL bll = new SaveBillBLL();
@@ -229,11 +234,16 @@ namespace UI
             {
                 br = new BaseResult { Success = true };
                 result = hy_pay();
-                if (!result.Success)
+                if (!result.Success && rollback_sks.Count > 0)
                 {
                     _sks.RemoveAll(t => rollback_sks.Contains(t.id_pay));
+                    _member_mores.Clear();
                     rollback_sks.Clear();
                     RefreshAmount();
+                }
+                if (result.Success)
+                {
+                    CardBalance();
                 }
             }
             if (result.Success)
@@ -262,7 +272,7 @@ namespace UI
         /// <summary>
         /// 单头、明细由购物车生成；有会员时按可积分的收款（支付方式 flag_nojf 不为 1）计积分
         /// </summary>
-        private void BuildBill()
+        protected void BuildBill()
         {
             string rq = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             decimal jf_yd = 0;

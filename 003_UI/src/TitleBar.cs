@@ -11,8 +11,7 @@ using Utility;
 namespace UI
 {
     /// <summary>
-    /// 标题栏：更多、帮助、联网状态、锁屏、补打小票、最小化、退出，及日期时间。
-    /// 上传、下载的图标尚无功能，不绑定。
+    /// 标题栏：更多、帮助、上传数据、下载数据、联网状态、锁屏、补打小票、最小化、退出，及日期时间。
     /// </summary>
     public class TitleBar
     {
@@ -32,6 +31,8 @@ namespace UI
         {
             Bind("btnMore", "更多功能", btnMore_Click);
             Bind("btnyiwen", "帮助", btnyiwen_Click);
+            Bind("btnUpload", "上传数据", btnUpload_Click);
+            Bind("btnDownload", "下载数据", btnDownload_Click);
             Bind("lblWLAN", "是否联网", lblWLAN_Click);
             Bind("btnlock", "锁屏", btnlock_Click);
             Bind("btnPrint", "补打小票", btnPrint_Click);
@@ -97,6 +98,32 @@ namespace UI
                 {
                     msg.ShowDialog(_form);
                 }
+            }
+        }
+
+        /// <summary>
+        /// 上传未上传的单据（并重试调用总部失败的请求）
+        /// </summary>
+        private void btnUpload_Click(object sender, EventArgs e)
+        {
+            var result = new BLL.UploadBLL().Upload();
+            Show(result.Success ? "上传完成：" + result.Data + " 张单据" : "上传失败：" + string.Join("\r\n", result.Message));
+        }
+
+        /// <summary>
+        /// 从总部下载资料（商品、会员、支付方式等）
+        /// </summary>
+        private void btnDownload_Click(object sender, EventArgs e)
+        {
+            var result = new BLL.DownloadBLL().Download();
+            Show(result.Success ? "下载完成：" + string.Join("，", ((System.Collections.Generic.Dictionary<string, int>)result.Data).Select(t => t.Key + " " + t.Value + " 条")) : "下载失败：" + string.Join("\r\n", result.Message));
+        }
+
+        private void Show(string text)
+        {
+            using (Messages msg = new Messages(text))
+            {
+                msg.ShowDialog(_form);
             }
         }
 

@@ -31,7 +31,19 @@ namespace JalriMex.Tests.Pos
 
         public void Dispose()
         {
-            Directory.Delete(folder, true);
+            // 结账的小票在后台打印（PrinterBLL.JZ_Print），打印时读库会在删到一半的目录里重建库：删不净时稍等再删
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    Directory.Delete(folder, true);
+                    return;
+                }
+                catch (IOException) when (i < 50)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
         }
 
         protected static void Local(string bm, string value)

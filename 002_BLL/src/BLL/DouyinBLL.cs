@@ -4,10 +4,13 @@ using System.Collections;
 namespace BLL
 {
     /// <summary>
-    /// 团购券核销（总部接口；本机未连接总部，一律拒绝）
+    /// 团购券核销（总部）
     /// </summary>
     public class DouyinBLL : BaseBLL
     {
-        public BaseResult AuditCoupon(Hashtable hs) => new BaseResult { Message = { "未连接总部" } };
+        /// <summary>
+        /// 核销券 object_id（面额 audit_amount）；Data 为 douyinCoupon_result
+        /// </summary>
+        public BaseResult AuditCoupon(Hashtable hs) => Post(BLL.ApiUrl.AuditCoupon, hs);
     }
 }

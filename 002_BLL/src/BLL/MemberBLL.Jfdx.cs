@@ -6,8 +6,8 @@ namespace BLL
     public partial class MemberBLL
     {
         /// <summary>
-        /// 会员积分抵现（总部接口；本机未连接总部，一律拒绝）
+        /// 会员积分抵现（总部按 je_dx 扣积分）；Data 为 hyPay_Jf_dx
         /// </summary>
-        public BaseResult MemberJfdx(Hashtable hs) => new BaseResult { Message = { "未连接总部" } };
+        public BaseResult MemberJfdx(Hashtable hs) => Post(BLL.ApiUrl.MemberJfdx, hs);
     }
 }

@@ -6,8 +6,8 @@ namespace BLL
     public partial class Tb_ShopspBLL
     {
         /// <summary>
-        /// 上传工价商品的成本行（总部接口；本机未连接总部，一律拒绝）
+        /// 工价商品的成本行（json_param）交总部
         /// </summary>
-        public BaseResult AddSPCapCash(Hashtable hs) => new BaseResult { Message = { "未连接总部" } };
+        public BaseResult AddSPCapCash(Hashtable hs) => Post(BLL.ApiUrl.AddSPCapCash, hs);
     }
 }

@@ -8,7 +8,7 @@ using System.Reflection;
 namespace DAL
 {
     /// <summary>
-    /// 连接上的 SQL 帮助方法。参数 param 的各属性对应 SQL 中的 @属性名；
+    /// 连接上的 SQL 帮助方法。参数 param 的各属性（或字典的各键）对应 SQL 中的 @属性名；
     /// 实体对应同名的表（类名小写），只写入表中有的列。
     /// </summary>
     public static class DbExtension
@@ -128,8 +128,17 @@ namespace DAL
 
         private static List<PropertyInfo> Columns<T>(IDbConnection conn, IDbTransaction tran)
         {
-            var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            using (var cmd = Command(conn, "pragma table_info(" + Table<T>() + ")", tran, null))
+            var columns = new HashSet<string>(conn.Columns(Table<T>(), tran), StringComparer.OrdinalIgnoreCase);
+            return typeof(T).GetProperties().Where(p => p.CanRead && columns.Contains(p.Name)).ToList();
+        }
+
+        /// <summary>
+        /// 表的列名
+        /// </summary>
+        public static List<string> Columns(this IDbConnection conn, string table, IDbTransaction tran = null)
+        {
+            var columns = new List<string>();
+            using (var cmd = Command(conn, "pragma table_info(" + table + ")", tran, null))
             using (var reader = cmd.ExecuteReader())
             {
                 while (reader.Read())
@@ -137,7 +146,7 @@ namespace DAL
                     columns.Add(reader["name"].ToString());
                 }
             }
-            return typeof(T).GetProperties().Where(p => p.CanRead && columns.Contains(p.Name)).ToList();
+            return columns;
         }
 
         private static int Execute(IDbConnection conn, string sql, IDbTransaction tran, object entity, IEnumerable<PropertyInfo> props)
@@ -157,7 +166,14 @@ namespace DAL
             var cmd = conn.CreateCommand();
             cmd.CommandText = sql;
             cmd.Transaction = tran;
-            if (param != null)
+            if (param is IDictionary<string, object> values)
+            {
+                foreach (var p in values)
+                {
+                    AddParameter(cmd, p.Key, p.Value);
+                }
+            }
+            else if (param != null)
             {
                 foreach (var p in param.GetType().GetProperties())
                 {

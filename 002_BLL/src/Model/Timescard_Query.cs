@@ -7,6 +7,10 @@ namespace Model
     {
         public string id { get; set; }
         public string timecard_name { get; set; }
+        /// <summary>
+        /// 可用此卡的商品
+        /// </summary>
+        public string id_sp { get; set; }
         public decimal dj_xs { get; set; }
         public int times_in { get; set; }
         public int times_out { get; set; }

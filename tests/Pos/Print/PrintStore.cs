@@ -27,13 +27,13 @@ namespace JalriMex.Tests.Pos.Print
             Sql("insert into tb_shop (id, mc, bm) values ('shop1', '一号店', 'S01')");
         }
 
-        void IDisposable.Dispose()
+        public new virtual void Dispose()
         {
             if (rawPrinter != null && !rawPrinter.HasExited)
             {
                 rawPrinter.Kill();
             }
-            Dispose();
+            base.Dispose();
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace JalriMex.Tests.Pos.Print
             return text;
         }
 
-        private static string Stub(string name)
+        internal static string Stub(string name)
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "stubs", name)))

@@ -179,6 +179,19 @@ create table tb_hy_timecard_tmp ( id varchar(40) not null, mc varchar(40) null, 
  flag_use tinyint null, use_ts int null, day_b varchar(30) null, day_e varchar(30) null, rq_create varchar(30) null, flag_delete tinyint null, nlast bigint,
  constraint PK_TB_HY_TIMECARD_TMP primary key (id) );
 
+-- 下载登记：标题栏“下载数据”把总部发来的各表资料写入 im_from，再按 im_filter 替换 update_table 的同一行
+insert into ts_project_receive (table_name, table_mc, im_column, im_from, im_filter, update_table, sort_id) values
+ ('tb_pay', '支付方式', '*', 'tb_pay_tmp', 'tb_pay.id=tb_pay_tmp.id', 'tb_pay', 10),
+ ('tb_shop', '门店', '*', 'tb_shop_tmp', 'tb_shop.id=tb_shop_tmp.id', 'tb_shop', 20),
+ ('tb_user', '用户', '*', 'tb_user_tmp', 'tb_user.id=tb_user_tmp.id', 'tb_user', 30),
+ ('tb_spfl', '商品分类', '*', 'tb_spfl_tmp', 'tb_spfl.id=tb_spfl_tmp.id', 'tb_spfl', 40),
+ ('tb_shopsp', '商品', '*', 'tb_shopsp_tmp', 'tb_shopsp.id=tb_shopsp_tmp.id', 'tb_shopsp', 50),
+ ('tb_promote', '促销', '*', 'tb_promote_tmp', 'tb_promote.id=tb_promote_tmp.id', 'tb_promote', 60),
+ ('tb_hyfl', '会员类别', '*', 'tb_hyfl_tmp', 'tb_hyfl.id=tb_hyfl_tmp.id', 'tb_hyfl', 70),
+ ('tb_hy', '会员', '*', 'tb_hy_tmp', 'tb_hy.id=tb_hy_tmp.id', 'tb_hy', 80),
+ ('tb_hy_jfrule', '会员积分规则', '*', 'tb_hy_jfrule_tmp', 'tb_hy_jfrule.id=tb_hy_jfrule_tmp.id', 'tb_hy_jfrule', 90),
+ ('tb_hy_timecard', '次卡', '*', 'tb_hy_timecard_tmp', 'tb_hy_timecard.id=tb_hy_timecard_tmp.id', 'tb_hy_timecard', 100);
+
 -- 本机收到的线上订单，接单时转成零售单（SaveBillBLL.SaveOnline）
 create table td_ls_dd_1 ( id varchar(40) not null, dh varchar(40) not null, rq varchar(40) not null, bm_djlx varchar(20) null, flag_type int null default 0,
  id_hy varchar(40) null, id_jbr varchar(40) null, je_mxtotal decimal(28, 7) null default 0, je_ys decimal(28, 7) null default 0, je_yh decimal(28, 7) null default 0,

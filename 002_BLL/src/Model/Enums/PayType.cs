@@ -9,6 +9,14 @@ namespace Model.Enums
         /// <summary>
         /// 会员储值卡
         /// </summary>
-        Coupon = 3
+        Coupon = 3,
+        /// <summary>
+        /// 支付宝付款码
+        /// </summary>
+        AliPay = 4,
+        /// <summary>
+        /// 微信付款码
+        /// </summary>
+        WxPay = 5
     }
 }
