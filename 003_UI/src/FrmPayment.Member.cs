@@ -2,6 +2,7 @@ using BLL;
 using Model;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Utility;
 
 namespace UI
@@ -114,6 +115,18 @@ namespace UI
             sk.je = sk.je_pay = System.Math.Min(lines.Sum(t => t.je_ys), Due());
             _ckPay = sk;
             return true;
+        }
+
+        /// <summary>
+        /// 未结账就关闭：商品不再记在次卡上
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            base.OnFormClosed(e);
+            if (DialogResult != DialogResult.OK && _ckPay != null)
+            {
+                _lines.ForEach(t => t.id_timecard = "");
+            }
         }
 
         /// <summary>
