@@ -31,14 +31,15 @@ namespace JalriMex.Tests.Pos
 
         public void Dispose()
         {
-            // 打印等后台线程可能仍在写入：稍后重试
-            for (int i = 0; Directory.Exists(folder); i++)
+            // 结账的小票在后台打印（PrinterBLL.JZ_Print），打印时读库会在删到一半的目录里重建库：删不净时稍等再删
+            for (int i = 0; ; i++)
             {
                 try
                 {
                     Directory.Delete(folder, true);
+                    return;
                 }
-                catch (IOException) when (i < 20)
+                catch (IOException) when (i < 50)
                 {
                     System.Threading.Thread.Sleep(100);
                 }
