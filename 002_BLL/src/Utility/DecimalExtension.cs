@@ -1,20 +1,18 @@
-using System;
-
 namespace Utility
 {
+    /// <summary>
+    /// 四舍五入到 digit 位小数（缺省 2 位）：交给 004 的 JalriMex.CcTool.Utility.DecimalExtension
+    /// </summary>
     public static class DecimalExtension
     {
-        /// <summary>
-        /// 四舍五入到 digit 位小数
-        /// </summary>
         public static decimal Digit(this decimal value, int digit = 2)
         {
-            return Math.Round(value, digit, MidpointRounding.AwayFromZero);
+            return JalriMex.CcTool.Utility.DecimalExtension.Digit(value, digit);
         }
 
         public static decimal? Digit(this decimal? value, int digit = 2)
         {
-            return value?.Digit(digit);
+            return JalriMex.CcTool.Utility.DecimalExtension.Digit(value, digit);
         }
     }
 }
