@@ -322,6 +322,7 @@ namespace JalriMex.AI
                     catch (Exception)
                     {
                     }
+                    _WeightStable = _StableStr == "S";
 
                     #endregion CAS
                 }
@@ -655,6 +656,7 @@ namespace JalriMex.AI
                 br.Success = false;
                 br.Message.Add(message);
                 Log.Info(br.Message.FirstOrDefault());
+                return;
             }
 
             if (identify != Enums.IdentifyType.Stable)
@@ -1080,6 +1082,7 @@ namespace JalriMex.AI
                     br.Success = false;
                     br.Message.Add(message);
                     Log.Info(br.Message.FirstOrDefault());
+                    return br;
                 }
             }
             if (identify != Enums.IdentifyType.Stable)

@@ -83,18 +83,23 @@ namespace JalriMex.Tests.AI
       Sql(file, "create table tb_shopsp (id varchar(40) not null, mc nvarchar(100) null, dj_ls decimal(28, 7) null default 0, constraint PK_TB_SHOPSP primary key (id))");
       for (var i = 0; i < names.Length; i++)
       {
-        Sql(file, $"insert into tb_shopsp (id, mc) values ('{i + 1}', '{names[i]}')");
+        Sql(file, "insert into tb_shopsp (id, mc) values (@p0, @p1)", (i + 1).ToString(), names[i]);
       }
       return file;
     }
 
-    public static object Sql(string file, string sql)
+    /// <summary>Runs the SQL with the values as its parameters @p0, @p1, ...</summary>
+    public static object Sql(string file, string sql, params object[] values)
     {
       using (var conn = new SQLiteConnection("Data Source=" + file))
       using (var cmd = conn.CreateCommand())
       {
         conn.Open();
         cmd.CommandText = sql;
+        for (var i = 0; i < values.Length; i++)
+        {
+          cmd.Parameters.AddWithValue("@p" + i, values[i]);
+        }
         return cmd.ExecuteScalar();
       }
     }

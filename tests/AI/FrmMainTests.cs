@@ -98,16 +98,15 @@ namespace JalriMex.Tests.AI
     }
 
     [Fact]
-    public void CasFramesGiveGramsAsKilogramsAndDropTenfoldJumps()
+    public void CasFramesGiveGramsAsKilogramsStabilityAndDropTenfoldJumps()
     {
       Start("enable_identify=1", "auto_identify=0", "dzc_pp=CAS", "dzc_port=" + scale.Port);
 
-      Assert.Equal(0.123M, Weigh("S00123\r\n").weight);
-      Assert.Equal(0.2M, Weigh("U00200\r\n").weight);
-      // CAS frames set no stability: FrmMain reads S/U but reports the flag it keeps from TianWo frames
-      Assert.False(Weigh("S00500\r\n").stable);
-      // ten times the last weight is taken as a misread
-      Assert.Equal(0M, Weigh("S05000\r\n").weight);
+      Assert.Equal((true, 0.123M, "千克", ""), Weigh("S00123\r\n"));
+      Assert.Equal((false, 0.2M, "千克", ""), Weigh("U00200\r\n"));
+      Weigh("S00500\r\n");
+      // ten times the last weight is taken as an unstable misread
+      Assert.Equal((false, 0M, "千克", ""), Weigh("S05000\r\n"));
     }
 
     [Fact]

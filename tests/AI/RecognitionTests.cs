@@ -113,7 +113,7 @@ namespace JalriMex.Tests.AI
       Learn("苹果", (Red, 100));
       Learn("青菜", (Green, 100));
 
-      // no weight: the code's message
+      // no weight: the code's message and no recognition
       AiEngine.Picture((Red, 100));
       string message = null;
       OnDialog<Messages>(f =>
@@ -123,7 +123,15 @@ namespace JalriMex.Tests.AI
       });
       ai.Identify_Click(IdentifyType.Start);
       Assert.Equal("无重量不识别", message);
-      Next();
+      OnDialog<Messages>(f => f.Close());
+      var failed = ai.Identify_Click(IdentifyType.Start, 0);
+      Assert.False(failed.Success);
+      Assert.Contains("无重量不识别", failed.Message);
+      for (var end = DateTime.Now.AddSeconds(3); DateTime.Now < end; System.Threading.Thread.Sleep(10))
+      {
+        Application.DoEvents();
+      }
+      Assert.Empty(results);
 
       scale.Send("\x01\x02S001.00031\x03\x04\r\n");
       for (var i = 0; i < 100 && ai._Weight == 0; i++)
@@ -250,7 +258,8 @@ namespace JalriMex.Tests.AI
       Start(new[] { "苹果", "青菜" });
       Learn("苹果", (Red, 100));
       Learn("青菜", (Green, 100));
-      AiEngine.Sql(store, $"insert into saleshopspai (id, rq_sale) values ('1', '{DateTime.Now.AddDays(-31):yyyy-MM-dd HH:mm:ss}'), ('2', '{DateTime.Now.AddDays(-29):yyyy-MM-dd HH:mm:ss}')");
+      AiEngine.Sql(store, "insert into saleshopspai (id, rq_sale) values ('1', @p0), ('2', @p1)",
+        DateTime.Now.AddDays(-31).ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.AddDays(-29).ToString("yyyy-MM-dd HH:mm:ss"));
 
       ai.RunAiService();
       Assert.True(Next().Success);
