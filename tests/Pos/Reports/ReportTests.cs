@@ -204,6 +204,25 @@ namespace JalriMex.Tests.Pos.Reports
         }
 
         [Fact]
+        public void The_text_filter_shows_only_the_matching_rows_and_totals_them()
+        {
+            Admin();
+            Sale("LS203", today, (4m, 1));
+            Sale("LS202", today, (2m, 1));
+            Sale("LS201", today, (1m, 1));
+            using (FrmReport report = new FrmReport())
+            {
+                report.Show();
+                Click(Find(report, "menu04"));
+                ReportForm bills = Shown(report);
+                Find(bills, "txtSearch").Text = "LS201";
+                Click(Find(bills, "btnSearch"));
+                Assert.Equal("LS201", Cells(bills, "dh").Single()[0]);
+                Assert.Equal("合计  商品金额：1  优惠：0  应收：1", Find(bills, "lblTotal").Text);
+            }
+        }
+
+        [Fact]
         public void From_the_programs_start_every_tab_shows_its_rows_and_reprints()
         {
             Admin();
