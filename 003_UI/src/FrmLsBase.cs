@@ -24,6 +24,11 @@ namespace UI
         public string pay_key = "";
 
         /// <summary>
+        /// 这一单的单据 id：付款被拒后再结账仍存为这一单（覆盖 td_pos_* 中被拒的那次），付款完成后换新
+        /// </summary>
+        public string _id_bill = BillController.id;
+
+        /// <summary>
         /// 会员计价后再按实时促销计价
         /// </summary>
         public bool _realtimepromotion;
@@ -173,6 +178,7 @@ namespace UI
             }
             _lines = new List<Line>();
             _member = null;
+            _id_bill = BillController.id;
             BindMember(false);
         }
     }

@@ -161,7 +161,7 @@ namespace UI
 
             if (ParamController.payment_ui_type == "1")
             {
-                using (FrmPaymentSimple dialog = new FrmPaymentSimple(_frmLsTable._lines, _frmLsTable._member, _frmLsTable._user, "", "", true, _frmLsTable.pay_key, null, null, true, BillController.id, BillController.dh))
+                using (FrmPaymentSimple dialog = new FrmPaymentSimple(_frmLsTable._lines, _frmLsTable._member, _frmLsTable._user, "", "", true, _frmLsTable.pay_key, null, null, true, _frmLsTable._id_bill, BillController.dh))
                 {
                     // This handler is a lambda, so it is never unsubscribed. The dialog is
                     // disposed right after use.
@@ -175,7 +175,7 @@ namespace UI
             }
             else
             {
-                using (FrmPayment dialog = new FrmPayment(_frmLsTable._lines, _frmLsTable._member, _frmLsTable._user, "", "", true, _frmLsTable.pay_key, null, null, true, BillController.id, BillController.dh))
+                using (FrmPayment dialog = new FrmPayment(_frmLsTable._lines, _frmLsTable._member, _frmLsTable._user, "", "", true, _frmLsTable.pay_key, null, null, true, _frmLsTable._id_bill, BillController.dh))
                 {
                     dialog.TransfEvent += refreshMember;
                     var result = dialog.ShowDialog(_frmLsTable);
@@ -226,7 +226,7 @@ namespace UI
                 if (_frmLsTable._user == null) return;
             }
 
-            using (FrmPaymentScan dialog = new FrmPaymentScan(_frmLsTable._lines, _frmLsTable._member, null, _frmLsTable._user, "", "", BillController.id, BillController.dh))
+            using (FrmPaymentScan dialog = new FrmPaymentScan(_frmLsTable._lines, _frmLsTable._member, null, _frmLsTable._user, "", "", _frmLsTable._id_bill, BillController.dh))
             {
                 if (dialog.ShowDialog(_frmLsTable) == DialogResult.OK)
                 {

@@ -235,7 +235,7 @@ namespace UI
                     frm._id_bill_origin = "";
                     frm._pay_key = _frmLs.pay_key;
                     frm._dh = BillController.dh;
-                    frm._id_bill = BillController.id;
+                    frm._id_bill = _frmLs._id_bill;
                     frm.TransfEvent += new FrmPaymentSimple.TransfDelegate(delegate (Model.Member o)
                     {
                         refreshMember(o);
@@ -248,7 +248,7 @@ namespace UI
             }
             else
             {
-                using (FrmPayment frm = new FrmPayment(_frmLs._lines, _frmLs._member, _frmLs._user, "", "", true, _frmLs.pay_key, id_bill: BillController.id, dh: BillController.dh)) //付款
+                using (FrmPayment frm = new FrmPayment(_frmLs._lines, _frmLs._member, _frmLs._user, "", "", true, _frmLs.pay_key, id_bill: _frmLs._id_bill, dh: BillController.dh)) //付款
                 {
                     frm.TransfEvent += new FrmPayment.TransfDelegate(refreshMember);
                     frm.ShowDialog(_frmLs);
@@ -313,13 +313,13 @@ namespace UI
             }
             else
             {
-                using (FrmPaymentScan frm = new FrmPaymentScan(_frmLs._lines, _frmLs._member, null, _frmLs._user, "", "", BillController.id, BillController.dh))
+                using (FrmPaymentScan frm = new FrmPaymentScan(_frmLs._lines, _frmLs._member, null, _frmLs._user, "", "", _frmLs._id_bill, BillController.dh))
                 {
                     frm._lines = _frmLs._lines;
                     frm._member = _frmLs._member;
                     frm._user = _frmLs._user;
                     frm._rqCode = "";
-                    frm._id_bill = BillController.id;
+                    frm._id_bill = _frmLs._id_bill;
                     frm._dh = BillController.dh;
                     if (frm.ShowDialog(_frmLs) == DialogResult.OK)
                     {

@@ -201,16 +201,31 @@ namespace JalriMex.Tests.Pos.Members
         }
 
         [Fact]
-        public void AVoucherIsVerifiedAtItsFaceValue()
+        public void AVoucherIsVerifiedAtItsFaceValueAndARefusedSaleIsPaidAgain()
         {
             headOffice.Start();
-            Sale(null, f => { Tender(f, "dy", "2", "DY1"); Tender(f, "cash", "13.5"); Press(Find(f, "btnCancel")); }, "6901", "6902");
-            Assert.Equal(new[] { "券面额不符" }, tips);
-            Assert.Empty(Rows<Td_Ls_1>("1=1"));
+            using (FrmLs ls = new FrmLs())
+            {
+                ls.Show();
+                Scan(ls, "6901");
+                Scan(ls, "6902");
+                using (Modal<FrmPayment>(f => { Tender(f, "dy", "2", "DY1"); Tender(f, "cash", "13.5"); Press(Find(f, "btnCancel")); }))
+                {
+                    Answering(() => Press(Find(ls, "btnPayment")));
+                }
+                Assert.Equal(new[] { "券面额不符" }, tips);
+                Assert.Empty(Rows<Td_Ls_1>("1=1"));
+                using (Modal<FrmPayment>(f => { Tender(f, "dy", "3", "DY1"); Tender(f, "cash", "12.5"); }))
+                {
+                    Answering(() => Press(Find(ls, "btnPayment")));
+                }
+            }
 
-            Sale(null, f => { Tender(f, "dy", "3", "DY1"); Tender(f, "cash", "12.5"); }, "6901", "6902");
+            Td_Ls_1 head = Bill();
+            Assert.Equal(new[] { ("dy", 3m), ("cash", 12.5m) }, Pays(head));
+            Assert.Single(Rows<Td_Pos_1>("1=1"));
             Assert.Equal("V000001", Rows<Td_Ls_Sk>("id_pay='dy'").Single().bm_yhq);
-            Assert.Equal(Bill().dh, (string)headOffice.Store["vouchers"]["DY1"]["used"]);
+            Assert.Equal(head.dh, (string)headOffice.Store["vouchers"]["DY1"]["used"]);
         }
 
         [Fact]
