@@ -1,5 +1,6 @@
 using BLL;
 using Model;
+using Model.Enums;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -223,7 +224,7 @@ namespace UI
         }
 
         /// <summary>
-        /// 收齐后：保存单据、会员支付（失败时退回储值卡收款，单据留在 td_pos_*，可重新收款）、转入零售表、打印小票
+        /// 收齐后：保存单据、会员支付（失败时退回储值卡收款，单据留在 td_pos_*，可重新收款）、转入零售表、打印小票、收款播报
         /// </summary>
         protected void Finish()
         {
@@ -261,6 +262,7 @@ namespace UI
                 Log.Info("单据收款与应收不符:" + _head.dh);
             }
             Log.Info("结账完成 " + _head.dh);
+            new Hardware().AsyncCall(VoiceType.PayMoney, _head.je_ss, _pay.mc, _pay.flag_type);
             if (_isprint)
             {
                 new PrinterBLL().JZ_Print(_lines, _head, _body, _sks, _member, _timescard, ParamController.test_model);

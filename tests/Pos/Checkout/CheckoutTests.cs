@@ -1,7 +1,9 @@
 using Model;
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using UI;
 using Utility;
@@ -153,6 +155,30 @@ namespace JalriMex.Tests.Pos.Checkout
             Td_Ls_1 head = Rows<Td_Ls_1>("1=1").Single();
             Assert.Equal((15.5m, 30m, 14.5m), (head.je_ys, head.je_ss, head.je_zh));
             Assert.Equal(new[] { ("bank", 10m), ("cash", 5.5m) }, Rows<Td_Ls_Sk>("id_bill=@id order by xh", new { head.id }).Select(t => (t.id_pay, t.je)));
+        }
+
+        [Fact]
+        public void APaidBillIsAnnouncedOnlyWithPaymentAnnouncementOn()
+        {
+            Sql("insert into tb_pay (id, mc, flag_type) values ('bank', '银行卡', 2)");
+            Directory.CreateDirectory(Path.GetDirectoryName(VoiceOutput.LogFile));
+            File.WriteAllText(VoiceOutput.LogFile, "");
+            using (FrmLs ls = new FrmLs())
+            {
+                ls.Show();
+                foreach (var (open_speech, pay) in new[] { ("0", "cash"), ("1", "bank") })
+                {
+                    Local("open_speech", open_speech);
+                    Scan(ls, "6901");
+                    using (Modal<FrmPayment>(f => { Press(Find(f, "pay_" + pay)); Press(Find(f, "btnOk")); }))
+                    {
+                        Press(Find(ls, "btnPayment"));
+                    }
+                }
+            }
+
+            Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(VoiceOutput.LogFile) != "", 5000));
+            Assert.Equal("银行卡收款12.5元", File.ReadAllLines(VoiceOutput.LogFile).Single().Split('\t')[2]);
         }
     }
 }
