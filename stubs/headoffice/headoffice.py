@@ -6,7 +6,7 @@ One HTTP service on 127.0.0.1 keeping its own store, a JSON file (write it befor
                    timecards {id: {timecard_name, id_sp, times_qm}}}},
   jfdx_rate (points for 1 yuan, default 100),
   coupons {couponId: {id_hy, je, je_min, used}}, coupon_rule {je_min, je} (a sale of je_min or more gives a coupon of je),
-  vouchers {object_id: {market_price, used}}, paycodes {auth_code: "paid"|"used"}, payments {dh: {..}},
+  vouchers {object_id: {market_price, used}}, paycodes {auth_code: "paid"|"used"} (not read at the start), payments {dh: {..}},
   bills {id: {head, body, sks}} (uploaded), capcash {dh: [..]}, master {table: [rows]} (for download).
 Routes (POST, JSON body, answer {"success", "message": [..], "data"}); every payment is a real deduction,
 checked (card, password unless flag_notcheck_hypwd is 1, balance, points, times, coupon, voucher) before any change:
@@ -273,6 +273,7 @@ def main():
     if os.path.exists(store_path):
         with open(store_path, encoding="utf-8") as f:
             store = json.load(f)
+        store.pop("paycodes", None)
     for m in a.merchant:
         if m not in store.setdefault("merchants", []):
             store["merchants"].append(m)
