@@ -29,9 +29,9 @@ namespace UI
         public string _id_bill = BillController.id;
 
         /// <summary>
-        /// 会员计价后再按实时促销计价
+        /// 会员计价后再按实时促销计价（通用设置的实时促销：UISetting.ini [UISetting] realtimepromotion）
         /// </summary>
-        public bool _realtimepromotion;
+        public bool _realtimepromotion = new IniUtil(PublicUtil.UISettingIni).GetValue("UISetting", "realtimepromotion") == "1";
 
         public LineTableBuild buildLine;
 

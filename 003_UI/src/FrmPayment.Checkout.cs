@@ -163,6 +163,8 @@ namespace UI
 
         private void RefreshAmount()
         {
+            // 促销一轮：结账打开收款时（实时促销开或关）与收款时换了会员后
+            new PriceFactory().Create().Execute(_member, ref _lines, true);
             lblYs.Text = _lines.Sum(t => t.je_ys).ToString("0.00");
             lblSs.Text = _sks.Sum(t => t.je).ToString("0.00");
             lblDs.Text = Due().ToString("0.00");

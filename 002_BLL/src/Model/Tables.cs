@@ -87,6 +87,19 @@ namespace Model
     }
 
     /// <summary>
+    /// 促销（tb_promote）：单品特价为 style dp、preferential tj，id_object 为商品 id_sp，result_1 为特价
+    /// </summary>
+    public class Tb_Promote
+    {
+        public string id_bill { get; set; }
+        public string rule_name { get; set; }
+        public string style { get; set; }
+        public string preferential { get; set; }
+        public string id_object { get; set; }
+        public decimal result_1 { get; set; }
+    }
+
+    /// <summary>
     /// 不上传的零售单（td_noload_ls）
     /// </summary>
     public class Td_Noload_Ls

@@ -157,6 +157,38 @@ namespace JalriMex.Tests.Pos.Checkout
             Assert.Equal(new[] { ("bank", 10m), ("cash", 5.5m) }, Rows<Td_Ls_Sk>("id_bill=@id order by xh", new { head.id }).Select(t => (t.id_pay, t.je)));
         }
 
+        [Theory]
+        [InlineData("0", "28.00")]
+        [InlineData("1", "22.80")]
+        public void ASpecialPriceInDateForTheShopPricesItsGoodsInTheRealTimePassAndAtCheckout(string realtimepromotion, string shown)
+        {
+            Template("100", "2", "", RawPrinter());
+            Sql("insert into tb_promote (id, id_bill, rule_name, style, preferential, id_object, result_1, day_b, day_e, flag_stop) values ('p1', 'cx1', '牛奶特价', 'dp', 'tj', 'sp1', 9.9, @b, @e, 0),"
+                + " ('p2', 'cx2', '过期', 'dp', 'tj', 'sp2', 2, '2020-01-01', '2020-01-31', 0), ('p3', 'cx3', '停用', 'dp', 'tj', 'sp2', 2, @b, @e, 1), ('p4', 'cx4', '他店', 'dp', 'tj', 'sp2', 2, @b, @e, 0)",
+                new { b = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), e = DateTime.Today.AddDays(2).ToString("yyyy-MM-dd") });
+            Sql("insert into tb_promote_shop (id_bill, id_shop) values ('cx1', 'shop1'), ('cx2', '0'), ('cx3', '0'), ('cx4', 'shop2')");
+            Directory.CreateDirectory(Path.GetDirectoryName(PublicUtil.UISettingIni));
+            new IniUtil(PublicUtil.UISettingIni).SetValue("UISetting", "realtimepromotion", realtimepromotion);
+            using (FrmLs ls = new FrmLs())
+            {
+                ls.Show();
+                Scan(ls, "6901");
+                Scan(ls, "6901");
+                Scan(ls, "6902");
+                Assert.Equal(shown, Find(ls, "lblAmountTotal").Text);
+                using (Modal<FrmPayment>(f => { Press(Find(f, "pay_cash")); Press(Find(f, "btnOk")); }))
+                {
+                    Press(Find(ls, "btnPayment"));
+                }
+            }
+            File.Delete(PublicUtil.UISettingIni);
+
+            Td_Ls_1 head = Rows<Td_Ls_1>("1=1").Single();
+            Assert.Equal((22.8m, 5.2m), (head.je_ys, head.je_yh_total));
+            Assert.Equal(new[] { ("cx1", "牛奶特价", 5.2m), ("", null, 0m) }, Rows<Td_Ls_2>("id_bill=@id order by xh", new { head.id }).Select(t => (t.id_billcx, t.rulename_cx, t.je_yh_cx)));
+            Assert.Contains("您已享受(牛奶特价)促销", Job());
+        }
+
         [Fact]
         public void APaidBillIsAnnouncedOnlyWithPaymentAnnouncementOn()
         {

@@ -154,10 +154,15 @@ create table tb_shopsp_tmp ( id varchar(40) not null, id_shop varchar(40) null, 
  dj_ls decimal(28, 7) null default 0, flag_czfs int null default 0, sl_kc decimal(28, 7) null default 0,
  dj_hy decimal(28, 7) null default 0, dj_hy2 decimal(28, 7) null default 0, dj_hy3 decimal(28, 7) null default 0,
  constraint PK_TB_SHOPSP_TMP primary key (id) );
-create table tb_promote ( id varchar(40) not null, style varchar(30) null, id_object varchar(40) null,
+create table tb_promote ( id varchar(40) not null, id_bill varchar(40) null, dh varchar(40) null, rule_name varchar(100) null, style varchar(30) null,
+ preferential varchar(20) null, id_object varchar(40) null, result_1 decimal(18, 4) null, day_b varchar(30) null, day_e varchar(30) null,
+ flag_stop int null default 0, flag_delete int null default 0, id_create varchar(40) null, rq_create varchar(30) null,
  constraint PK_TB_PROMOTE primary key (id) );
-create table tb_promote_tmp ( id varchar(40) not null, style varchar(30) null, id_object varchar(40) null,
+create table tb_promote_tmp ( id varchar(40) not null, id_bill varchar(40) null, dh varchar(40) null, rule_name varchar(100) null, style varchar(30) null,
+ preferential varchar(20) null, id_object varchar(40) null, result_1 decimal(18, 4) null, day_b varchar(30) null, day_e varchar(30) null,
+ flag_stop int null default 0, flag_delete int null default 0, id_create varchar(40) null, rq_create varchar(30) null,
  constraint PK_TB_PROMOTE_TMP primary key (id) );
+create table tb_promote_shop ( id_bill varchar(40) null, id_shop varchar(40) null );
 create table tb_hyfl ( id varchar(40) not null, mc nvarchar(40) null,
  constraint PK_TB_HYFL primary key (id) );
 create table tb_hyfl_tmp ( id varchar(40) not null, mc nvarchar(40) null,
