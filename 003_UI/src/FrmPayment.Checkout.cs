@@ -1,5 +1,6 @@
 using BLL;
 using Model;
+using Model.Enums;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -162,6 +163,8 @@ namespace UI
 
         private void RefreshAmount()
         {
+            // 促销一轮：结账打开收款时（实时促销开或关）与收款时换了会员后
+            new PriceFactory().Create().Execute(_member, ref _lines, true);
             lblYs.Text = _lines.Sum(t => t.je_ys).ToString("0.00");
             lblSs.Text = _sks.Sum(t => t.je).ToString("0.00");
             lblDs.Text = Due().ToString("0.00");
@@ -223,7 +226,7 @@ namespace UI
         }
 
         /// <summary>
-        /// 收齐后：保存单据、会员支付（失败时退回储值卡收款，单据留在 td_pos_*，可重新收款）、转入零售表、打印小票
+        /// 收齐后：保存单据、会员支付（失败时退回储值卡收款，单据留在 td_pos_*，可重新收款）、转入零售表、打印小票、收款播报
         /// </summary>
         protected void Finish()
         {
@@ -261,6 +264,7 @@ namespace UI
                 Log.Info("单据收款与应收不符:" + _head.dh);
             }
             Log.Info("结账完成 " + _head.dh);
+            new Hardware().AsyncCall(VoiceType.PayMoney, _head.je_ss, _pay.mc, _pay.flag_type);
             if (_isprint)
             {
                 new PrinterBLL().JZ_Print(_lines, _head, _body, _sks, _member, _timescard, ParamController.test_model);
