@@ -7,6 +7,8 @@ One HTTP service on 127.0.0.1 keeping its own store, a JSON file:
   users {name: password}, apps {appid: {secret, user}}, shops {appid: {bm: shop}},
   goods {appid: {id_shop: {barcode: item}}}, vendor {storeCode: {sku: item}},
   scales {"id_masteruser/id_shop": [scale]}, updates {soft: {version, file}},
+  sptj {"id_masteruser/id_shop": [special-price bill {dh, rq, name_create, items [{id, dj_ls, dj_hy}]}]},
+  changed {"id_masteruser/id_shop": [goods changed by the cloud {id, rq_edit, ...}, oldest first]},
   feed [goods served on :8686], ticket (the business cloud's sign key), mqtt_host.
 Requests are signed as the tool's SignUtil does; a wrong sign is refused. The licence check
 (MQTTService/CheckService) always refuses.
@@ -130,6 +132,35 @@ def scale_add_or_edit(p):
     return done(len(rows))
 
 
+def in_range(rq, p, b, e):
+    """rq within the request's dates b..e (text; an end without a time takes the whole day)"""
+    return p.get(b, "") <= rq and rq[:len(p.get(e, ""))] <= p.get(e, "")
+
+
+def sptj_list(p):
+    if p.get("sign") != sign(p, store.get("ticket", "")):
+        return fail("签名错误")
+    rows = [{k: v for k, v in b.items() if k != "items"} for b in store.get("sptj", {}).get(scale_key(p), [])
+            if in_range(b["rq"], p, "start_rq", "end_rq")]
+    page, size = int(p.get("page") or 0), int(p.get("pageSize") or 20)
+    return done({"TotalCount": len(rows), "Data": rows[page * size:(page + 1) * size]})
+
+
+def sptj_items(p):
+    if p.get("sign") != sign(p, store.get("ticket", "")):
+        return fail("签名错误")
+    bill = next((b for b in store.get("sptj", {}).get(scale_key(p), []) if b["dh"] == p.get("dh")), None)
+    return done(bill["items"]) if bill else fail("单据不存在")
+
+
+def changed_goods(p):
+    """The goods changed in the date range, 50 at a time after the change number nlast."""
+    if p.get("sign") != sign(p, store.get("ticket", "")):
+        return fail("签名错误")
+    rows = [dict(g, nlast=n + 1) for n, g in enumerate(store.get("changed", {}).get(scale_key(p), []))]
+    return done([g for g in rows if g["nlast"] > int(p.get("nlast") or 0) and in_range(g["rq_edit"], p, "rq_b", "rq_e")][:50])
+
+
 def is_platform(p):
     if p.get("sign") != sign(p, store.get("ticket", "")):
         return {"Success": False, "Message": ["签名错误"]}
@@ -150,7 +181,8 @@ def upgrade(p, base):
 ROUTES = {"/thirdservice/getappsetting": get_app_setting, "/thirdservice/syncshop": sync_shop,
           "/thirdservice/syncshopsp": sync_shop_sp, "/mqttservice/register": mqtt_register,
           "/scalemanagerservice/list": scale_list, "/scalemanagerservice/addoredit": scale_add_or_edit,
-          "/manager/isplatform": is_platform}
+          "/manager/isplatform": is_platform, "/businessservice/getsptjlist": sptj_list,
+          "/businessservice/getshopsptjlist": sptj_items, "/labelservice/getshopsplistbyrq": changed_goods}
 
 
 class Handler(BaseHTTPRequestHandler):

@@ -39,9 +39,10 @@ namespace JalriMex.Tests.CcTool
         Item("d1", "6900001", "矿泉水", 0, 2m, "04-饮料", "KQS"),
       });
       string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-      Exec($@"insert into tb_promote (id_bill, dh, rule_name, style, preferential, id_object, result_1, day_b, day_e, flag_stop, flag_delete, id_create, rq_create)
-        values ('p1', 'CX001', '周末特价', 'dp', 'tj', 'a1', 9.9, '{DateTime.Now.AddDays(-1):yyyy-MM-dd HH:mm:ss}', '{DateTime.Now.AddDays(1):yyyy-MM-dd HH:mm:ss}', 0, 0, 'u1', '{now}');
-        insert into tb_promote_shop values ('p1', '0'); insert into tb_user values ('u1', '张三');");
+      Exec(@"insert into tb_promote (id_bill, dh, rule_name, style, preferential, id_object, result_1, day_b, day_e, flag_stop, flag_delete, id_create, rq_create)
+        values ('p1', 'CX001', '周末特价', 'dp', 'tj', 'a1', 9.9, ?, ?, 0, 0, 'u1', ?);
+        insert into tb_promote_shop values ('p1', '0'); insert into tb_user values ('u1', '张三');",
+        DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss"), now);
     }
 
     private BaseResult Items(Hashtable ht)

@@ -109,6 +109,27 @@ namespace JalriMex.Tests.CcTool
     }
 
     [Fact]
+    public void PickingASpecialPriceBillTicksJustItsGoods()
+    {
+      string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+      var sptj = new Dictionary<string, object> { { "/", new[] {
+        new { dh = "TJ1", rq = now, items = new[] { new { id = "g1", dj_ls = 9m }, new { id = "g2", dj_ls = 8m } } },
+        new { dh = "TJ2", rq = now, items = new[] { new { id = "g3", dj_ls = 7m } } } } } };
+      using (new JalriMex.Tests.CcTool.Cloud.CloudStandIn(new { sptj }))
+      using (var form = Open())
+      {
+        Click(Text(form, "特价单"));
+        var bills = Find<ComboBox>(form, "cmbBill");
+        Assert.Equal(new[] { "TJ1", "TJ2" }, ((List<Td_Bill_Head>)bills.DataSource).Select(t => t.dh).OrderBy(t => t));
+        bills.SelectedValue = "TJ1";
+        Click(Text(form, "选取"));
+        var goods = Grid(form, "dgvGoods");
+        Assert.Equal(new[] { "2000001", "2000002" }, Column(goods, "barcode").OrderBy(t => t));
+        Assert.Equal(new[] { "True", "True" }, Column(goods, "check"));
+      }
+    }
+
+    [Fact]
     public void ChineseLeavesTheTextsEnglishTranslatesThemAndCollectsNewKeys()
     {
       using (var form = Open())

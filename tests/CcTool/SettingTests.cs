@@ -34,12 +34,12 @@ namespace JalriMex.Tests.CcTool
     /// <summary>The point of sale's store: its settings, scale goods (tb_dzc), scales and goods.</summary>
     private static void PosStore(string baseTjScale)
     {
-      Exec($@"create table ts_local (bm varchar(40), value varchar(200)); insert into ts_local values ('base_tj_scale', '{baseTjScale}');
+      Exec(@"create table ts_local (bm varchar(40), value varchar(200)); insert into ts_local values ('base_tj_scale', ?);
         create table tb_dzc (id nvarchar(50), zh nvarchar(50), rj nvarchar(50), plu nvarchar(50), pz nvarchar(50), dw nvarchar(50), mc nvarchar(100), gg nvarchar(50), ccj decimal(18), dj_ls decimal(18), dj_tj decimal(18), mc_spfl nvarchar(50), bm_spfl nvarchar(50), yxq nvarchar(50), cd nvarchar(50), bz nvarchar(200), flag_czfs nvarchar(50));
         insert into tb_dzc (id, zh, rj, pz, ccj, dj_tj, mc_spfl, yxq, flag_czfs) values ('a1', '01', '1', '0', 12.8, 9.9, '水果', '7', '称重'), ('x9', '02', '2', '0', 3, 0, '', '', '计件');
         create table tb_dzc_address (id nvarchar(50), ch nvarchar(200), zh nvarchar(200), xingh nvarchar(200), cm nvarchar(200), ip nvarchar(200), port nvarchar(200), xcrj nvarchar(200), bz nvarchar(200), flag_dj nvarchar(200), pp varchar(100));
         insert into tb_dzc_address (id, zh, xingh, cm, ip, port, xcrj, pp) values ('1', '01', '8442', '1号秤', '127.0.0.1', '3001', '1', 'A001'), ('2', '02', '', '2号秤', '127.0.0.2', '', '0', 'A999');
-        insert into tb_shopsp (id, barcode, bm, mc, dw, flag_czfs, dj_ls) values ('a1', '2000001', 'A001', '红富士苹果', '千克', 1, 13);");
+        insert into tb_shopsp (id, barcode, bm, mc, dw, flag_czfs, dj_ls) values ('a1', '2000001', 'A001', '红富士苹果', '千克', 1, 13);", baseTjScale);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
 using JalriMex.CcTool.DAL;
@@ -38,7 +39,16 @@ namespace JalriMex.Tests.CcTool
       BaseUtil.ini.SetValue("DB", "PATH", Db);
     }
 
-    protected static int Exec(string sql) => new BaseDAL().Execute(sql);
+    /// <summary>Runs the SQL with its ? parameters given in order.</summary>
+    protected static int Exec(string sql, params object[] args)
+    {
+      using (var conn = BaseDAL.Open())
+      using (var cmd = new SQLiteCommand(sql, conn))
+      {
+        foreach (var arg in args) cmd.Parameters.AddWithValue(null, arg);
+        return cmd.ExecuteNonQuery();
+      }
+    }
 
     protected static int Count(string table) => Convert.ToInt32(new BaseDAL().Get("select count(1) from " + table));
 

@@ -37,12 +37,18 @@ namespace JalriMex.CcTool.UI
         private readonly TextBox txtSearch = new TextBox { Name = "txtSearch", Width = 200 };
         private readonly TextBox txtIp = new TextBox { Name = "txtIp", Width = 120 };
         private readonly Label lblPage = new Label { Name = "lblPage", AutoSize = true, Padding = new Padding(0, 8, 0, 0) };
+        private readonly FlowLayoutPanel bills = new FlowLayoutPanel { Name = "bills", Dock = DockStyle.Top, Height = 38 };
+        private readonly DateTimePicker dtpBegin = new DateTimePicker { Name = "dtpBegin", Format = DateTimePickerFormat.Short, Width = 100, Value = DateTime.Today.AddMonths(-1) };
+        private readonly DateTimePicker dtpEnd = new DateTimePicker { Name = "dtpEnd", Format = DateTimePickerFormat.Short, Width = 100 };
+        private readonly TextBox txtDh = new TextBox { Name = "txtDh", Width = 100 };
+        private readonly ComboBox cmbBill = new ComboBox { Name = "cmbBill", DropDownStyle = ComboBoxStyle.DropDownList, Width = 140, DisplayMember = "dh", ValueMember = "dh" };
         private readonly DataGridViewEx dgvGoods = new DataGridViewEx { Name = "dgvGoods", Dock = DockStyle.Fill, EveryCellSelect = true };
         private readonly DataGridViewEx dgvScale = new DataGridViewEx { Name = "dgvScale", Dock = DockStyle.Fill, EveryCellSelect = true };
         private readonly Timer timer = new Timer { Interval = 1000 };
         private LabelEx btnLang;
         private int page, pageCount = 1;
         private bool restart;
+        private string billKind;
 
         public FrmMain()
         {
@@ -71,7 +77,19 @@ namespace JalriMex.CcTool.UI
             Button(query, "下一页", (s, e) => LoadGoods(Math.Min(page + 1, pageCount - 1)));
             query.Controls.Add(lblPage);
 
+            // 单据选取：日期范围、单号（可空），每类单据一个按钮，陈列单直接取日期范围内云端改过的商品
+            bills.Controls.Add(dtpBegin);
+            bills.Controls.Add(dtpEnd);
+            bills.Controls.Add(new Label { Text = "单号", AutoSize = true, Padding = new Padding(0, 8, 0, 0) });
+            bills.Controls.Add(txtDh);
+            foreach (var kind in JsonConvert.DeserializeObject<List<KeyValue>>((string)shopspBLL.GetBillTitle(null).Data))
+                Button(bills, kind.mc, (s, e) => LoadBills(kind.bm));
+            bills.Controls.Add(cmbBill);
+            Button(bills, "选取", (s, e) => PickBill(billKind, cmbBill.SelectedValue));
+            Button(bills, "陈列单", (s, e) => PickBill("BTNDRXP", null));
+
             goodsPage.Controls.Add(dgvGoods);
+            goodsPage.Controls.Add(bills);
             goodsPage.Controls.Add(query);
             scalePage.Controls.Add(dgvScale);
             Controls.Add(goodsPage);
@@ -153,14 +171,55 @@ namespace JalriMex.CcTool.UI
             dgvScale.Fill(ips ?? new List<Ts_IpAddress>());
         }
 
+        /// <summary>
+        /// 列出该类单据（日期范围内，填了单号时只列该单）
+        /// </summary>
+        private void LoadBills(string kind)
+        {
+            var result = shopspBLL.GetBillQuery(Range(new Hashtable { { "bm_prog", kind }, { "dh", txtDh.Text.Trim() }, { "page", 0 }, { "pageSize", int.MaxValue } }));
+            if (!result.Success)
+            {
+                Tip(result);
+                return;
+            }
+            billKind = kind;
+            cmbBill.DataSource = result.Data;
+        }
+
+        /// <summary>
+        /// 单据的商品勾选着列入商品表，供下发
+        /// </summary>
+        private void PickBill(string kind, object dh)
+        {
+            var result = shopspBLL.GetItemBill(Range(new Hashtable { { "bill_type", kind }, { "dh", dh } }));
+            if (!(result.Data is IEnumerable<Tb_Shopsp> goods))
+            {
+                Tip(result);
+                return;
+            }
+            dgvGoods.Fill(goods.ToList());
+        }
+
+        private Hashtable Range(Hashtable ht)
+        {
+            ht["rq_b"] = dtpBegin.Value.ToString("yyyy-MM-dd 00:00:00");
+            ht["rq_e"] = dtpEnd.Value.ToString("yyyy-MM-dd 23:59:59");
+            return ht;
+        }
+
         private List<T> Rows<T>(DataGridViewEx dgv) => ((IEnumerable<T>)dgv.DataGridView.DataSource)?.ToList() ?? new List<T>();
 
         /// <summary>
-        /// 勾选的商品，未勾选时为全部传秤商品
+        /// 勾选的商品（PLU 为条码，热键取传秤商品的），未勾选时为全部传秤商品
         /// </summary>
         private List<Tb_Shopsp> Goods()
         {
             var items = Rows<Tb_Shopsp>(dgvGoods).Where(t => t.check).ToList();
+            foreach (var item in items)
+            {
+                item.plu = item.barcode;
+                item.rj = shopspBLL.GetList(new Hashtable { { "barcode", item.barcode } }).FirstOrDefault()?.rj;
+            }
             return items.Any() ? items : shopspBLL.GetList();
         }
 

@@ -216,6 +216,17 @@ namespace JalriMex.Tests.CcTool.Cloud
     }
 
     [Fact]
+    public void AFreshInstallAsksWithTheProgramsOwnVersion()
+    {
+      var updates = new Dictionary<string, object> { { "JalriMex.CcTool", new { version = "20990101", file = "" } } };
+      using (var cloud = new CloudStandIn(new { updates }))
+      {
+        Assert.True(new SysUpdateBLL().ExecUpdate(new byte[] { 1 }));
+        Assert.Equal(("20250601", cloud.Address + "/update/JalriMex.CcTool"), (ini.GetValue("UPDATE", "VERSION"), ini.GetValue("UPDATE", "DOWNLOAD")));
+      }
+    }
+
+    [Fact]
     public void PlatformIsAskedOfTheGivenServer()
     {
       using (var cloud = new CloudStandIn(new { ticket = "T1" }))

@@ -4,11 +4,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using JalriMex.CcTool.BLL;
 using JalriMex.CcTool.DAL;
 using JalriMex.CcTool.Model;
 using JalriMex.CcTool.Model.Enums;
+using JalriMex.CcTool.UI;
 using JalriMex.CcTool.Utility;
 using Xunit;
 
@@ -111,6 +113,20 @@ namespace JalriMex.Tests.CcTool.Scale
           cy.Kill();
         }
       }
+    }
+
+    [Fact]
+    public void GoodsTickedInTheMainWindowReachTheScaleWithTheirCode()
+    {
+      new Tb_ShopspBLL().AddItems(new List<Tb_Shopsp> { new Tb_Shopsp { id = "s1", id_sp = "s1", barcode = "20001", bm = "B1", mc = "香蕉", dw = "千克", flag_czfs = 1, dj_ls = 6.5m, flag_state = 1 } });
+      File.WriteAllText(DirUtil.IPConfig, JsonConvert.SerializeObject(new[] { Scale("DH") }));
+      using (var form = new FrmMain())
+      {
+        form.Show();
+        ((IEnumerable<Tb_Shopsp>)((JalriMex.UI.DataGridViewEx)form.Controls.Find("dgvGoods", true).Single()).DataGridView.DataSource).Single().check = true;
+        typeof(FrmMain).GetMethod("Send", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+      }
+      Assert.Equal(new[] { "127.0.0.1\t20001\t香蕉\t650\tkg" }, Received("dh"));
     }
 
     [Fact]
