@@ -144,7 +144,7 @@ namespace UI
                 flpPays.Controls.Add(button);
             }
             SelectPay(_allpays.FirstOrDefault(t => t.bm == _pay_key) ?? _allpays.FirstOrDefault(t => t.flag_type == 1) ?? _allpays.FirstOrDefault());
-            RefreshAmount();
+            Reprice();
         }
 
         private decimal Due()
@@ -161,10 +161,17 @@ namespace UI
             }
         }
 
+        /// <summary>
+        /// 促销一轮后刷新金额：结账打开收款时（实时促销开或关）与收款时换了会员后
+        /// </summary>
+        private void Reprice()
+        {
+            new PriceFactory().Create().Execute(_member, ref _lines, true);
+            RefreshAmount();
+        }
+
         private void RefreshAmount()
         {
-            // 促销一轮：结账打开收款时（实时促销开或关）与收款时换了会员后
-            new PriceFactory().Create().Execute(_member, ref _lines, true);
             lblYs.Text = _lines.Sum(t => t.je_ys).ToString("0.00");
             lblSs.Text = _sks.Sum(t => t.je).ToString("0.00");
             lblDs.Text = Due().ToString("0.00");
@@ -310,7 +317,7 @@ namespace UI
                 {
                     _member = member;
                     TransfEvent?.Invoke(member);
-                    RefreshAmount();
+                    Reprice();
                 };
                 frm.ShowDialog(this);
             }

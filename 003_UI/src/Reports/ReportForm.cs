@@ -103,19 +103,20 @@ namespace UI
             grid.DataSource = Query();
             grid.CurrentCell = null;
             string key = txtSearch.Text.Trim();
-            List<DataGridViewRow> shown = grid.Rows.Cast<DataGridViewRow>().Where(row => key == "" || row.Cells.Cast<DataGridViewCell>().Any(c => c.FormattedValue?.ToString().Contains(key) == true)).ToList();
+            Func<DataGridViewRow, bool> shown = row => key == "" || row.Cells.Cast<DataGridViewCell>().Any(c => c.FormattedValue?.ToString().Contains(key) == true);
             // 当前位置的行不能隐藏：位置先移到第一个显示的行，没有显示的行时不再绑定
-            if (shown.Count == 0)
+            DataGridViewRow first = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(shown);
+            if (first == null)
             {
                 grid.DataSource = null;
             }
             else
             {
-                BindingContext[grid.DataSource].Position = shown[0].Index;
+                BindingContext[grid.DataSource].Position = first.Index;
             }
             foreach (DataGridViewRow row in grid.Rows)
             {
-                row.Visible = shown.Contains(row);
+                row.Visible = shown(row);
             }
             lblTotal.Text = "合计  " + string.Join("  ", sums.Select(c => c.HeaderText + "：" + Sum(c.Name).ToString("0.###")));
         }

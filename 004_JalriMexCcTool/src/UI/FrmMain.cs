@@ -215,12 +215,13 @@ namespace JalriMex.CcTool.UI
         private List<Tb_Shopsp> Goods()
         {
             var items = Rows<Tb_Shopsp>(dgvGoods).Where(t => t.check).ToList();
+            var all = shopspBLL.GetList();
             foreach (var item in items)
             {
                 item.plu = item.barcode;
-                item.rj = shopspBLL.GetList(new Hashtable { { "barcode", item.barcode } }).FirstOrDefault()?.rj;
+                item.rj = all.FirstOrDefault(t => item.barcode != null && t.barcode == item.barcode)?.rj;
             }
-            return items.Any() ? items : shopspBLL.GetList();
+            return items.Any() ? items : all;
         }
 
         private BaseResult Send()
