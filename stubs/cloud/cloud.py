@@ -186,6 +186,8 @@ ROUTES = {"/thirdservice/getappsetting": get_app_setting, "/thirdservice/syncsho
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"  # keep the connection open as the cloud does; every reply sends Content-Length
+
     def reply(self, code, body=b"", ctype="application/json; charset=utf-8", head=False):
         self.send_response(code)
         self.send_header("Content-Type", ctype)
