@@ -2060,6 +2060,7 @@ namespace JalriMex.AI
                     var myService = services.FirstOrDefault(service => service.ServiceName == "Apache2.4");
                     if (myService != null)
                     {
+                        myService.Refresh();
                         if (myService.Status == ServiceControllerStatus.Running)
                         {
                             Log.Info("[init]Apache运行中开始调用识别");

@@ -16,6 +16,11 @@ namespace System.ServiceProcess
 
         public ServiceControllerStatus Status => ServiceControllerStatus.Running;
 
+        /// <summary>The status above is read each time: nothing is cached to refresh.</summary>
+        public void Refresh()
+        {
+        }
+
         public static ServiceController[] GetServices()
         {
             return (Environment.GetEnvironmentVariable(Setting) ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
