@@ -230,10 +230,9 @@ namespace BLL
                                 var c = card.FirstOrDefault(a => a.id_pay == ch.id);
                                 if (c == null)
                                 {
-                                    // With no cash top-up row, the first return row is added as
-                                    // its own breakdown line. Only that first row is added, even
-                                    // when several returns exist.
-                                    card.Add(card1.FirstOrDefault());
+                                    // With no cash top-up row, each return row is added as its
+                                    // own breakdown line.
+                                    card.AddRange(card1);
                                 }
                                 else
                                 {
@@ -418,6 +417,7 @@ namespace BLL
             }
             catch (Exception ex)
             {
+                result.Success = false;
                 result.Message.Add(ex.Message);
                 Log.Error(ex);
             }

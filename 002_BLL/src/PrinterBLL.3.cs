@@ -548,6 +548,7 @@ namespace BLL
             }
             catch (Exception ex)
             {
+                result.Success = false;
                 result.Message.Add(ex.Message);
                 BaseBLL.Log.Error(ex);
             }

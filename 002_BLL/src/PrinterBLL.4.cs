@@ -435,9 +435,9 @@ namespace BLL
                     }
 
                     // Image output changes the shared template object to style "1" and replaces
-                    // PrintName with a png path under the application folder. A null template
-                    // throws here when f is "1".
-                    if (f == "1")
+                    // PrintName with a png path under the application folder. Without a template
+                    // the image is still written, through the driver printer.
+                    if (f == "1" && template != null)
 
                     {
                         template.Style = "1";
@@ -489,8 +489,8 @@ namespace BLL
                     printer.PrintText(string.Format("应收：{0}", head.je_ys), 12, StringAlignment.Far);
 
                     printer.NewRow();
-                    // The 现金 line prints je_yhzd, which is the same field as 整单优惠 above.
-                    printer.PrintText(string.Format("现金：{0}", head.je_yhzd), 12, StringAlignment.Near);
+                    // The 现金 line prints the amount handed over, je_ss (应收 plus 找零).
+                    printer.PrintText(string.Format("现金：{0}", head.je_ss), 12, StringAlignment.Near);
                     printer.NewRow();
                     printer.PrintText(string.Format("找零：{0}", head.je_zh), 12, StringAlignment.Near);
                     printer.NewRow();

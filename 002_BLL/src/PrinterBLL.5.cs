@@ -55,8 +55,9 @@ namespace BLL
                     return result;
                 }
 
-                // Style "2" may go on without a named printer. Any other style needs one.
-                if (string.IsNullOrEmpty(default_printname) && sheet.Style != "2")
+                // Style "2" may go on without a named printer. Any other style needs one: the
+                // default printer or the template's own.
+                if (string.IsNullOrEmpty(default_printname) && string.IsNullOrEmpty(sheet?.PrintName) && sheet?.Style != "2")
                 {
                     result.Success = false;
                     result.Message.Add("未设置打印机");
@@ -578,6 +579,7 @@ namespace BLL
             }
             catch (Exception ex)
             {
+                result.Success = false;
                 result.Message.Add(ex.Message);
                 Log.Error(ex);
             }

@@ -108,9 +108,8 @@ namespace BLL
                 {
                     output_image = ht["output_image"].ToString();
                 }
-                // printCfgEntity is dereferenced here without a null check, so a missing template
-                // with no default printer throws into the catch.
-                if (string.IsNullOrEmpty(PrinterName) && printCfgEntity.Style != "2" && output_image == "0")
+                // A missing template with no default printer has no printer either.
+                if (string.IsNullOrEmpty(PrinterName) && printCfgEntity?.Style != "2" && output_image == "0")
                 {
                     baseResult.Success = false;
                     baseResult.Message.Add("未设置打印机");
@@ -119,7 +118,7 @@ namespace BLL
                 // Image output forces style "1" and points the file path under the application
                 // directory, named by order number. For example, order 1001 gives "…\1001.png".
                 // This mutates the loaded template object, not the stored configuration.
-                if (output_image == "1")
+                if (output_image == "1" && printCfgEntity != null)
                 {
                     printCfgEntity.Style = "1";
                     printCfgEntity.PrintName = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
@@ -556,12 +555,12 @@ namespace BLL
                 {
                     printtype = "100"
                 }).FirstOrDefault();
-                if (output_image == "1")
+                if (output_image == "1" && printCfgEntity != null)
                 {
                     printCfgEntity.Style = "1";
                     printCfgEntity.PrintName = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
                 }
-                if (string.IsNullOrEmpty(PrinterName) && printCfgEntity.Style != "2" && output_image == "0")
+                if (string.IsNullOrEmpty(PrinterName) && printCfgEntity?.Style != "2" && output_image == "0")
                 {
                     result.Success = false;
                     result.Message.Add("未设置打印机");

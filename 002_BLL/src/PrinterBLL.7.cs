@@ -258,8 +258,8 @@ namespace BLL
 
         public BaseResult Print_JbSpSale(Hashtable ht)
         {
-            // Success starts true but is set to false on every early return. An exception leaves
-            // it true with the message added, so callers should also check Message.
+            // Success starts true but is set to false on every early return and on an exception,
+            // whose message is added.
             BaseResult _result = new BaseResult() { Success = true };
             try
             {
@@ -448,6 +448,7 @@ namespace BLL
             }
             catch (Exception ex)
             {
+                _result.Success = false;
                 _result.Message.Add(ex.Message);
                 Log.Error(ex.ToString());
             }

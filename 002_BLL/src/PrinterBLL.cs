@@ -81,7 +81,7 @@ namespace BLL
                             break;
                         }
 
-                        string mc = member.baseinfo?.name;
+                        string mc = member.baseinfo?.name ?? "";
 
                         // Masking applies only when the template text contains "*"; otherwise the
                         // full name is printed.
@@ -395,7 +395,7 @@ namespace BLL
                     }
 
                     //判断是图片格式
-                    if (flag_img == "1")
+                    if (flag_img == "1" && print_model != null)
                     {
                         //导出文件类型
                         print_model.Style = "1";
@@ -425,7 +425,7 @@ namespace BLL
 
                     // Unlike template fields, name, phone and card are always masked here, with
                     // the same rules.
-                    string mc = member.baseinfo?.name;
+                    string mc = member.baseinfo?.name ?? "";
 
                     //处理会员姓名为*
                     if (mc.Length == 2)
@@ -502,7 +502,7 @@ namespace BLL
                             {
                                 // These amounts use Digit() without je_print_digit, so their
                                 // decimals can differ from the totals above.
-                                pt.PrintText(string.Format("{0}:{1}", listPay.FirstOrDefault(t => t.id == item.id_pay).mc, item.je.Digit()), 12, StringAlignment.Far, 1.0f);
+                                pt.PrintText(string.Format("{0}:{1}", listPay.FirstOrDefault(t => t.id == item.id_pay)?.mc, item.je.Digit()), 12, StringAlignment.Far, 1.0f);
                             }
                             else if (item.flag_sk == 2)
                             {

@@ -339,14 +339,13 @@ namespace BLL
 								printer.PrintText("电话:" + dd_head.shr_phone, attr.FontSize, (attr.textalign == "1" ? StringAlignment.Center : (attr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far)), 1, 0, attr.Bold, true, "");
 								printer.NewRow();
 								printer.PrintText("地址:" + dd_head.shr_address, attr.FontSize, (attr.textalign == "1" ? StringAlignment.Center : (attr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far)), 1, 0, attr.Bold, true, "");
-								// The delivery label always prints; only its row break depends on
-								// a carrier name being present, so an empty name runs onto the
-								// address line.
+								// The delivery label prints on its own row, and only when a
+								// carrier name is present.
 								if (dd_head.fs_wl_mc != "")
 								{
 									printer.NewRow();
+									printer.PrintText("配送:" + dd_head.fs_wl_mc, attr.FontSize, (attr.textalign == "1" ? StringAlignment.Center : (attr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far)), 1, 0, attr.Bold, true, "");
 								}
-								printer.PrintText("配送:" + dd_head.fs_wl_mc, attr.FontSize, (attr.textalign == "1" ? StringAlignment.Center : (attr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far)), 1, 0, attr.Bold, true, "");
 							}
 						}
 					}
@@ -768,8 +767,7 @@ namespace BLL
 			}
 			catch (Exception ex)
 			{
-				// Success is not cleared here, so a failure after setup still returns Success true
-				// with the error message attached.
+				ret.Success = false;
 				ret.Message.Add(ex.Message);
 				Log.Error(ex);
 			}

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Utility;
 using Xunit;
 
@@ -109,6 +111,28 @@ namespace JalriMex.Tests.Pos.Print
 
             Assert.False(result.Success);
             Assert.False(HasJob());
+        }
+
+        [Fact]
+        public void Printing_to_a_printer_that_cannot_be_reached_fails()
+        {
+            // 结账单模板的端口无人监听，外卖单模板的打印机未安装
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string closed = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Template("100", "2", "", closed);
+            Template("300", "1", "NoSuchPrinter");
+            var bill = Saved("D10006");
+            var receipt = new Hashtable { { "_head", bill.head }, { "_lines", Lines(bill.body) }, { "_sks", bill.sks } };
+            var handover = new Hashtable { { "_head", new Td_Ls_Jb_1 { rq = "2025-06-01 08:00:00" } }, { "_body", new List<Td_Ls_Jb_2>() }, { "_user", "收银员" }, { "_rq", "2025-06-01 08:00:00" } };
+            var printer = new PrinterBLL();
+
+            foreach (var result in new[] { printer.Print_Jzd(receipt), printer.Print_Gd(receipt), printer.Print_Wmd(receipt), printer.Print_Jb(handover), printer.Print_JbSpSale(handover) })
+            {
+                Assert.False(result.Success);
+                Assert.NotEmpty(result.Message);
+            }
         }
 
         private static List<Line> Lines(List<Td_Pos_2> body)

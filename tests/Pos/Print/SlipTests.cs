@@ -1,7 +1,9 @@
 using BLL;
 using Model;
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace JalriMex.Tests.Pos.Print
@@ -40,6 +42,52 @@ namespace JalriMex.Tests.Pos.Print
             Assert.Contains("会员卡号：****5678", text);
             Assert.Contains("充值后余额：130", text);
             Assert.Contains("现金:100", text);
+        }
+
+        [Fact]
+        public void Member_top_up_slip_prints_for_a_member_without_a_name()
+        {
+            string port = RawPrinter();
+            Template("100", "2", "", port);
+            Template("202", "2", "", port);
+            var ht = TopUp();
+            ((Member)ht["member"]).baseinfo.name = null;
+
+            var result = new PrinterBLL().Print_Hycz(ht);
+
+            Assert.True(result.Success, string.Join(",", result.Message));
+            Assert.Contains("会员电话：138****5678", Job());
+        }
+
+        [Fact]
+        public void Member_top_up_slip_as_image_needs_no_template()
+        {
+            Sql("delete from ts_print_template where id='202'");
+            var ht = TopUp();
+            ht["output_image"] = "1";
+            string png = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CZ20001.png");
+            File.Delete(png);
+
+            var result = new PrinterBLL().Print_Hycz(ht);
+
+            Assert.True(result.Success, string.Join(",", result.Message));
+            Assert.True(File.Exists(png));
+            File.Delete(png);
+        }
+
+        [Fact]
+        public void Member_gift_slip_shows_the_cash_paid()
+        {
+            Template("100", "2", "", RawPrinter());
+            var head = new Td_Pos_1 { dh = "ZS20001", je_yhzd = 5, je_ys_mxtotal = 35, je_ys = 30, je_ss = 50, je_zh = 20 };
+            var lines = new List<Line> { new Line { mc = "赠品", sl = 1, je = 30 } };
+
+            var result = new PrinterBLL().Print_HyczZs(new Hashtable { { "_head", head }, { "_lines", lines }, { "_sks", new List<Td_Pos_Sk>() } });
+
+            Assert.True(result.Success, string.Join(",", result.Message));
+            string text = Job();
+            Assert.Contains("现金：50", text);
+            Assert.Contains("找零：20", text);
         }
 
         [Fact]
@@ -99,6 +147,26 @@ namespace JalriMex.Tests.Pos.Print
             Assert.Contains("现金:***", text);
             Assert.Contains("储值卡:100", text);
             Assert.DoesNotContain("备用金", text);
+        }
+
+        [Fact]
+        public void Handover_top_up_total_is_net_of_every_card_return()
+        {
+            Template("100", "2", "", RawPrinter());
+            Sql("insert into tb_pay (id, mc, flag_type) values ('wx', '微信', 5)");
+            var ht = new Hashtable
+            {
+                { "_head", new Td_Ls_Jb_1 { rq = "2025-06-01 08:00:00", rq_create = "2025-06-01 20:00:00" } },
+                { "_body", new List<Td_Ls_Jb_2> { new Td_Ls_Jb_2 { id_pay = "wx", flag_type = 3, je = 200, bs = 2 },
+                    new Td_Ls_Jb_2 { id_pay = "cash", flag_type = 7, je = -50, bs = 1 }, new Td_Ls_Jb_2 { id_pay = "wx", flag_type = 7, je = -20, bs = 1 } } }
+            };
+
+            var result = new PrinterBLL().Print_Jb(ht);
+
+            Assert.True(result.Success, string.Join(",", result.Message));
+            string text = Job();
+            Assert.Contains("退卡金额:-70 笔数:2", text);
+            Assert.Contains("充值总额:130", text);
         }
 
         [Fact]

@@ -23,6 +23,7 @@ namespace JalriMex.Tests.Pos.Print
             Assert.Equal("会员姓名:欧*明", Value("head_hy_mc", "会员姓名:李*四"));
             Assert.Equal("会员姓名:欧阳明", Value("head_hy_mc", "会员姓名:李三四"));
             Assert.Equal("会员姓名:张*", Value("head_hy_mc", "会员姓名:*", "张三"));
+            Assert.Equal("会员姓名:", Value("head_hy_mc", "会员姓名:李*四", null));
             Assert.Equal("会员手机:138****5678", Value("head_hy_phone", "会员手机:1***"));
             Assert.Equal("会员手机:1381234", Value("head_hy_phone", "会员手机:1***", phone: "1381234"));
             Assert.Equal("卡号:****5678", Value("head_hy_card", "卡号:**"));
