@@ -2,7 +2,8 @@
 """Stand-in for the servers the scale tool (004_JalriMexCcTool) talks to and that can't be had
 here: the e-label and licence cloud (ini [PRODUCT] URL), the business cloud ([REMEMBER] BUSIN_URL),
 the e-label vendor's cloud ([ESLSETTING] DOMAIN = <this>/vendor/esl), the update server
-([UPDATE] URL = <this>/esb.axd/upgrade) and the goods feed of another PC (port 8686).
+([UPDATE] URL = <this>/esb.axd/upgrade; its files answer a Range "bytes=N-" with the rest) and
+the goods feed of another PC (port 8686).
 One HTTP service on 127.0.0.1 keeping its own store, a JSON file:
   users {name: password}, apps {appid: {secret, user}}, shops {appid: {bm: shop}},
   goods {appid: {id_shop: {barcode: item}}}, vendor {storeCode: {sku: item}},
@@ -188,8 +189,10 @@ ROUTES = {"/thirdservice/getappsetting": get_app_setting, "/thirdservice/syncsho
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"  # keep the connection open as the cloud does; every reply sends Content-Length
 
-    def reply(self, code, body=b"", ctype="application/json; charset=utf-8", head=False):
+    def reply(self, code, body=b"", ctype="application/json; charset=utf-8", head=False, headers=()):
         self.send_response(code)
+        for name, value in headers:
+            self.send_header(name, value)
         self.send_header("Content-Type", ctype)
         self.send_header("Content-Length", str(len(body)))
         self.end_headers()
@@ -236,7 +239,15 @@ class Handler(BaseHTTPRequestHandler):
         if not up:
             return self.reply(404, head=head)
         with open(up["file"], "rb") as f:
-            self.reply(200, f.read(), "application/octet-stream", head)
+            data = f.read()
+        start = re.fullmatch(r"bytes=(\d+)-", self.headers.get("Range") or "")
+        if start:  # a resumed download asks for the rest of the file
+            start = int(start.group(1))
+            if start >= len(data):
+                return self.reply(416, head=head, headers=[("Content-Range", "bytes */%d" % len(data))])
+            return self.reply(206, data[start:], "application/octet-stream", head,
+                              [("Content-Range", "bytes %d-%d/%d" % (start, len(data) - 1, len(data)))])
+        self.reply(200, data, "application/octet-stream", head)
 
     def do_HEAD(self):
         self.do_GET(True)

@@ -109,6 +109,30 @@ namespace JalriMex.Tests.CcTool
     }
 
     [Fact]
+    public void ClicksOnRowHeadersTheCornerAndBesideANewRowLeaveTheTicksRight()
+    {
+      using (var form = Open())
+      {
+        var control = Find<JalriMex.UI.DataGridViewEx>(form, "dgvGoods");
+        var goods = control.DataGridView;
+        goods.RowHeadersVisible = true;
+        control.DataGridView_CellClick(goods, new DataGridViewCellEventArgs(-1, 0));
+        control.DataGridView_CellClick(goods, new DataGridViewCellEventArgs(-1, -1));
+        Assert.All(Column(goods, "check"), t => Assert.Equal("False", t));
+
+        // the scale list's second scale ticked beside a new blank row: every scale is ticked, so the header is too
+        var scales = Grid(form, "dgvScale");
+        scales.AllowUserToAddRows = true;
+        var scaleControl = Find<JalriMex.UI.DataGridViewEx>(form, "dgvScale");
+        scaleControl.DataGridView_CellClick(scales, new DataGridViewCellEventArgs(scales.Columns["name"].Index, 1));
+        Assert.Equal((true, true), ((bool)scales.Rows[1].Cells["check"].Value, JalriMex.UI.CheckBoxState.check));
+        // filled again with the new row showing, the check column still gets its header check box
+        scaleControl.Fill(((IEnumerable<Ts_IpAddress>)scales.DataSource).ToList());
+        Assert.IsType<JalriMex.UI.DataGridViewCheckBoxHeaderCell>(scales.Columns["check"].HeaderCell);
+      }
+    }
+
+    [Fact]
     public void PickingASpecialPriceBillTicksJustItsGoods()
     {
       string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");

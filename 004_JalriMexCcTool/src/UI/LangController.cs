@@ -62,7 +62,7 @@ namespace JalriMex.CcTool.UI
                             //若有新增或Key值修改，则更新excel，并且Value值为空用于翻译
                             if (isUpdate)
                             {
-                                _newLang.Distinct(new LangComparer()).ToList();
+                                _excelLang = _excelLang.Distinct(new LangComparer()).ToList();
                                 var data = ReflectUtil.GetData(_excelLang);
                                 // The whole list, old rows plus new keys, is written over the
                                 // existing file.

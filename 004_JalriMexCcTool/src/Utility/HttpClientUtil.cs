@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Web;
@@ -290,9 +291,16 @@ namespace JalriMex.CcTool.Utility
         }
 
         Log.Info("正在下载=>" + fileUrl);
-        using (var httpResponseMessage = client.GetAsync(fileUrl, HttpCompletionOption.ResponseHeadersRead).Result)
+        // A part file shorter than the server's asks for the rest; only a partial reply (206) is
+        // appended, any other reply replaces the file.
+        using (HttpRequestMessage getMessage = new HttpRequestMessage(HttpMethod.Get, fileUrl))
         {
-          using (FileStream stream = new FileStream(fileName, FileMode.Append, FileAccess.Write))
+          if (num > 0 && num < num2)
+          {
+            getMessage.Headers.Range = new RangeHeaderValue(num, null);
+          }
+          using (var httpResponseMessage = client.SendAsync(getMessage, HttpCompletionOption.ResponseHeadersRead).Result)
+          using (FileStream stream = new FileStream(fileName, httpResponseMessage.StatusCode == HttpStatusCode.PartialContent ? FileMode.Append : FileMode.Create, FileAccess.Write))
           {
             using (Stream result = httpResponseMessage.Content.ReadAsStreamAsync().Result)
             { 

@@ -40,6 +40,8 @@ namespace JalriMex.CcTool.Utility
       catch (Exception ex)
       {
         string message = ex.Message;
+        // passed on, so that the caller reports the failure instead of taking it for an empty reply
+        throw;
       }
       finally
       {

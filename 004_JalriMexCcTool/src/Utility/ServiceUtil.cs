@@ -65,14 +65,18 @@ namespace JalriMex.CcTool.Utility
         {
             try
             {
-                // StopPending is included so a service that is still stopping is started as well.
+                // Refresh drops the status cached before a Stop (RestartService). StopPending is
+                // included so a service that is still stopping is started once it has stopped.
                 // Running or any other state is left untouched and still returns true.
+                sc.Refresh();
                 if (sc.Status.Equals(ServiceControllerStatus.Stopped) ||
                     sc.Status.Equals(ServiceControllerStatus.StopPending))
                 {
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                     sc.Start();
-                    // Blocks with no timeout until the service reports Running.
-                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                    // Waits up to 30 seconds for Running; a service that fails to start times out
+                    // and gives false.
+                    sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                     sc.Refresh();
                 }
             }

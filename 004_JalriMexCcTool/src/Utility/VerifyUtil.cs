@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace JalriMex.CcTool.Utility
@@ -27,8 +28,8 @@ namespace JalriMex.CcTool.Utility
         /// <returns></returns>
         public static bool IsInt(string value)
         {
-            // The empty string and a lone sign also match.
-            return Regex.IsMatch(value, @"^[+-]?\d*$");
+            // At least one digit, after an optional sign.
+            return Regex.IsMatch(value, @"^[+-]?\d+$");
         }
 
         /// <summary>
@@ -107,16 +108,15 @@ namespace JalriMex.CcTool.Utility
 
             foreach (string str in sIP)
             {
-                // Each part must have at most 3 characters, parse with int.TryParse and be at most
-                // 255. TryParse accepts a sign and surrounding spaces, so "-1" and "01" pass,
-                // while an empty part fails.
+                // Each part must have at most 3 characters, all digits, and be at most 255. "01"
+                // passes; a sign, a space or an empty part fails.
                 if (str.Length > 3)
                 {
                     return false;
                 }
 
                 int part;
-                if (!int.TryParse(str, out part) || part > sValue)
+                if (!int.TryParse(str, NumberStyles.None, CultureInfo.InvariantCulture, out part) || part > sValue)
                 {
                     return false;
                 }

@@ -15,7 +15,7 @@ namespace JalriMex.Tests.CcTool.Cloud
 {
   public class CloudTests : StoreTest
   {
-    private static readonly string[] Keys = { "APPID", "APPSECRET", "USERCODE", "PASSWORD", "STORESCODE", "ESLSHOP", "BRAND" };
+    private static readonly string[] Keys = { "APPID", "APPSECRET", "USERCODE", "PASSWORD", "STORESCODE", "ESLSHOP", "BRAND", "CERTIFICATE" };
     private readonly SendBLL bll = new SendBLL();
     private static IniUtil ini => BaseUtil.ini;
 
@@ -134,6 +134,24 @@ namespace JalriMex.Tests.CcTool.Cloud
     }
 
     [Fact]
+    public void AsyncToTheVendorsCloudSaysWhyItsRequestFailed()
+    {
+      ini.SetValue("ESLSETTING", "BRAND", "HANSHOWESL");
+      var certificate = Path.GetTempFileName();
+      File.WriteAllText(certificate, "not a certificate");
+      ini.SetValue("ESLSETTING", "CERTIFICATE", certificate);
+      using (var cloud = Cloud())
+      {
+        Goods(("2000001", 12.8m));
+        var result = bll.Async();
+        Assert.False(result.Success);
+        Assert.StartsWith("HanshowEslBLL=>", result.Message.Single());
+        Assert.Null(cloud.Read()["vendor"]);
+      }
+      File.Delete(certificate);
+    }
+
+    [Fact]
     public void ScaleListGoesToTheCloudAndComesBackWithItsIds()
     {
       ini.SetValue("REMEMBER", "ID_MASTERUSER", "m1");
@@ -213,6 +231,26 @@ namespace JalriMex.Tests.CcTool.Cloud
         Assert.False(File.Exists(DirUtil.AuxiliaryToolUpdate));
       }
       File.Delete(file);
+    }
+
+    [Fact]
+    public void DownloadFinishesAPartFileAndReplacesALongerOne()
+    {
+      var file = Path.GetTempFileName();
+      var target = Path.GetTempFileName();
+      File.WriteAllText(file, "new version");
+      var updates = new Dictionary<string, object> { { "JalriMex.CcTool", new { version = "20250701", file } } };
+      using (var cloud = new CloudStandIn(new { updates }))
+      {
+        foreach (var before in new[] { "new ver", "the older, longer version" })
+        {
+          File.WriteAllText(target, before);
+          new Tb_ShopspBLL().Download(cloud.Address + "/update/JalriMex.CcTool", target);
+          Assert.Equal("new version", File.ReadAllText(target));
+        }
+      }
+      File.Delete(file);
+      File.Delete(target);
     }
 
     [Fact]

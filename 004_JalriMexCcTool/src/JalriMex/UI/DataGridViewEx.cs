@@ -155,9 +155,9 @@ namespace JalriMex.UI
                     dgv.Columns["check"].HeaderCell.Value = "全不选".ToLang();
                     for (int i = 0; i < dgv.Rows.Count; i++)
                     {
-                        // The check cells are cast to bool here and in the loop below, so the
-                        // check column needs a non-null bool in every row.
-                        if ((bool)dgv.Rows[i].Cells["check"].Value == false)
+                        // Only a false check value counts as unticked here and in the loop below;
+                        // a null one (the new row) is passed over.
+                        if (false.Equals(dgv.Rows[i].Cells["check"].Value))
                         {
                             dgv.Columns["check"].HeaderCell.Value = "全选".ToLang();
                             break;
@@ -180,7 +180,7 @@ namespace JalriMex.UI
                         bool check = true;
                         foreach (DataGridViewRow item in dgv.Rows)
                         {
-                            if (item.Cells["check"].Value.Equals(false))
+                            if (false.Equals(item.Cells["check"].Value))
                             {
                                 check = false;
                                 break;
@@ -341,8 +341,9 @@ namespace JalriMex.UI
             if (dgv.Columns.Contains("check"))
             {
                 // With EveryCellSelect set, clicking any cell of a row other than the check cell
-                // toggles that row's check box. A null check value leaves the row unchanged.
-                if (e.RowIndex >= 0
+                // toggles that row's check box. A null check value leaves the row unchanged, and
+                // a row header click (column -1) toggles nothing.
+                if (e.RowIndex >= 0 && e.ColumnIndex >= 0
                     //排除复选列
                     && dgv.Columns[e.ColumnIndex].Name != "check"
                     && EveryCellSelect == true)
@@ -369,7 +370,7 @@ namespace JalriMex.UI
 
                 // A click on the check column header flips the shared header state and copies it
                 // to every row.
-                if (e.RowIndex == -1 && dgv.Columns["check"] is DataGridViewCheckBoxColumn && dgv.Columns[e.ColumnIndex].Name == "check")
+                if (e.RowIndex == -1 && e.ColumnIndex >= 0 && dgv.Columns["check"] is DataGridViewCheckBoxColumn && dgv.Columns[e.ColumnIndex].Name == "check")
                 {
                     CheckBoxState.check = !CheckBoxState.check;
                     dgv.InvalidateCell(dgv.Columns["check"].HeaderCell);//刷新表头复选框状态
@@ -384,11 +385,12 @@ namespace JalriMex.UI
                 else if (e.RowIndex > -1)
                 {
                     // After any row click, the header checkbox is recomputed: it is checked only
-                    // when every row is checked, and it is repainted only when the state changes.
+                    // when no row is unchecked (a null check value, e.g. the new row, is passed
+                    // over), and it is repainted only when the state changes.
                     bool check = true;
                     foreach (var row in dgv.Rows)
                     {
-                        if (((DataGridViewRow)row).Cells["check"].Value.Equals(false))
+                        if (false.Equals(((DataGridViewRow)row).Cells["check"].Value))
                         {
                             check = false;
                             break;
