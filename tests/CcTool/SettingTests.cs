@@ -76,5 +76,19 @@ namespace JalriMex.Tests.CcTool
       Assert.Equal(2, Newtonsoft.Json.JsonConvert.DeserializeObject<List<Ts_IpAddress>>(File.ReadAllText(DirUtil.IPConfig)).Count);
       Assert.Equal("0", ini.GetValue("REMEMBER", "SENDTJ"));
     }
+
+    [Fact]
+    public void EachScaleFolderGetsTheDriverOfItsOwnFolder()
+    {
+      foreach (var dir in new[] { "DH", "DH_en" })
+      {
+        Directory.CreateDirectory(Path.Combine(refDir, dir));
+        File.WriteAllText(Path.Combine(refDir, dir, "dhplunet.dll"), dir);
+      }
+
+      new SettingBLL().SetNetPosInitData();
+
+      Assert.Equal(("DH", "DH_en"), (File.ReadAllText(Path.Combine(scaleDir, "DH", "dhplunet.dll")), File.ReadAllText(Path.Combine(scaleDir, "DH_en", "dhplunet.dll"))));
+    }
   }
 }

@@ -73,16 +73,18 @@ namespace JalriMex.CcTool.BLL
                     }
                 }
 
-                // One four-slot buffer is reused for every batch. In the last batch the unused
-                // slots keep the previous batch's records; for example, 6 items sends items 5 and
-                // 6 followed by items 3 and 4 again.
+                // One four-slot buffer is reused for every batch and cleared before each, so the
+                // unused slots of the last batch go out empty; for example, 6 items sends items 5
+                // and 6 followed by two empty records. Every filled record is also kept for export.
                 var rdPlus = new PLU[4];
+                var allPlus = new List<PLU>();
 
                 // The outer loop does not advance i itself; only the inner loop does, once for
                 // each record it fills.
                 for (int i = 0; i < items.Count;)
                 {
                     Tb_Shopsp item = items[i];
+                    Array.Clear(rdPlus, 0, rdPlus.Length);
 
                     for (int ii = 0; ii < 4; ii++)
                     {
@@ -138,23 +140,26 @@ namespace JalriMex.CcTool.BLL
                         rdPlus[ii].MultiLabel = 0;
                         rdPlus[ii].Rebate = 0;
                         rdPlus[ii].Account = 0;
+                        allPlus.Add(rdPlus[ii]);
 
                         i++;
                     }
 
                     if (!ht.ContainsKey("export"))
                     {
-                        // The disconnect is issued only when this transfer returns 0.
+                        // The connection stays open for the next batch; it is closed after the
+                        // last one, or here when a batch fails, which ends the send as failed.
                         int ret = rtscaleTransferPLUCluster(rdPlus);
 
                         if (ret == 0)
                         {
-                            rtscaleDisConnectEx(ips.ip);
                             MessageChange("下传成功");
                         }
                         else
                         {
+                            rtscaleDisConnectEx(ips.ip);
                             MessageChange("下传失败");
+                            return result;
                         }
 
                         // The hotkey tables are resent after every batch. Each table holds 84
@@ -179,20 +184,20 @@ namespace JalriMex.CcTool.BLL
                             }
 
                             //85-168数据
+                            plu_rj = new int[84];
                             for (int ii = 0; ii < 84; ii++)
                             {
                                 Tb_Shopsp cxItem = items.FirstOrDefault(t => t.rj == $"{ii + 84 + 1}");
 
                                 if (cxItem != null)
                                 {
-                                    // plu_rj is not cleared between tables, so unmatched slots
-                                    // keep the values from the previous table.
                                     plu_rj[ii] = Convert.ToInt32(cxItem.plu);
                                     rtscaleTransferHotkey(plu_rj, 1);
                                 }
                             }
 
                             //169-224数据
+                            plu_rj = new int[84];
                             for (int ii = 0; ii < 56; ii++)
                             {
                                 Tb_Shopsp dhItem = items.FirstOrDefault(t => t.rj == $"{ii + 168 + 1}");
@@ -209,8 +214,7 @@ namespace JalriMex.CcTool.BLL
 
                 if (ht.ContainsKey("export"))
                 {
-                    // Only the last batch held in rdPlus is serialized, not the whole item list.
-                    TextUtil.WriteToFile(pluTXT, JsonConvert.SerializeObject(rdPlus, ""), true);
+                    TextUtil.WriteToFile(pluTXT, JsonConvert.SerializeObject(allPlus, ""), true);
                     result.Success = true;
                     result.Data = pluTXT;
                     result.Message.Clear();
@@ -218,6 +222,7 @@ namespace JalriMex.CcTool.BLL
                     return result;
                 }
 
+                rtscaleDisConnectEx(ips.ip);
             }
             catch (Exception ex)
             {

@@ -32,7 +32,7 @@ namespace JalriMex.CcTool.BLL
 
         public BaseResult Send(Hashtable ht)
         {
-            BaseResult result = new BaseResult() { Success = false, Message = new List<string> { "下传完成" } };
+            BaseResult result = new BaseResult() { Success = false, Message = new List<string> { "下传失败" } };
 
             try
             {
@@ -125,6 +125,7 @@ namespace JalriMex.CcTool.BLL
                     // Blocks until the batch file and digicon finish; the exit code is not
                     // checked.
                     pro.WaitForExit();
+                    pro.Dispose();
                 }
 
                 result.Success = true;

@@ -83,9 +83,13 @@ namespace JalriMex.CcTool.BLL
                     MessageChange.Invoke(result1.Message.FirstOrDefault());
                     return result1;
                 }
-                // The transfer's return code is not checked, so success is reported whenever the
-                // call returns.
-                Transfer_Ethernet(str, 0);
+                // The transfer returns the number of files sent; none sent, or a negative code, is
+                // a failure.
+                if (Transfer_Ethernet(str, 0) <= 0)
+                {
+                    MessageChange.Invoke("下传失败");
+                    return result;
+                }
                 MessageChange.Invoke($"下传成功总数：{list.Count}");
                 result.Success = true;
                 result.Message.Clear();

@@ -143,14 +143,21 @@ namespace JalriMex.CcTool.BLL
                 if (result.Success)
                 {
                     //写传秤热键
-                    Write_hot_key_xml(ips, shopsps_1);
+                    BaseResult hotKeyResult = Write_hot_key_xml(ips, shopsps_1);
+                    if (!hotKeyResult.Success)
+                    {
+                        result = hotKeyResult;
+                    }
                 }
             }
             catch (Exception ex)
             {
-                // Exceptions leave result at its last state and return without raising
-                // MessageChange.
+                // An exception fails the send, even after earlier pages went through; it returns
+                // without raising MessageChange.
                 Log.Info("Exception=>" + ex.Message);
+                result.Success = false;
+                result.Message.Clear();
+                result.Message.Add("下传失败");
                 return result;
             }
             MessageChange?.Invoke(result.Message.FirstOrDefault());

@@ -13,8 +13,8 @@ using Utility = System.Windows.Forms.Utility;
 namespace JalriMex.CcTool.BLL
 {
     /// <summary>
-    /// Writes tab-separated PLU lines and sends them with JHScale_TxDevice, using ASCII byte arrays
-    /// for the IP and file name.
+    /// Writes tab-separated PLU lines and sends them with JHScale_TxDevice, using zero-terminated
+    /// byte arrays in the system's code page for the IP and file name.
     /// </summary>
     public class ScaleModelYsBLL : BaseBLL, IScaleModelBaseBLL
     {
@@ -119,8 +119,9 @@ namespace JalriMex.CcTool.BLL
                     return pingIPResult;
                 }
 
-                // JHScale_TxDevice takes ASCII byte arrays with no terminating zero added here.
-                var ret = JHScale_TxDevice(Encoding.ASCII.GetBytes(ips.ip), Encoding.ASCII.GetBytes(pluTXT));
+                // JHScale_TxDevice reads zero-terminated strings in the system's code page, so a
+                // program folder with Chinese characters reaches it intact.
+                var ret = JHScale_TxDevice(Encoding.Default.GetBytes(ips.ip + "\0"), Encoding.Default.GetBytes(pluTXT + "\0"));
 
                 string info = string.Empty;
 

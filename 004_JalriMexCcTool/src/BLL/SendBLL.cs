@@ -69,6 +69,8 @@ namespace JalriMex.CcTool.BLL
                     Log.Info(result.Message.FirstOrDefault());
                     return result;
                 }
+                // The ids of the rows sent, taken before the send replaces them with barcodes.
+                var ids = list.Select(t => t.id).ToList();
 
                 // BRAND picks the target label system. Any value other than HANSHOWESL routes to
                 // JalriMexEsl.
@@ -85,9 +87,15 @@ namespace JalriMex.CcTool.BLL
                 {
                     return result;
                 }
-                // This runs only after a successful send. It marks every pending row as sent,
-                // including rows added since the query on line 36.
-                DAL.Execute("insert into tb_shopsp_esl_tmp select * from tb_shopsp_esl where id not in (select id from tb_shopsp_esl_tmp);", null);
+                // This runs only after a successful send. It marks the rows sent; rows queued since
+                // the query above stay pending for the next run.
+                DAL.ExecTransaction((conn, tran) =>
+                {
+                    foreach (var id in ids)
+                    {
+                        conn.Execute("insert into tb_shopsp_esl_tmp select * from tb_shopsp_esl where id not in (select id from tb_shopsp_esl_tmp) and id=@id", new Dictionary<string, object> { { "id", id } }, tran);
+                    }
+                });
                 result.Message.Clear();
                 result.Message.Add(string.Format("同步电子价签系统成功{0}条", list.Count()));
             }
@@ -215,6 +223,7 @@ namespace JalriMex.CcTool.BLL
             string reportmac = BaseUtil.ini.GetValue("REMEMBER", "MAC");
             string reportiplocal = BaseUtil.ini.GetValue("REMEMBER", "IPLOCAL");
             bool flag_nosyncprice = BaseUtil.ini.GetValue("ESLSETTING", "MQTT") == "1";
+            var ids = list.Select(t => t.id).ToList();
 
             foreach (var item in list)
             {
@@ -224,8 +233,8 @@ namespace JalriMex.CcTool.BLL
                 {
                     item.dj_cx = 0M;
                 }
-                // id is overwritten with the barcode. The later per-page tmp insert then matches
-                // tb_shopsp_esl rows by barcode, not by the original row id.
+                // id is overwritten with the barcode. The later per-page tmp insert matches
+                // tb_shopsp_esl rows by the original row ids, kept in ids above.
                 item.id = item.barcode;
                 item.id_sp = null;
                 item.id = item.barcode;
@@ -250,8 +259,8 @@ namespace JalriMex.CcTool.BLL
             pageCount = (int)Math.Ceiling((decimal)list.Count() / pageSize);
             for (int i = 0; i < pageCount; i++)
             {
-                // Deferred Skip/Take: it is enumerated again for the log count and for the tmp
-                // insert, but list does not change in between.
+                // Deferred Skip/Take: it is enumerated again for the log count, but list does not
+                // change in between.
                 var listLimit = list.Skip(i * pageSize).Take(pageSize);
                 Dictionary<string, string> paramDict = new Dictionary<string, string>();
                 Newtonsoft.Json.JsonSerializerSettings settings = new Newtonsoft.Json.JsonSerializerSettings()
@@ -282,9 +291,9 @@ namespace JalriMex.CcTool.BLL
                 // resend it.
                 DAL.ExecTransaction((conn, tran) =>
                 {
-                    foreach (var item in listLimit)
+                    foreach (var id in ids.Skip(i * pageSize).Take(pageSize))
                     {
-                        conn.Execute("insert into tb_shopsp_esl_tmp select * from tb_shopsp_esl where id not in (select id from tb_shopsp_esl_tmp) and id='" + item.id?.Replace("'", "''") + "'", tran);
+                        conn.Execute("insert into tb_shopsp_esl_tmp select * from tb_shopsp_esl where id not in (select id from tb_shopsp_esl_tmp) and id='" + id?.Replace("'", "''") + "'", tran);
                     }
                 });
             }
@@ -451,15 +460,19 @@ namespace JalriMex.CcTool.BLL
                         entityStr = HttpUtil.Post(url, paraStr);
                     }
                     Log.Info("返回报文：" + entityStr);
-                    // An empty reply leaves the result from the previous batch unchanged. For a
-                    // single batch that is the default BaseResult. Each batch overwrites the
-                    // result, so only the last batch's resultCode decides success.
+                    // Each batch is judged by its own reply: an empty reply (no answer) or a
+                    // resultCode other than 1001 fails it, and the batches after it are not sent.
+                    result = new BaseResult();
                     if (!string.IsNullOrEmpty(entityStr))
                     {
                         HanshowResult hanshowResult = JsonConvert.DeserializeObject<HanshowResult>(entityStr);
                         result.Success = hanshowResult.resultCode == 1001;
                         result.Message.Clear();
                         result.Message.Add(hanshowResult.message);
+                    }
+                    if (!result.Success)
+                    {
+                        return result;
                     }
                 }
             }
@@ -626,6 +639,7 @@ namespace JalriMex.CcTool.BLL
                 }
                 catch (Exception ex)
                 {
+                    result.Success = false;
                     result.Message.Clear();
                     result.Message.Add(ex.Message);
                 }

@@ -115,8 +115,8 @@ namespace JalriMex.CcTool.BLL
               continue; // 路径末尾没有文件名，跳过
             }
 
-            // 在当前程序目录（包含子目录）中查找同名文件
-            string sourceFilePath = FindFileInCurrentDirectory(fileName);
+            // 在当前程序目录（包含子目录）中查找同名文件，同名目录（如 DH_en）中的优先
+            string sourceFilePath = FindFileInCurrentDirectory(fileName, Path.GetFileName(Path.GetDirectoryName(fullPath)));
             if (sourceFilePath == null)
             {
               Log.Info($"在程序目录中未找到文件: {fileName}");
@@ -216,15 +216,17 @@ namespace JalriMex.CcTool.BLL
     }
 
     /// <summary>
-    /// 在程序的根目录，包括启动目录的子目录Ref文件夹中查找文件
+    /// 在程序的根目录，包括启动目录的子目录Ref文件夹中查找文件；多个同名文件时取目录名为 dirName 的
     /// </summary>
     /// <param name="fileName"></param>
+    /// <param name="dirName"></param>
     /// <returns></returns>
-    private string FindFileInCurrentDirectory(string fileName)
+    private string FindFileInCurrentDirectory(string fileName, string dirName)
     {
       try
       {
         string refDir = DirUtil.BaseDirectory + "Ref\\";
+        Func<string, bool> inDir = f => string.Equals(Path.GetFileName(Path.GetDirectoryName(f)), dirName, StringComparison.OrdinalIgnoreCase);
 
         //默认查找启动目录的子目录Ref
         if (Directory.Exists(refDir))
@@ -232,7 +234,7 @@ namespace JalriMex.CcTool.BLL
           string[] refFiles = Directory.GetFiles(refDir, fileName, SearchOption.AllDirectories);
           if (refFiles.Length > 0)
           {
-            return refFiles[0];
+            return refFiles.FirstOrDefault(inDir) ?? refFiles[0];
           }
         }
 
@@ -240,7 +242,7 @@ namespace JalriMex.CcTool.BLL
         string[] files = Directory.GetFiles(DirUtil.BaseDirectory, fileName, SearchOption.AllDirectories);
         if (files.Length > 0)
         {
-          return files[0];
+          return files.FirstOrDefault(inDir) ?? files[0];
         }
       }
       catch

@@ -21,6 +21,14 @@ namespace JalriMex.CcTool.DAL
             }
         }
 
+        public static int Execute(this IDbConnection conn, string sql, IDictionary<string, object> args, IDbTransaction tran)
+        {
+            using (var cmd = Command(conn, sql, args, tran))
+            {
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
         public static List<T> Query<T>(this IDbConnection conn, string sql, IDictionary<string, object> args, IDbTransaction tran = null) where T : new()
         {
             var list = new List<T>();

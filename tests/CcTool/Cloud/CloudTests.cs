@@ -3,8 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using JalriMex.CcTool.BLL;
 using JalriMex.CcTool.DAL;
 using JalriMex.CcTool.Model;
@@ -15,7 +18,7 @@ namespace JalriMex.Tests.CcTool.Cloud
 {
   public class CloudTests : StoreTest
   {
-    private static readonly string[] Keys = { "APPID", "APPSECRET", "USERCODE", "PASSWORD", "STORESCODE", "ESLSHOP", "BRAND" };
+    private static readonly string[] Keys = { "APPID", "APPSECRET", "USERCODE", "PASSWORD", "STORESCODE", "ESLSHOP", "BRAND", "DOMAIN" };
     private readonly SendBLL bll = new SendBLL();
     private static IniUtil ini => BaseUtil.ini;
 
@@ -131,6 +134,63 @@ namespace JalriMex.Tests.CcTool.Cloud
         Assert.Equal(("苹果2000001", 12.8m, "称重"), ((string)item["itemName"], (decimal)item["price1"], (string)item["saleMode"]));
         Assert.Null(cloud.Read()["goods"]);
       }
+    }
+
+    /// <summary>The e-label vendor's cloud at DOMAIN: answers each batch with the next result code, after onBatch has run.</summary>
+    private static IDisposable Vendor(Action onBatch, params int[] codes)
+    {
+      var tcp = new TcpListener(IPAddress.Loopback, 0);
+      tcp.Start();
+      string url = $"http://127.0.0.1:{((IPEndPoint)tcp.LocalEndpoint).Port}/";
+      tcp.Stop();
+      var http = new HttpListener();
+      http.Prefixes.Add(url);
+      http.Start();
+      ini.SetValue("ESLSETTING", "DOMAIN", url + "esl");
+      new Thread(() =>
+      {
+        try
+        {
+          foreach (var code in codes)
+          {
+            var context = http.GetContext();
+            onBatch();
+            var reply = Encoding.UTF8.GetBytes($"{{\"resultCode\": {code}, \"message\": \"{code}\"}}");
+            context.Response.OutputStream.Write(reply, 0, reply.Length);
+            context.Response.Close();
+          }
+        }
+        catch (Exception)
+        {
+          // stopped before all batches came
+        }
+      }) { IsBackground = true }.Start();
+      return http;
+    }
+
+    [Fact]
+    public void AsyncToTheVendorStopsAtARefusedBatchAndKeepsItsGoodsQueued()
+    {
+      ini.SetValue("ESLSETTING", "BRAND", "HANSHOWESL");
+      Exec(@"with recursive n(i) as (select 1 union all select i + 1 from n where i < 1001)
+        insert into tb_shopsp_esl (id, barcode, mc, dj_ls, flag_czfs) select 'e' || i, 2000000 + i, '苹果', 1, 1 from n");
+      using (Vendor(() => { }, 1002, 1001))
+      {
+        Assert.False(bll.Async().Success);
+      }
+      Assert.Equal(0, Count("tb_shopsp_esl_tmp"));
+    }
+
+    [Fact]
+    public void GoodsQueuedWhileAnUploadRunsStayQueued()
+    {
+      ini.SetValue("ESLSETTING", "BRAND", "HANSHOWESL");
+      Goods(("2000001", 12.8m));
+      using (Vendor(() => Goods(("2000002", 6.5m)), 1001))
+      {
+        Assert.Equal("同步电子价签系统成功1条", bll.Async().Message.Single());
+      }
+      Assert.Equal("2000002", new BaseDAL().Get("select barcode from tb_shopsp_esl a where not exists (select 1 from tb_shopsp_esl_tmp c where c.id = a.id)"));
     }
 
     [Fact]

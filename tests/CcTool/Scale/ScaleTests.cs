@@ -44,6 +44,7 @@ namespace JalriMex.Tests.CcTool.Scale
     public override void Dispose()
     {
       BaseUtil.ini.SetValue("PRODUCT", "DZCBS", null);
+      BaseUtil.ini.SetValue("PRODUCT", "PAGESIZE", null);
       File.Delete(DirUtil.IPConfig);
       Directory.Delete(records, true);
       base.Dispose();
@@ -93,6 +94,31 @@ namespace JalriMex.Tests.CcTool.Scale
     }
 
     [Fact]
+    public void RdGetsEveryGoodOnceInBatchesOfFourAndExportsThemAll()
+    {
+      Exec(@"insert into tb_shopsp_cc (id, bm, barcode, plu, mc, dw, dj_ls, dj_tj, flag_czfs, yxq) values
+        ('g4', 'A4', '10004', '10004', '香蕉', '千克', 6.5, 0, 1, 5), ('g5', 'A5', '10005', '10005', '雪碧', '瓶', 3, 0, 0, 365),
+        ('g6', 'A6', '10006', '10006', '鸡蛋', '盒', 12, 0, 0, 30)");
+
+      var scale = Send(Scale("RD")).Single();
+
+      Assert.True(scale.success, scale.info);
+      Assert.Equal(Expected("127.0.0.1", 3000).Concat(new[] { "127.0.0.1\t10004\t香蕉\t650\tkg", "127.0.0.1\t10005\t雪碧\t300\tpcs", "127.0.0.1\t10006\t鸡蛋\t1200\tpcs" }), Received("rd"));
+      var export = new ScaleAPI().Send(new Hashtable { { "ips", Scale("RD") }, { "items", Goods() }, { "dzc_bs", "21" }, { "export", true } });
+      Assert.Equal(6, JsonConvert.DeserializeObject<List<PLU>>(File.ReadAllText((string)export.Data)).Count);
+    }
+
+    [Fact]
+    public void TldNewFailsWhenALaterPageCannotBeWritten()
+    {
+      BaseUtil.ini.SetValue("PRODUCT", "PAGESIZE", "2");
+      // goods without a unit, as the first-run import gives scale goods that the store lacks
+      Exec("insert into tb_shopsp_cc (id, bm, barcode, plu, mc, dj_ls, dj_tj, flag_czfs, yxq) values ('g4', 'A4', '10004', '10004', '散称', 5, 0, 1, 7)");
+
+      Assert.False(Send(Scale("TLDNew")).Single().success);
+    }
+
+    [Fact]
     public void SendBringsTheGoodsToACyScaleOverUdpAtItsSpecialPrice()
     {
       var start = new ProcessStartInfo("python3", $"\"{DirUtil.BaseDirectory}cyscale.py\"") { UseShellExecute = false, RedirectStandardOutput = true };
@@ -137,6 +163,33 @@ namespace JalriMex.Tests.CcTool.Scale
       Assert.True(result.Success, string.Join(",", result.Message));
       Assert.Equal(Expected("127.0.0.1", 3000), Received("ys"));
     }
+
+    [Fact]
+    public void YsSendsFromAProgramFolderWithChineseCharacters()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "秤工具-" + Guid.NewGuid()) + "/";
+      Directory.CreateDirectory(dir);
+      foreach (var file in Directory.GetFiles(DirUtil.BaseDirectory).Where(f => new[] { ".dll", ".exe", ".config", ".so" }.Contains(Path.GetExtension(f))))
+      {
+        File.Copy(file, dir + Path.GetFileName(file));
+      }
+      var domain = AppDomain.CreateDomain("ys", null, new AppDomainSetup { ApplicationBase = dir });
+      try
+      {
+        domain.DoCallBack(SendToYs);
+        Assert.Equal(true, domain.GetData("success"));
+        Assert.Equal(new[] { "127.0.0.1\t10001\t苹果\t1280\tkg" }, Received("ys"));
+      }
+      finally
+      {
+        AppDomain.Unload(domain);
+        Directory.Delete(dir, true);
+      }
+    }
+
+    /// <summary>Sends one good to a YS scale from the program folder of the current domain.</summary>
+    private static void SendToYs() => AppDomain.CurrentDomain.SetData("success", new ScaleAPI().Send(new Hashtable { { "ips", Scale("YS") }, { "dzc_bs", "21" },
+      { "items", new List<Tb_Shopsp> { new Tb_Shopsp { plu = "10001", barcode = "10001", mc = "苹果", dw = "千克", dj_ls = 12.8m, flag_czfs = 1, yxq = 7 } } } }).Success);
 
     [Fact]
     public void EveryModelExportsItsPluFileWithoutAScale()
