@@ -139,14 +139,14 @@ namespace UI
                     {
                         hyPay_Jf_Result result = JsonConvert.DeserializeObject<hyPay_Jf_Result>(this.br.Data.ToString());
                         // Only the points balance is refreshed from the reply. The stored-value
-                        // balance is refreshed further down and only when a matching BatchConsume
-                        // entry exists.
+                        // balance is refreshed further down, from the BatchConsume entry of the
+                        // member's default card when there is one.
                         this._member.jf.jf_qm = new decimal?(result.jf_qm);
                         if (result.BatchConsume != null)
                         {
                             hyPayResult result2 = result.BatchConsume.FirstOrDefault<hyPayResult>(delegate (hyPayResult x) {
                                 Member_More member_more = this._member_mores.FirstOrDefault<Member_More>(p => (p.id_hy == x.id_hy) && (p.isdefault == "1"));
-                                return ((member_more != null) && (member_more.xfhyk_havedefault != "1")) || ((member_more == null) || ((member_more != null) && (member_more.xfhyk_havedefault == "1")));
+                                return member_more != null;
                             });
                             if (result2 != null)
                             {

@@ -69,8 +69,8 @@ namespace UI
             if (width > 150) width = 150;
             foreach (var menu in menus)
             {
-                // bmgn is not reset on each pass, so a tab with no case here is checked against
-                // the value left from the previous tab.
+                // bmgn is not reset on each pass, so a tab with no case here (换现查询) is checked
+                // against the value left from the previous tab (交班查询).
                 switch (menu.val)
                 {
                     case "menu01":
@@ -100,11 +100,15 @@ namespace UI
                     case "menu10":
                         bmgn = BmFunction.BBHYCZCX;
                         break;
+                    case "menu0101":
+                        bmgn = BmFunction.GNYK_BBGL_BBLSHZ;
+                        break;
                 }
 
-                // Tabs the user has no permission for are not created. Warning-level refusals are
-                // also skipped here, unlike in Menu_Click.
-                if (bmgn != BmFunction.GNNONE && !new GrantBLL().IsGrant(bmgn).Success) continue;
+                // Tabs the user has no permission for are not created. A Warning-level refusal
+                // keeps its tab, as Menu_Click asks a supervisor for it.
+                var grant = bmgn == BmFunction.GNNONE ? null : new GrantBLL().IsGrant(bmgn);
+                if (grant != null && !grant.Success && grant.Level != ErrorLevel.Warning) continue;
                 var label = new Label
                 {
                     Name = menu.val,
@@ -132,8 +136,8 @@ namespace UI
             };
             title.Controls.Add(pnl);
 
-            // The first tab is opened on load only if the user was granted it. Otherwise no report
-            // is shown until a tab is clicked.
+            // The first tab is opened on load only if its tab was created (a tab that needs a
+            // supervisor asks for one first). Otherwise no report is shown until a tab is clicked.
             var ctrl = title.Controls.Find("menu01", false).FirstOrDefault();
             if (ctrl != null)
             {
@@ -500,6 +504,7 @@ namespace UI
             if (_frmjb != null) _frmjb.Close();
             if (_frmhx != null) _frmhx.Close();
             if (_frmhycz != null) _frmhycz.Close();
+            if (_frmml != null) _frmml.Close();
         }
 
         protected override void Dispose(bool disposing)

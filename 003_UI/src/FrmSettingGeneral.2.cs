@@ -604,10 +604,8 @@ namespace UI
                 Log.Error("通用设置 - 标签设置获取打印机错误" + ex.Message + ex.StackTrace);
                 using (Messages ShowMsg = new Messages("获取打印机失败，请先安装打印机（驱动）", false))
                 {
+                    // If printers cannot be listed, loading goes on with the rest of the page.
                     ShowMsg.ShowDialog();
-                    // If printers cannot be listed, loading stops here. The upload limits,
-                    // face-pay fields, scroll setup and initial focus are then never applied.
-                    return;
                 }
             }
 

@@ -573,8 +573,7 @@ namespace UI
                 return;
             }
             // Restarting the audio service runs in the background because of the fixed 5-second
-            // wait. The "finished" message shows even when the stop or start threw, because the
-            // error only goes to the console.
+            // wait. When the stop or start throws, the error is shown instead of "finished".
             this.DoWorkAsync(
                  (br) =>
                  {
@@ -594,13 +593,14 @@ namespace UI
                      catch (Exception ex)
                      {
                          Console.WriteLine(ex.Message);
+                         br = "修复失败," + ex.Message;
                      }
                      return br;
 
                  },
                  (br) =>
                  {
-                     using (Utility.Messages dia = new Utility.Messages("修复完成,请重新播放"))
+                     using (Utility.Messages dia = new Utility.Messages(br as string ?? "修复完成,请重新播放"))
                      {
                          dia.ShowDialog(this);
                      }

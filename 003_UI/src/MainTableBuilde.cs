@@ -29,15 +29,15 @@ namespace UI
         public FrmMain _form { get; set; }
         public MainTableBuilde(FrmMain form)
         {
-            // Two entries share the code "FrmSellout". Because the code becomes the label's Name,
-            // a lookup by name returns both labels.
+            // The code becomes the label's Name and names the page the entry opens, so each entry
+            // has its own code.
             menus = new List<MenuEntity>
             {
                 new MenuEntity{Name="收银",Code="FrmLs" ,Image = Properties.Resources.menu_dinner, Sort=10} ,
                 new MenuEntity{Name="订单",Code="FrmOrderList" ,  Image = Properties.Resources.menu_order, Sort=20},
                 new MenuEntity{Name="会员",Code="FrmMemberlist" ,  Image = Properties.Resources.menu_member, Sort=30},
                 new MenuEntity{Name="调价",Code="FrmSellout" ,  Image = Properties.Resources.menu_tj,Sort=40},
-                new MenuEntity{Name="库存",Code="FrmSellout" ,  Image = Properties.Resources.menu_kc,Sort=45},
+                new MenuEntity{Name="库存",Code="FrmStock" ,  Image = Properties.Resources.menu_kc,Sort=45},
                 new MenuEntity{Name="报表",Code="FrmReport" ,  Image = Properties.Resources.menu_report, Sort=50},
                 new MenuEntity{Name="设置",Code="FrmSetting" ,  Image = Properties.Resources.menu_setting, Sort=60} ,
             };

@@ -297,9 +297,9 @@ namespace UI
                 _frmLsTable.buildLine.Fill(this._frmLsTable._lines);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log.Error("绑定会员，价格重算:" + ex.Message + ex.StackTrace);
             }
         }
 

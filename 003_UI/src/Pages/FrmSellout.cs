@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UI
 {
     /// <summary>
-    /// 调价/库存：门店商品的售价与库存
+    /// 调价：门店商品的售价与库存
     /// </summary>
     public class FrmSellout : ListPage<Tb_Shopsp>
     {
@@ -17,5 +17,12 @@ namespace UI
         {
             return new Tb_ShopspBLL().GetList(null);
         }
+    }
+
+    /// <summary>
+    /// 库存：与调价同一商品列表，导航中另有其编码
+    /// </summary>
+    public class FrmStock : FrmSellout
+    {
     }
 }

@@ -171,6 +171,17 @@ namespace JalriMex.Tests.Pos.Members
         }
 
         [Fact]
+        public void PointsWithSeveralCardsKeepTheBalanceOfTheMembersOwnCard()
+        {
+            Sql("insert into ts_parm_pos (id_masteruser, id, parmcode, parmvalue) values ('m1', 'p1', 'use_morecardxf', '1')");
+            headOffice.Start();
+            Sale("K001", f => { Tender(f, "jf", "2", "123"); Tender(f, "czk", "6", "K002", "456"); Tender(f, "czk", "6", "K001", "123"); }, "6901", "6902");
+
+            Assert.Equal((800, 24m, 4m), ((int)Card("hy1")["jf_qm"], (decimal)Card("hy1")["je_qm"], (decimal)Card("hy2")["je_qm"]));
+            Assert.Equal(29m, Rows<Td_Ls_Sk>("id_pay='czk' and id_hy='hy1'").Single().je_ye);
+        }
+
+        [Fact]
         public void ATimeCardPaysItsGoodsAndTheReceiptShowsTheTimesLeft()
         {
             Local("print", "1");

@@ -145,6 +145,25 @@ namespace JalriMex.Tests.Pos.Reports
         }
 
         [Fact]
+        public void The_margin_tab_follows_the_margin_right_and_not_the_tab_before_it()
+        {
+            string[] Tabs()
+            {
+                using (FrmReport report = new FrmReport())
+                {
+                    report.Show();
+                    return Find(report, "title").Controls.OfType<Label>().Where(t => t.Name.StartsWith("menu")).Select(t => t.Text).ToArray();
+                }
+            }
+
+            Grant(("user1", "BBSYBB", 1));
+            Assert.Equal(new[] { "收银报表" }, Tabs());
+            Sql("delete from tb_user_grant where id_user = 'user1'");
+            Grant(("user1", "GNYK_BBGL_BBLSHZ", 1));
+            Assert.Equal(new[] { "毛利报表" }, Tabs());
+        }
+
+        [Fact]
         public void The_keyboard_button_opens_a_keyboard_that_types_into_the_focused_box()
         {
             Admin();

@@ -39,6 +39,7 @@ namespace JalriMex.Tests.Pos.UI
                 Control title = Find(form.titlebarpanle, "funcAreasPanle");
                 Assert.Equal(new[] { "btnExit", "btnMinimized", "btnPrint", "btnlock", "lblWLAN", "btnDownload", "btnUpload", "btnyiwen", "btnMore" },
                     title.Controls.Cast<Control>().Select(t => t.Name));
+                Assert.All(title.Controls.Cast<Control>(), t => Assert.True(title.ClientRectangle.Contains(t.Bounds), t.Name));
                 Assert.Equal(":管理员", Find(form.titlebarpanle, "lblMaster").Text);
                 Assert.Equal(new[] { "收银", "订单", "会员", "调价", "库存", "报表", "设置" },
                     Find(form.navigationbarpanle, "flpMenu").Controls.Cast<Control>().Select(t => t.Text));
@@ -63,8 +64,9 @@ namespace JalriMex.Tests.Pos.UI
                 Click(Find(members, "btnSearch"));
                 Assert.Equal("K002", grid.Rows.Cast<DataGridViewRow>().Single().Cells["membercard"].Value);
 
-                Click(form.navigationbarpanle.Controls.Find("FrmSellout", true)[1]);
-                FrmSellout goods = Assert.IsType<FrmSellout>(form.mainBody.Controls.Cast<Control>().Single());
+                Assert.Single(form.navigationbarpanle.Controls.Find("FrmSellout", true));
+                Click(Find(form.navigationbarpanle, "FrmStock"));
+                FrmStock goods = Assert.IsType<FrmStock>(form.mainBody.Controls.Cast<Control>().Single());
                 DataGridViewRow row = ((DataGridView)Find(goods, "grid")).Rows.Cast<DataGridViewRow>().Single();
                 Assert.Equal(("苹果", 5.5m, 12m), (row.Cells["mc"].Value, row.Cells["dj_ls"].Value, row.Cells["sl_kc"].Value));
                 Assert.False(members.Visible);
