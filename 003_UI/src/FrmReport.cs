@@ -69,8 +69,8 @@ namespace UI
             if (width > 150) width = 150;
             foreach (var menu in menus)
             {
-                // bmgn is not reset on each pass, so a tab with no case here (换现查询) is checked
-                // against the value left from the previous tab (交班查询).
+                // bmgn is not reset on each pass, so every tab needs its case here, as in
+                // Menu_Click (换现查询 needs no right).
                 switch (menu.val)
                 {
                     case "menu01":
@@ -102,6 +102,9 @@ namespace UI
                         break;
                     case "menu0101":
                         bmgn = BmFunction.GNYK_BBGL_BBLSHZ;
+                        break;
+                    case "menu09":
+                        bmgn = BmFunction.GNNONE;
                         break;
                 }
 

@@ -129,7 +129,7 @@ namespace JalriMex.Tests.Pos.Reports
             {
                 report.Show();
                 Control title = Find(report, "title");
-                Assert.Equal(new[] { "商品零售汇总", "收银报表", "毛利报表" }, title.Controls.OfType<Label>().Where(t => t.Name.StartsWith("menu")).Select(t => t.Text));
+                Assert.Equal(new[] { "商品零售汇总", "收银报表", "毛利报表", "换现查询" }, title.Controls.OfType<Label>().Where(t => t.Name.StartsWith("menu")).Select(t => t.Text));
                 Assert.IsType<FrmSpSaleTotal>(Shown(report));
 
                 OnGrant(grant => grant.DialogResult = DialogResult.Cancel);
@@ -157,10 +157,10 @@ namespace JalriMex.Tests.Pos.Reports
             }
 
             Grant(("user1", "BBSYBB", 1));
-            Assert.Equal(new[] { "收银报表" }, Tabs());
+            Assert.Equal(new[] { "收银报表", "换现查询" }, Tabs());
             Sql("delete from tb_user_grant where id_user = 'user1'");
             Grant(("user1", "GNYK_BBGL_BBLSHZ", 1));
-            Assert.Equal(new[] { "毛利报表" }, Tabs());
+            Assert.Equal(new[] { "毛利报表", "换现查询" }, Tabs());
         }
 
         [Fact]
