@@ -123,8 +123,8 @@ namespace BLL
             int.TryParse(_labelformat.Bottom_margin, out int bottom);
 
             string printerName = _doc.PrinterSettings.PrinterName;
-            var columnNum = Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_num));
-            var rowNum = Convert.ToInt32(Convert.ToDecimal(_labelformat.Row_num));
+            var columnNum = Math.Max(1, Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_num)));
+            var rowNum = Math.Max(1, Convert.ToInt32(Convert.ToDecimal(_labelformat.Row_num)));
             var paperWidth = width;
             var paperHeigth = heigth;
             if (columnNum > 1 || rowNum > 1)
@@ -184,6 +184,7 @@ namespace BLL
                 return false;
             }
 
+            i = 0;
             try
             {
                 _doc.Print();
@@ -203,8 +204,8 @@ namespace BLL
         int i = 0;
         /// <summary>
         /// Called once per page by PrintDocument. The field i carries the next item index across
-        /// pages, so each page resumes where the previous one stopped; it is never reset, so a
-        /// second print() call on the same instance starts past the end.
+        /// pages, so each page resumes where the previous one stopped; print() resets it before
+        /// each print.
         /// </summary>
         private void PrintDocument_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
@@ -213,10 +214,10 @@ namespace BLL
                 Log.Info("生成打印数据开始");
                 var width = Convert.ToInt32(Convert.ToDecimal(_labelformat.Width));
                 var height = Convert.ToInt32(Convert.ToDecimal(_labelformat.Height));
-                var columnNum = Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_num));
-                var rowNum = Convert.ToInt32(Convert.ToDecimal(_labelformat.Row_num));
-                // Labels per page equals columns times rows; a column count of 0 makes the modulo
-                // below throw, which the catch only logs.
+                var columnNum = Math.Max(1, Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_num)));
+                var rowNum = Math.Max(1, Convert.ToInt32(Convert.ToDecimal(_labelformat.Row_num)));
+                // Labels per page equals columns times rows; a column or row count of 0 (or none)
+                // counts as 1, as for the sheet size in ParamInit.
                 var labelTotalCount = columnNum * rowNum;
                 var spacingWidth = Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_spacing));
                 var spacingHeight = Convert.ToInt32(Convert.ToDecimal(_labelformat.Row_spacing));

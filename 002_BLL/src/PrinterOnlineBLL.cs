@@ -1735,6 +1735,7 @@ namespace BLL
             }
             catch (Exception ex)
             {
+                baseResult.Success = false;
                 baseResult.Message.Add(ex.Message);
                 Log.Error(ex);
             }
@@ -1825,7 +1826,7 @@ namespace BLL
                 }
 
                 // Image output is set on the reloaded template after printerName was read, so the
-                // printer name stays the caller's.
+                // printer name stays the caller's; the image is written by FinishImage at the end.
                 if (output_img == "1")
                 {
                     template.Style = "1";
@@ -2124,12 +2125,20 @@ namespace BLL
                             }
                         }
                     }
-                    printer.Finish("");
+                    if (output_img == "1")
+                    {
+                        printer.FinishImage(dh);
+                    }
+                    else
+                    {
+                        printer.Finish("");
+                    }
                 }
                 return baseResult;
             }
             catch (Exception ex)
             {
+                baseResult.Success = false;
                 Log.Error(ex);
                 baseResult.Message.Add(ex.Message);
             }
@@ -2277,7 +2286,7 @@ namespace BLL
                                         format = (component.valueStyle?.align == "") ? StringAlignment.Near : ((component.valueStyle?.align == "left") ? StringAlignment.Near :
                                             ((component.valueStyle?.align == "center") ? StringAlignment.Center : StringAlignment.Far));
                                         // Only payment rows with flag_sk 1 are listed under "付款".
-                                        foreach (var item in sks_czk?.Where(t => t.flag_sk == 1))
+                                        foreach (var item in sks_czk?.Where(t => t.flag_sk == 1) ?? Enumerable.Empty<Td_Pos_Sk>())
                                         {
                                             var pay = paylist.FirstOrDefault(t => t.id == item.id_pay);
                                             printer.NewRow();
@@ -2485,12 +2494,20 @@ namespace BLL
                             }
                         }
                     }
-                    printer.Finish("");
+                    if (output_image == "1")
+                    {
+                        printer.FinishImage(dh);
+                    }
+                    else
+                    {
+                        printer.Finish("");
+                    }
                 }
                 return baseResult;
             }
             catch (Exception ex)
             {
+                baseResult.Success = false;
                 baseResult.Message.Add(ex.Message);
                 Log.Error(ex);
             }
@@ -2515,7 +2532,7 @@ namespace BLL
             {
                 member = ht["member"] as Member;
             }
-            string dh = ht["dh"].ToString();
+            string dh = ht["dh"]?.ToString();
             string pay_type = "";
             if (ht.ContainsKey("pay_type"))
             {

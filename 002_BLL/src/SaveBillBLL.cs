@@ -425,7 +425,7 @@ namespace BLL
                 // it only after the POS rows have been copied to the retail tables, so a leftover
                 // row marks a bill that was saved but not moved. dh_trade_no takes dh_pay from the
                 // last payment row.
-                Ts_Exception ts_exception = new Ts_Exception() { bz = "异常单据记录", dh = head.dh, dh_trade_no = sks.LastOrDefault().dh_pay, flag_solved = 0, is_new_version = 1, flag_type = 0, id = System.Guid.NewGuid().ToString(), id_bill = head.id, rq_create = DateTime.Now };
+                Ts_Exception ts_exception = new Ts_Exception() { bz = "异常单据记录", dh = head.dh, dh_trade_no = sks.LastOrDefault()?.dh_pay, flag_solved = 0, is_new_version = 1, flag_type = 0, id = System.Guid.NewGuid().ToString(), id_bill = head.id, rq_create = DateTime.Now };
                 conn.Insert< Ts_Exception>(ts_exception, tran: tran);
                 br.Data = head.dh;
 
@@ -683,7 +683,7 @@ namespace BLL
 
             // The remark kept on the saved header is cut to 200 characters. The full remark is put
             // back on head only for the returned print data.
-            var bz = td_1.bz.Length <= 200 ? td_1.bz : td_1.bz.Substring(0, 200);
+            var bz = td_1.bz?.Length > 200 ? td_1.bz.Substring(0, 200) : td_1.bz;
             if (isinsert)
             {
                 br = Transaction((conn, tran) =>
@@ -754,7 +754,7 @@ namespace BLL
                 decimal zk = item.zk == 0 ? 1 : (decimal)item.zk;
                 // Bill-level share for the line = je_yh_fp − je_yh_cx + je_yh_cx_zsz. Example: 5 −
                 // 2 + 1 = 4.
-                decimal je_zdyh = Convert.ToDecimal(item.je_yh_fp - item.je_yh_cx + item.je_yh_cx_zsz);
+                decimal je_zdyh = Convert.ToDecimal(item.je_yh_fp - (item.je_yh_cx ?? 0) + (item.je_yh_cx_zsz ?? 0));
 
                 var je_zk = item.dj * item.sl * (1 - zk);
                 // When je_yh_cx is null, this part is null and Convert.ToDecimal turns it into 0.
@@ -782,8 +782,8 @@ namespace BLL
                     id_timecard = "",
                     je = item.je,
                     je_yh = je_zdyh,
-                    je_yh_cx = item.je_yh_cx.Value,
-                    je_yh_cx_zsz = item.je_yh_cx_zsz.Value,
+                    je_yh_cx = item.je_yh_cx ?? 0,
+                    je_yh_cx_zsz = item.je_yh_cx_zsz ?? 0,
                     je_yh_fp = 0,
                     je_yh_total = je_yh_total1,
                     je_ys = item.je - je_yh_total1,
@@ -794,8 +794,8 @@ namespace BLL
                     rulename_cx = item.rulename_cx,
                     rulename_cx_zsz = item.rulename_cx_zsz,
                     sl = item.sl,
-                    sl_cx = item.sl_cx.Value,
-                    sl_cx_zsz = item.sl_cx_zsz.Value,
+                    sl_cx = item.sl_cx ?? 0,
+                    sl_cx_zsz = item.sl_cx_zsz ?? 0,
                     xh = xh++
                 });
             }

@@ -198,6 +198,31 @@ namespace JalriMex.Tests.Pos
         }
 
         [Fact]
+        public void OnlineOrderWithoutRemarkOrPromotionIsTaken()
+        {
+            Sql("insert into tb_pay (id, mc, flag_type, flag_nojf) values ('online', '线上支付', 88, 0)");
+            var td_1 = new Td_Ls_Dd_1 { id = "dd2", dh = "WX002", rq = new DateTime(2025, 6, 1, 12, 0, 0), bm_djlx = "WX", flag_type = 2, je_mxtotal = 30, je_ys = 27, je_yh = 3, je_pay = 27 };
+            var td_2 = new List<Td_Ls_Dd_2> { new Td_Ls_Dd_2 { id_shopsp = "sp1", id_sp = "sp1", dw = "份", sl = 3, dj = 10, zk = 1, je = 30, je_yh_fp = 3 } };
+
+            var br = new SaveBillBLL().SaveOnline(td_1, td_2, "pos3");
+
+            Assert.True(br.Success, string.Join(";", br.Message));
+            var line = Rows<Td_Pos_2>("id_bill='pos3'").Single();
+            Assert.Equal((3m, 27m, 0m), (line.je_yh, line.je_ys, line.je_yh_cx));
+        }
+
+        [Fact]
+        public void ZeroBillWithoutPaymentsIsSaved()
+        {
+            var (head, body, _) = Bill("LS000", (0m, 1));
+
+            var br = new SaveBillBLL().Save(head, body, new List<Td_Pos_Sk>());
+
+            Assert.True(br.Success, string.Join(";", br.Message));
+            Assert.Null(Rows<Ts_Exception>("id_bill=@id", new { head.id }).Single().dh_trade_no);
+        }
+
+        [Fact]
         public void PayReachesTheHandlerOfItsPayTypeOnlyWhenThatPaymentIsEnabled()
         {
             var (head, body, sks) = Bill("ZF001", (3.333m, 1));
