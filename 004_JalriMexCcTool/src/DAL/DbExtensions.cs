@@ -15,10 +15,7 @@ namespace JalriMex.CcTool.DAL
     {
         public static int Execute(this IDbConnection conn, string sql, IDbTransaction tran = null)
         {
-            using (var cmd = Command(conn, sql, null, tran))
-            {
-                return cmd.ExecuteNonQuery();
-            }
+            return conn.Execute(sql, null, tran);
         }
 
         public static int Execute(this IDbConnection conn, string sql, IDictionary<string, object> args, IDbTransaction tran)

@@ -46,14 +46,23 @@ namespace JalriMex.Tests.Pos.Print
         }
 
         /// <summary>
-        /// 起一台网口小票机，返回其地址 127.0.0.1:端口
+        /// 本机一个无人监听的端口
         /// </summary>
-        protected string RawPrinter()
+        protected static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// 起一台网口小票机，返回其地址 127.0.0.1:端口
+        /// </summary>
+        protected string RawPrinter()
+        {
+            int port = FreePort();
             jobs = Path.Combine(folder, "jobs");
             rawPrinter = Process.Start(new ProcessStartInfo("python3", $"\"{Stub("rawprinter/rawprinter.py")}\" {port} \"{jobs}\"")
             {

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Utility;
 using Xunit;
 
@@ -117,10 +115,7 @@ namespace JalriMex.Tests.Pos.Print
         public void Printing_to_a_printer_that_cannot_be_reached_fails()
         {
             // 结账单模板的端口无人监听，外卖单模板的打印机未安装
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string closed = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            string closed = "127.0.0.1:" + FreePort();
             Template("100", "2", "", closed);
             Template("300", "1", "NoSuchPrinter");
             var bill = Saved("D10006");

@@ -7,8 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -98,10 +96,7 @@ namespace JalriMex.Tests.Pos.Print
         [InlineData("207")]
         public void Online_slip_for_a_printer_that_is_off_reports_failure(string kind)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string off = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            string off = "127.0.0.1:" + FreePort();
             Template("100", "2", "", off);
             Template(kind, "2", "", off);
             Online(kind, "dh");
