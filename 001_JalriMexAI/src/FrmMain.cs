@@ -50,7 +50,7 @@ namespace JalriMex.AI
 
         private static IniUtil ini = new IniUtil($@"{System.AppDomain.CurrentDomain.BaseDirectory}AI\Config\Setting.ini");
         private static ParameterModel _PM = new ParameterModel();//当前本地参数
-        private static Boolean _loadParaeter = false;//是否已加载参数
+        private static Boolean _loadParameter = false;//是否已加载参数
 
         public decimal _Weight = 0M;//电子秤重量
         /// <summary>
@@ -112,7 +112,7 @@ namespace JalriMex.AI
         /// <summary>
         /// 销售成功后存储最后一次重量作为最近两次重量比较
         /// </summary>
-        private decimal _WeightSalseLast = 0;
+        private decimal _WeightSalesLast = 0;
         /// <summary>
         /// 电子秤串口
         /// </summary>
@@ -165,7 +165,7 @@ namespace JalriMex.AI
         /// <summary>
         /// 上次手动识别时间
         /// </summary>
-        private DateTime _re_dentify_last_time;
+        private DateTime _re_identify_last_time;
         /// <summary>
         /// 商品是否已销售
         /// </summary>
@@ -331,16 +331,10 @@ namespace JalriMex.AI
                     #region 天沃
 
                     //电子秤反回数据处理
-                    //返回数据：16位\2稳定水平象\2稳定标志\6位数字（容量200kg，不足位写0）\1位⼩数点位数（固定2 位⼩数）\1位计量单位（1-千克，2-公
-                    //开如   ：   [1位[1位[1位[1位[1位[1位]位[1位[2位[1位[1位[1位[1位[1位[1位]]]]小数点单atudi]]]]
+                    //返回数据：16位\2稳定水平象\2稳定标志\6位数字（容量200kg，不足位写0）\1位小数点位数（固定2 位小数）\1位计量单位（1-千克，2-公
 
                     if (ret.StartsWith("\x1" + "\x2") && ret.Length >= 16)
                     {
-                        if (ret.Length > 16)
-                        {
-                            var t = ret.Substring(0, 16);
-                        }
-
                         if (!string.IsNullOrEmpty(_WeightStr))
                         {
                             _WeightStr = string.Empty;
@@ -477,7 +471,7 @@ namespace JalriMex.AI
                         _flag_sales = false;//重新获取重量允许识别
                         _WeightTwoLast = 0;
                         _WeightGtZero = false;
-                        _WeightSalseLast = 0;
+                        _WeightSalesLast = 0;
                         _WeightEqualCount = 0;
                         WeightToZero();
                         _IdentifyTwoCount = 0;
@@ -506,7 +500,7 @@ namespace JalriMex.AI
                     {
                         if (_WeightStable || _WeightEqualCount >= _ContinuousCount)
                         {
-                            if (Math.Abs(_WeightTwoLast - _Weight) > _WeightDiff && Math.Abs(_WeightSalseLast - _Weight) > _WeightDiff)
+                            if (Math.Abs(_WeightTwoLast - _Weight) > _WeightDiff && Math.Abs(_WeightSalesLast - _Weight) > _WeightDiff)
                             {
                                 if (ini.GetValue(Global.IniKey, "ai_enable") == "0")
                                 {
@@ -821,19 +815,19 @@ namespace JalriMex.AI
                                 if (ai.ctg != null)
                                 {
                                     _AIModel = new AIModel { ctg = new List<string>(), feature = ai.feature, top5 = new List<List<string>>() };
-                                    var ai_sim555 = _PM.ai_sim;
-                                    var ai_sim_diff555 = _PM.ai_sim_diff;
+                                    var sim_limit = _PM.ai_sim;
+                                    var sim_diff = _PM.ai_sim_diff;
                                     if (_PM.identify_qz == 1 && identify == Enums.IdentifyType.Start)
                                     {
                                         //起重识别取相识度一样出来的top5条
-                                        ai_sim555 = _PM.ai_sim_qz;
+                                        sim_limit = _PM.ai_sim_qz;
                                     }
 
                                     for (var i = 0; i < ai.top5.Count; i++)
                                     {
                                         if (i == 0)
                                         {
-                                            if (Convert.ToDecimal(ai.top5[0][0]) >= ai_sim555)
+                                            if (Convert.ToDecimal(ai.top5[0][0]) >= sim_limit)
                                             {
                                                 if (ai.ctg.Count > i)
                                                 {
@@ -843,14 +837,14 @@ namespace JalriMex.AI
                                             }
                                             else
                                             {
-                                                Log.Info($"置信度{ai.top5[0][0]}未达到设置值{ai_sim555}");
+                                                Log.Info($"置信度{ai.top5[0][0]}未达到设置值{sim_limit}");
                                                 break;
                                             }
                                         }
                                         else
                                         {
                                             //与第一个的置信度差值在设置范围内才保留
-                                            if (Convert.ToDecimal(ai.top5[0][0]) - Convert.ToDecimal(ai.top5[i][0]) <= ai_sim_diff555 || ai_sim_diff555 == 0)
+                                            if (Convert.ToDecimal(ai.top5[0][0]) - Convert.ToDecimal(ai.top5[i][0]) <= sim_diff || sim_diff == 0)
                                             {
                                                 if (ai.ctg.Count > i)
                                                 {
@@ -860,7 +854,7 @@ namespace JalriMex.AI
                                             }
                                             else
                                             {
-                                                var s = $"{Convert.ToDecimal(ai.top5[0][0]).Digit(3)}-{Convert.ToDecimal(ai.top5[i][0]).Digit(3)}>{ai_sim_diff555}";
+                                                var s = $"{Convert.ToDecimal(ai.top5[0][0]).Digit(3)}-{Convert.ToDecimal(ai.top5[i][0]).Digit(3)}>{sim_diff}";
                                                 Log.Info(ai.top5[i][1] + "置信度大于差值 " + s);
                                             }
                                         }
@@ -884,11 +878,11 @@ namespace JalriMex.AI
                                     }
                                     else
                                     {
-                                        AIModel aim555 = EntityUtil.Mapper<AIModel, AIModel>(_AIModel);
+                                        AIModel aim_top = EntityUtil.Mapper<AIModel, AIModel>(_AIModel);
                                         if (identify == Enums.IdentifyType.Stable && _PM.ai_qz_limit > 0)
                                         {
                                             //用作稳定识别按照切秤后的数量取置信度较高的
-                                            aim555.ctg = aim555.ctg.Skip(0).Take(_PM.ai_wz_limit).ToList();
+                                            aim_top.ctg = aim_top.ctg.Skip(0).Take(_PM.ai_wz_limit).ToList();
                                         }
                                         if (identify == Enums.IdentifyType.Start)
                                         {
@@ -897,9 +891,9 @@ namespace JalriMex.AI
 
                                             if (_PM.ai_qz_limit > 0)
                                             {
-                                                aim555.ctg = aim555.ctg.Skip(0).Take(_PM.ai_qz_limit).ToList();
+                                                aim_top.ctg = aim_top.ctg.Skip(0).Take(_PM.ai_qz_limit).ToList();
                                             }
-                                            _AIModelOne = aim555;
+                                            _AIModelOne = aim_top;
                                         }
                                         else
                                         {
@@ -919,8 +913,8 @@ namespace JalriMex.AI
                                         }
                                         //查询不展示不学习商品
 
-                                        AIResult ai1 = SPBLL.GetListByName(aim555);
-                                        if (identify != Enums.IdentifyType.Stable && ai1.items.Count == 0)
+                                        AIResult ai_goods = SPBLL.GetListByName(aim_top);
+                                        if (identify != Enums.IdentifyType.Stable && ai_goods.items.Count == 0)
                                         {
                                             _AiItems?.items?.Clear();
                                         }
@@ -939,14 +933,14 @@ namespace JalriMex.AI
                                                             _AiItems?.items?.Clear();
                                                         }
                                                         //主要是起重和稳定相同时更新
-                                                        ai1.items = _AiItems.items.Union(ai1.items, new ModelComparerQuery()).ToList();
+                                                        ai_goods.items = _AiItems.items.Union(ai_goods.items, new ModelComparerQuery()).ToList();
                                                     }
                                                 }
                                             }
                                         }
 
-                                        ai1.feature = ai.feature;
-                                        br.Data = ai1;
+                                        ai_goods.feature = ai.feature;
+                                        br.Data = ai_goods;
                                     }
                                 }
                                 else
@@ -1243,19 +1237,19 @@ namespace JalriMex.AI
                             if (ai.ctg != null)
                             {
                                 _AIModel = new AIModel { ctg = new List<string>(), feature = ai.feature, top5 = new List<List<string>>() };
-                                var ai_sim555 = _PM.ai_sim;
-                                var ai_sim_diff555 = _PM.ai_sim_diff;
+                                var sim_limit = _PM.ai_sim;
+                                var sim_diff = _PM.ai_sim_diff;
                                 if (_PM.identify_qz == 1 && identify == Enums.IdentifyType.Start)
                                 {
                                     //起重识别取相识度一样出来的top5条
-                                    ai_sim555 = _PM.ai_sim_qz;
+                                    sim_limit = _PM.ai_sim_qz;
                                 }
 
                                 for (var i = 0; i < ai.top5.Count; i++)
                                 {
                                     if (i == 0)
                                     {
-                                        if (Convert.ToDecimal(ai.top5[0][0]) >= ai_sim555)
+                                        if (Convert.ToDecimal(ai.top5[0][0]) >= sim_limit)
                                         {
                                             if (ai.ctg.Count > i)
                                             {
@@ -1265,14 +1259,14 @@ namespace JalriMex.AI
                                         }
                                         else
                                         {
-                                            Log.Info($"置信度{ai.top5[0][0]}未达到设置值{ai_sim555}");
+                                            Log.Info($"置信度{ai.top5[0][0]}未达到设置值{sim_limit}");
                                             break;
                                         }
                                     }
                                     else
                                     {
                                         //与第一个的置信度差值在设置范围内才保留
-                                        if (Convert.ToDecimal(ai.top5[0][0]) - Convert.ToDecimal(ai.top5[i][0]) <= ai_sim_diff555 || ai_sim_diff555 == 0)
+                                        if (Convert.ToDecimal(ai.top5[0][0]) - Convert.ToDecimal(ai.top5[i][0]) <= sim_diff || sim_diff == 0)
                                         {
                                             if (ai.ctg.Count > i)
                                             {
@@ -1282,7 +1276,7 @@ namespace JalriMex.AI
                                         }
                                         else
                                         {
-                                            var s = $"{Convert.ToDecimal(ai.top5[0][0]).Digit(3)}-{Convert.ToDecimal(ai.top5[i][0]).Digit(3)}>{ai_sim_diff555}";
+                                            var s = $"{Convert.ToDecimal(ai.top5[0][0]).Digit(3)}-{Convert.ToDecimal(ai.top5[i][0]).Digit(3)}>{sim_diff}";
                                             Log.Info(ai.top5[i][1] + "置信度大于差值 " + s);
                                         }
                                     }
@@ -1311,11 +1305,11 @@ namespace JalriMex.AI
                                         _PM.ai_qz_limit = quantity;//每次识别多少个
                                     }
 
-                                    AIModel aim555 = EntityUtil.Mapper<AIModel, AIModel>(_AIModel);
+                                    AIModel aim_top = EntityUtil.Mapper<AIModel, AIModel>(_AIModel);
                                     if (identify == Enums.IdentifyType.Stable && _PM.ai_qz_limit > 0)
                                     {
                                         //用作稳定识别按照切秤后的数量取置信度较高的
-                                        aim555.ctg = aim555.ctg.Skip(0).Take(_PM.ai_wz_limit).ToList();
+                                        aim_top.ctg = aim_top.ctg.Skip(0).Take(_PM.ai_wz_limit).ToList();
                                     }
                                     if (identify == Enums.IdentifyType.Start)
                                     {
@@ -1324,9 +1318,9 @@ namespace JalriMex.AI
 
                                         if (_PM.ai_qz_limit > 0)
                                         {
-                                            aim555.ctg = aim555.ctg.Skip(0).Take(_PM.ai_qz_limit).ToList();
+                                            aim_top.ctg = aim_top.ctg.Skip(0).Take(_PM.ai_qz_limit).ToList();
                                         }
-                                        _AIModelOne = aim555;
+                                        _AIModelOne = aim_top;
                                     }
                                     else
                                     {
@@ -1344,8 +1338,8 @@ namespace JalriMex.AI
                                     }
                                     //查询不展示不学习商品
 
-                                    AIResult ai1 = SPBLL.GetListByName(aim555);
-                                    if (identify != Enums.IdentifyType.Stable && ai1.items.Count == 0)
+                                    AIResult ai_goods = SPBLL.GetListByName(aim_top);
+                                    if (identify != Enums.IdentifyType.Stable && ai_goods.items.Count == 0)
                                     {
                                         _AiItems?.items?.Clear();
                                     }
@@ -1364,14 +1358,14 @@ namespace JalriMex.AI
                                                         _AiItems?.items?.Clear();
                                                     }
                                                     //主要是起重和稳定相同时更新
-                                                    ai1.items = _AiItems.items.Union(ai1.items, new ModelComparerQuery()).ToList();
+                                                    ai_goods.items = _AiItems.items.Union(ai_goods.items, new ModelComparerQuery()).ToList();
                                                 }
                                             }
                                         }
                                     }
 
-                                    ai1.feature = ai.feature;
-                                    br.Data = ai1;
+                                    ai_goods.feature = ai.feature;
+                                    br.Data = ai_goods;
                                 }
                             }
                             else
@@ -1572,12 +1566,12 @@ namespace JalriMex.AI
                 }
             }
             var dt = DateTime.Now;
-            if ((dt - _re_dentify_last_time).TotalSeconds < 2)
+            if ((dt - _re_identify_last_time).TotalSeconds < 2)
             {
-                Log.Info($"上次时间{_re_dentify_last_time}-{dt}当前时间操作太频繁则不再[重新识别]");
+                Log.Info($"上次时间{_re_identify_last_time}-{dt}当前时间操作太频繁则不再[重新识别]");
                 return;
             }
-            _re_dentify_last_time = dt;
+            _re_identify_last_time = dt;
             Identify_Click(Enums.IdentifyType.Again);
         }
 
@@ -1644,7 +1638,7 @@ namespace JalriMex.AI
         {
             if (frmParameter == null)
             {
-                if (!_loadParaeter)
+                if (!_loadParameter)
                 {
                     LoadParameters();
                 }
@@ -1697,7 +1691,7 @@ namespace JalriMex.AI
                 string sPath = @"D:\CYAI\AiLENZCDLL.dll";
                 if (File.Exists(sPath))
                 {
-                    System.IO.FileInfo fileInfo = new FileInfo(sPath);
+                    FileInfo fileInfo = new FileInfo(sPath);
                     var shijian = new DateTime(2023, 02, 16, 19, 25, 15);
                     if (fileInfo.LastWriteTime < shijian)
                     {
@@ -1715,7 +1709,7 @@ namespace JalriMex.AI
             #endregion 执行软件更新
 
             Log.Info("刷新参数");
-            _loadParaeter = true;
+            _loadParameter = true;
             #region getini
 
             //固定是吨为单位 连动此项转化公斤:0 转吨:1 转斤:2
@@ -1727,23 +1721,23 @@ namespace JalriMex.AI
             int.TryParse(ini.GetValue(Global.IniKey, "unit"), out unit);
             _PM.unit = unit;
             //系统是否启用AI识别
-            var v1 = ini.GetValue(Global.IniKey, "enable_identify");
-            if (string.IsNullOrEmpty(v1))
+            var enable_identify_text = ini.GetValue(Global.IniKey, "enable_identify");
+            if (string.IsNullOrEmpty(enable_identify_text))
             {
                 //未设置则默认检测是否存在环境存在则启用相反不存在
                 if (EnableAI())
                 {
-                    v1 = "1";
+                    enable_identify_text = "1";
                 }
                 else
                 {
-                    v1 = "0";
+                    enable_identify_text = "0";
                 }
 
-                ini.SetValue(Global.IniKey, "enable_identify", v1);
+                ini.SetValue(Global.IniKey, "enable_identify", enable_identify_text);
             }
             var enable_identify = 0;
-            int.TryParse(v1, out enable_identify);
+            int.TryParse(enable_identify_text, out enable_identify);
             _PM.enable_identify = enable_identify;
             Log.Info("启用状态：" + (enable_identify == 1 ? "启用" : "未启用"));
 
@@ -1759,113 +1753,113 @@ namespace JalriMex.AI
             CacheUtil.AddCache("ai_host", ai_host);
             Log.Info("域名：" + ai_host);
 
-            var v23 = ini.GetValue(Global.IniKey, "ai_qz_limit");
-            if (string.IsNullOrEmpty(v23))
+            var ai_qz_limit_text = ini.GetValue(Global.IniKey, "ai_qz_limit");
+            if (string.IsNullOrEmpty(ai_qz_limit_text))
             {
-                v23 = "2";
-                ini.SetValue(Global.IniKey, "ai_qz_limit", v23);
+                ai_qz_limit_text = "2";
+                ini.SetValue(Global.IniKey, "ai_qz_limit", ai_qz_limit_text);
             }
             var ai_qz_limit = 0;
-            int.TryParse(v23, out ai_qz_limit);
+            int.TryParse(ai_qz_limit_text, out ai_qz_limit);
             _PM.ai_qz_limit = ai_qz_limit;
             Log.Info($"起重识别取前：{ai_qz_limit}");
 
-            var v24 = ini.GetValue(Global.IniKey, "ai_wz_limit");
-            if (string.IsNullOrEmpty(v24))
+            var ai_wz_limit_text = ini.GetValue(Global.IniKey, "ai_wz_limit");
+            if (string.IsNullOrEmpty(ai_wz_limit_text))
             {
-                v24 = "3";
-                ini.SetValue(Global.IniKey, "ai_wz_limit", v24);
+                ai_wz_limit_text = "3";
+                ini.SetValue(Global.IniKey, "ai_wz_limit", ai_wz_limit_text);
             }
             var ai_wz_limit = 0;
-            int.TryParse(v24, out ai_wz_limit);
+            int.TryParse(ai_wz_limit_text, out ai_wz_limit);
             _PM.ai_wz_limit = ai_wz_limit;
             Log.Info($"稳重识别取前：{ai_wz_limit}");
 
-            var v13 = ini.GetValue(Global.IniKey, "ai_sim");
-            if (string.IsNullOrEmpty(v13))
+            var ai_sim_text = ini.GetValue(Global.IniKey, "ai_sim");
+            if (string.IsNullOrEmpty(ai_sim_text))
             {
-                v13 = "0.70";
-                ini.SetValue(Global.IniKey, "ai_sim", v13);
+                ai_sim_text = "0.70";
+                ini.SetValue(Global.IniKey, "ai_sim", ai_sim_text);
             }
             var ai_sim = 0.0M;
-            decimal.TryParse(v13, out ai_sim);
+            decimal.TryParse(ai_sim_text, out ai_sim);
             _PM.ai_sim = ai_sim;
             Log.Info($"置信度：{ai_sim}");
 
-            var v31 = ini.GetValue(Global.IniKey, "ai_sim_diff");
-            if (string.IsNullOrEmpty(v31))
+            var ai_sim_diff_text = ini.GetValue(Global.IniKey, "ai_sim_diff");
+            if (string.IsNullOrEmpty(ai_sim_diff_text))
             {
-                v31 = "0.03";
-                ini.SetValue(Global.IniKey, "ai_sim_diff", v31);
+                ai_sim_diff_text = "0.03";
+                ini.SetValue(Global.IniKey, "ai_sim_diff", ai_sim_diff_text);
             }
             var ai_sim_diff = 0.0M;
-            decimal.TryParse(v31, out ai_sim_diff);
+            decimal.TryParse(ai_sim_diff_text, out ai_sim_diff);
             _PM.ai_sim_diff = ai_sim_diff;
             Log.Info($"置信度差值：{ai_sim_diff}");
 
-            var v32 = ini.GetValue(Global.IniKey, "ai_sim_qz");
-            if (string.IsNullOrEmpty(v32))
+            var ai_sim_qz_text = ini.GetValue(Global.IniKey, "ai_sim_qz");
+            if (string.IsNullOrEmpty(ai_sim_qz_text))
             {
-                v32 = "0.65";
-                ini.SetValue(Global.IniKey, "ai_sim_qz", v32);
+                ai_sim_qz_text = "0.65";
+                ini.SetValue(Global.IniKey, "ai_sim_qz", ai_sim_qz_text);
             }
             var ai_sim_qz = 0.0M;
-            decimal.TryParse(v32, out ai_sim_qz);
+            decimal.TryParse(ai_sim_qz_text, out ai_sim_qz);
             _PM.ai_sim_qz = ai_sim_qz;
             Log.Info($"起重置信度：{ai_sim_qz}");
 
-            var v18 = ini.GetValue(Global.IniKey, "identify_qz_weight");
-            if (string.IsNullOrEmpty(v18))
+            var identify_qz_weight_text = ini.GetValue(Global.IniKey, "identify_qz_weight");
+            if (string.IsNullOrEmpty(identify_qz_weight_text))
             {
-                v18 = "0.009";
-                ini.SetValue(Global.IniKey, "identify_qz_weight", v18);
+                identify_qz_weight_text = "0.009";
+                ini.SetValue(Global.IniKey, "identify_qz_weight", identify_qz_weight_text);
             }
             var identify_qz_weight = 0.009M;
-            decimal.TryParse(v18, out identify_qz_weight);
+            decimal.TryParse(identify_qz_weight_text, out identify_qz_weight);
             _PM.identify_qz_weight = identify_qz_weight;
             Log.Info($"起重识别值：{identify_qz_weight}");
 
-            var v30 = ini.GetValue(Global.IniKey, "zl_digit");
-            if (string.IsNullOrEmpty(v30))
+            var zl_digit_text = ini.GetValue(Global.IniKey, "zl_digit");
+            if (string.IsNullOrEmpty(zl_digit_text))
             {
-                v30 = "3";
-                ini.SetValue(Global.IniKey, "zl_digit", v30);
+                zl_digit_text = "3";
+                ini.SetValue(Global.IniKey, "zl_digit", zl_digit_text);
             }
             var zl_digit = 3;
-            int.TryParse(v30, out zl_digit);
+            int.TryParse(zl_digit_text, out zl_digit);
             _PM.zl_digit = zl_digit;
             Log.Info($"重量小数位：{zl_digit}");
 
-            var v19 = ini.GetValue(Global.IniKey, "return_zero");
-            if (string.IsNullOrEmpty(v19))
+            var return_zero_text = ini.GetValue(Global.IniKey, "return_zero");
+            if (string.IsNullOrEmpty(return_zero_text))
             {
-                v19 = "0.008";
-                ini.SetValue(Global.IniKey, "return_zero", v19);
+                return_zero_text = "0.008";
+                ini.SetValue(Global.IniKey, "return_zero", return_zero_text);
             }
             var return_zero = 0.008M;
-            decimal.TryParse(v19, out return_zero);
+            decimal.TryParse(return_zero_text, out return_zero);
             _PM.return_zero = return_zero;
             Log.Info($"归零值：{return_zero}");
 
-            var v15 = ini.GetValue(Global.IniKey, "auto_identify");
-            if (string.IsNullOrEmpty(v15))
+            var auto_identify_text = ini.GetValue(Global.IniKey, "auto_identify");
+            if (string.IsNullOrEmpty(auto_identify_text))
             {
-                v15 = "1";
-                ini.SetValue(Global.IniKey, "auto_identify", v15);
+                auto_identify_text = "1";
+                ini.SetValue(Global.IniKey, "auto_identify", auto_identify_text);
             }
             var auto_identify = 0;
-            int.TryParse(v15, out auto_identify);
+            int.TryParse(auto_identify_text, out auto_identify);
             _PM.auto_identify = auto_identify;
             Log.Info($"启用自动识别：{auto_identify}");
 
-            var v16 = ini.GetValue(Global.IniKey, "identify_qz");
-            if (string.IsNullOrEmpty(v16))
+            var identify_qz_text = ini.GetValue(Global.IniKey, "identify_qz");
+            if (string.IsNullOrEmpty(identify_qz_text))
             {
-                v16 = "1";
-                ini.SetValue(Global.IniKey, "identify_qz", v16);
+                identify_qz_text = "1";
+                ini.SetValue(Global.IniKey, "identify_qz", identify_qz_text);
             }
             var identify_qz = 0;
-            int.TryParse(v16, out identify_qz);
+            int.TryParse(identify_qz_text, out identify_qz);
             _PM.identify_qz = identify_qz;
             Log.Info($"启用起重识别：{identify_qz}");
 
@@ -1940,12 +1934,12 @@ namespace JalriMex.AI
                 Log.Info("电子秤端口：" + dzc_port);
             }
 
-            var v33 = ini.GetValue(Global.IniKey, "rect");
-            if (!string.IsNullOrEmpty(v33))
+            var rect = ini.GetValue(Global.IniKey, "rect");
+            if (!string.IsNullOrEmpty(rect))
             {
-                _PM.rectangle = JsonConvert.DeserializeObject<Rectangle>($"\"{v33}\"");
+                _PM.rectangle = JsonConvert.DeserializeObject<Rectangle>($"\"{rect}\"");
             }
-            Log.Info("裁剪图片：" + v33);
+            Log.Info("裁剪图片：" + rect);
 
             #endregion getini
 
@@ -2003,7 +1997,7 @@ namespace JalriMex.AI
                 Log.Info("去皮");
                 _WeightZero = true;
                 string dzc_data = "<TK>\t";
-                byte[] buff = System.Text.Encoding.ASCII.GetBytes(dzc_data);
+                byte[] buff = Encoding.ASCII.GetBytes(dzc_data);
                 _SerialPort?.Write(buff, 0, buff.Count());
             }
             catch (Exception ex)
@@ -2053,7 +2047,7 @@ namespace JalriMex.AI
                 Bitmap b = new Bitmap(100, 100);
                 byte[] bs = StreamUtil.BitmapByte(b);
 
-                ServiceController[] services = System.ServiceProcess.ServiceController.GetServices();
+                ServiceController[] services = ServiceController.GetServices();
                 for (int i = 1; i <= 1000; i++)
                 {
                     Log.Info($"[init]第{i}次检查Apache");
