@@ -11,8 +11,6 @@ namespace JalriMex.AI
     /// </summary>
     public class FrmParameter : Form
     {
-        private static readonly IniUtil ini = new IniUtil($@"{AppDomain.CurrentDomain.BaseDirectory}AI\Config\Setting.ini");
-
         /// <summary>参数已保存</summary>
         public event Action RefreshParameters;
 
@@ -85,7 +83,7 @@ namespace JalriMex.AI
             port.Items.AddRange(SerialPort.GetPortNames());
             foreach (var item in items)
             {
-                table.Controls[item[0]].Text = ini.GetValue(Global.IniKey, item[0]);
+                table.Controls[item[0]].Text = Global.Ini.GetValue(Global.IniKey, item[0]);
             }
         }
 
@@ -94,7 +92,7 @@ namespace JalriMex.AI
         {
             foreach (var item in items)
             {
-                ini.SetValue(Global.IniKey, item[0], table.Controls[item[0]].Text.Trim());
+                Global.Ini.SetValue(Global.IniKey, item[0], table.Controls[item[0]].Text.Trim());
             }
             Log.Info("保存AI参数");
             RefreshParameters?.Invoke();

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -14,7 +15,7 @@ namespace JalriMex.AI
             var bar = new ProgressBar { Dock = DockStyle.Top, Height = 24 };
             var cancel = new Button { Text = "取消", Dock = DockStyle.Bottom, Enabled = bw.WorkerSupportsCancellation };
             cancel.Click += (s, e) => bw.CancelAsync();
-            bw.ProgressChanged += (s, e) => bar.Value = System.Math.Max(0, System.Math.Min(100, e.ProgressPercentage));
+            bw.ProgressChanged += (s, e) => bar.Value = Math.Max(0, Math.Min(100, e.ProgressPercentage));
             bw.RunWorkerCompleted += (s, e) => Close();
             Text = "正在处理";
             ClientSize = new Size(320, 60);
