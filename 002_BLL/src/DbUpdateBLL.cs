@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using System.Linq;
 using Utility;
-using DbType = Model.Enums.FlagDbType;
 namespace BLL
 {
     /// <summary>
@@ -158,7 +157,7 @@ namespace BLL
                    // them as whitespace.
                    conn.Execute(" create table if not exists td_hx\r\n                                    (\r\n                                     id varchar(40),\r\n                                     dh varchar(40), \r\n                                     rq varchar(20),\r\n                                     je_sm decimal(28, 7),\r\n                                     je_hx decimal(28, 7), \r\n                                     id_lsjb varchar(40),\r\n                                     rq_create varchar(20), \r\n                                     id_user varchar(40),\r\n                                     flag_statue int,\r\n                                     id_pay varchar(40),\r\n                                     dh_pay varchar(40),\r\n                                     constraint PK_td_hx primary key(id)\r\n                                    ) ; ");
                    conn.Execute(" create table if not exists td_noload_ls\r\n                                    (\r\n                                     id varchar(40),\r\n                                     dh varchar(40), \r\n                                     rq varchar(20),\r\n\t\t\t\t\t\t\t\t\t bz varchar(100),\r\n                                     constraint PK_td_noload_ls primary key(id)\r\n                                    ) ; ");
-               }, Model.Enums.FlagDbType.S, System.Data.IsolationLevel.ReadCommitted);
+               }, Model.Enums.FlagDbType.S, IsolationLevel.ReadCommitted);
                 #endregion
                 #region 协同数据升级语句
                 // Second transaction, on the store chosen by BaseBLL.dbType. Most columns here are
@@ -1046,7 +1045,7 @@ printcount int null
 
 
 
-                }, BaseBLL.dbType, System.Data.IsolationLevel.ReadCommitted);
+                }, BaseBLL.dbType, IsolationLevel.ReadCommitted);
                 #endregion
 
                 #region 升级语句
@@ -1357,7 +1356,7 @@ printcount int null
                        conn.Execute(@"alter table tb_shopsp add rq_edit varchar(30) ;");
                    }
                    #endregion
-               }, Model.Enums.FlagDbType.Y, System.Data.IsolationLevel.ReadCommitted);
+               }, Model.Enums.FlagDbType.Y, IsolationLevel.ReadCommitted);
                 #endregion
 
                 #region 升级顺序
@@ -1367,7 +1366,7 @@ printcount int null
                 Transaction((conn, tran) =>
                {
 
-               }, Model.Enums.FlagDbType.A, System.Data.IsolationLevel.ReadCommitted);
+               }, Model.Enums.FlagDbType.A, IsolationLevel.ReadCommitted);
                 #endregion
                 #endregion
 

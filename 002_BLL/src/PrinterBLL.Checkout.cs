@@ -1,5 +1,6 @@
 using DAL;
 using Model;
+using Model.Enums;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,13 +18,13 @@ namespace BLL
 		/// </summary>
 		/// <param name="ht">参数组</param>
 		/// <returns>打印结果</returns>
-		public Model.BaseResult Print_Jzd(Hashtable ht)
+		public BaseResult Print_Jzd(Hashtable ht)
 		{
 			BaseResult ret = new BaseResult() { Success = true };
 			try
 			{
-				//判断是否开启会员打印功能
-				var crm_display_set_on = new DAL.Ts_LocalDAL(dbType).Get().FirstOrDefault(t => t.bm == "print")?.value;
+				//判断是否开启收款后打印小票
+				var print_on = new Ts_LocalDAL(dbType).Get().FirstOrDefault(t => t.bm == "print")?.value;
 				string type = "";
 				if (ht.ContainsKey("type"))
 				{
@@ -40,16 +41,16 @@ namespace BLL
 					title = ht["_title"].ToString();
 				}
 				// 微信支付的对象
-				Model.WxPayResult payResult = null;
+				WxPayResult payResult = null;
 				if (ht.ContainsKey("_wxpayResult"))
 				{
-					payResult = ht["_wxpayResult"] as Model.WxPayResult;
+					payResult = ht["_wxpayResult"] as WxPayResult;
 				}
 				// 通联支付的对象
-				Model.PayResultQuery tlResult = null;
+				PayResultQuery tlResult = null;
 				if (ht.ContainsKey("_payResult"))
 				{
-					tlResult = ht["_payResult"] as Model.PayResultQuery;
+					tlResult = ht["_payResult"] as PayResultQuery;
 				}
 				string output_image = "0";
 				if (ht.ContainsKey("output_image"))
@@ -57,14 +58,14 @@ namespace BLL
 					output_image = ht["output_image"].ToString();
 				}
 				//增加:如果没有打开功能,则也不打印小票
-				if (crm_display_set_on != "1" && type == "" && output_image != "1")
+				if (print_on != "1" && type == "" && output_image != "1")
 				{
 					ret.Success = false;
 					ret.Message.Add("请先开启收款后打印小票");
 					Log.Info("请先开启收款后打印小票");
 					return ret;
 				}
-				Model.Ts_Print_Config config = new BLL.Ts_Print_ConfigBLL().Get(new { id = "100" }).FirstOrDefault();
+				Ts_Print_Config config = new Ts_Print_ConfigBLL().Get(new { id = "100" }).FirstOrDefault();
 				//1、先判断本地是否设置了小票打印的配置
 				if (config == null)
 				{
@@ -74,7 +75,7 @@ namespace BLL
 					return ret;
 				}
 				//2、判断本地的小票打印配置是否测试了小票设置  
-				Model.Ts_Print_Template template = new DAL.Ts_Print_TemplateDAL(dbType).Get(new Where<Ts_Print_Template>().And(t => t.Bm == config.id_template)).FirstOrDefault();
+				Ts_Print_Template template = new Ts_Print_TemplateDAL(dbType).Get(new Where<Ts_Print_Template>().And(t => t.Bm == config.id_template)).FirstOrDefault();
 				if (template == null)
 				{
 					ret.Success = false;
@@ -97,26 +98,26 @@ namespace BLL
 					return new PrinterOnlineBLL().Print_OnlineJzd(ht, template, false);
 				}
 				//3、处理入参
-				string output_file_name = string.Empty;
+				string printName = string.Empty;
 
 				// 获取小票头实体
-				Model.Td_Pos_1 head = new Model.Td_Pos_1();
+				Td_Pos_1 head = new Td_Pos_1();
 				//获取小票其他类型： 明细、付款、打印模板、会员信息
-				List<Model.Line> lines = new List<Model.Line>();
-				List<Model.Td_Pos_Sk> sks = new List<Model.Td_Pos_Sk>();
-				Model.Td_Ls_Dd_1 dd_head = null;
-				// 标记补印序时化
+				List<Line> lines = new List<Line>();
+				List<Td_Pos_Sk> sks = new List<Td_Pos_Sk>();
+				Td_Ls_Dd_1 dd_head = null;
+				// 补打时打印补打时间
 				bool isNeedPrintDate = false;
 				string test_model = "";
 				if (ht.ContainsKey("_head"))   //获取指定参数  小票头，小票明细，收款记录
 				{
-					head = ht["_head"] as Model.Td_Pos_1;
-					lines = ht["_lines"] as List<Model.Line>;
-					sks = ht["_sks"] as List<Model.Td_Pos_Sk>;
+					head = ht["_head"] as Td_Pos_1;
+					lines = ht["_lines"] as List<Line>;
+					sks = ht["_sks"] as List<Td_Pos_Sk>;
 				}
 				if (ht.ContainsKey("_dd_1"))
 				{
-					dd_head = ht["_dd_1"] as Model.Td_Ls_Dd_1;
+					dd_head = ht["_dd_1"] as Td_Ls_Dd_1;
 				}
 				// A WeChat Pay result or an image request forces picture output. The file is
 				// written next to the program as <receipt no>.png. This needs _head to have been
@@ -124,21 +125,21 @@ namespace BLL
 				if (payResult != null || output_image == "1")    //如果是微信支付或输出图片
 				{
 					template.Style = "1"; // 强制为图片打印
-					template.PrintName = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + head.dh + ".png";
+					template.PrintName = AppDomain.CurrentDomain.BaseDirectory + "\\" + head.dh + ".png";
 				}
 				//特殊处理-- 因为在切换会员后会导致WebPOS页面的会员信息不更新 所以从数据库查询出打印小票需要的会员数据
-				Model.Member hyinfo = null;
+				Member hyinfo = null;
 				string morecardxf = "0";
 				if (ht.ContainsKey("member"))
 				{
 					morecardxf = new Ts_ParmBLL().Get("use_morecardxf");
-					hyinfo = ht["member"] as Model.Member;
+					hyinfo = ht["member"] as Member;
 				}
 				//次卡列表
-				List<Model.Timescard_Query> timescards = null;
+				List<Timescard_Query> timescards = null;
 				if (ht.ContainsKey("timescards_total"))
 				{
-					timescards = ht["timescards_total"] as List<Model.Timescard_Query>;
+					timescards = ht["timescards_total"] as List<Timescard_Query>;
 				}
 				string json_refund = "";
 				//当日收款之和
@@ -159,17 +160,17 @@ namespace BLL
 				}
 
 
-				List<Model.Tb_Spfl> list_spfl = null;
-				string is_spfl_printzldj = new BLL.Ts_ParmBLL().Get("is_spfl_printzldj");
+				List<Tb_Spfl> list_spfl = null;
+				string is_spfl_printzldj = new Ts_ParmBLL().Get("is_spfl_printzldj");
 				if (is_spfl_printzldj == "1")
 				{
-					list_spfl = new BLL.Tb_SpflBLL().GetList();
+					list_spfl = new Tb_SpflBLL().GetList();
 				}
-				List<Model.Tb_Pay> paylist = new BLL.Tb_PayBLL().Get();
+				List<Tb_Pay> paylist = new Tb_PayBLL().Get();
 				var shop = mc_shop;
-				Model.Tb_User user = new BLL.Tb_UserBLL().GetItem(new Where<Model.Tb_User>().And(t => t.id == head.id_jbr));
+				Tb_User user = new Tb_UserBLL().GetItem(new Where<Tb_User>().And(t => t.id == head.id_jbr));
 
-				Model.Baseinfo baseInfo = null;
+				Baseinfo baseInfo = null;
 				// Member balance and points come from the database when the passed member has no
 				// balance, because the page's member data can be stale after the member is
 				// switched.
@@ -178,17 +179,17 @@ namespace BLL
 
 					if (hyinfo == null || hyinfo.je == null)
 					{
-						hyinfo = new Model.Member();
+						hyinfo = new Member();
 
 
 
 						baseInfo = new MemberBLL().GetItem(head.id_hy);
 						hyinfo.baseinfo = baseInfo;
 
-						Model.BaseResult member_result = new MemberBLL().GetMemberById(head.id_hy);
+						BaseResult member_result = new MemberBLL().GetMemberById(head.id_hy);
 						if (member_result != null && member_result.Success)
 						{
-							Model.Member datamember = member_result.Data as Model.Member;
+							Member datamember = member_result.Data as Member;
 							if (datamember != null)
 							{
 								hyinfo.je = datamember.je;
@@ -200,7 +201,7 @@ namespace BLL
 				}
 
 				//查询卡类支付方式的key
-				var czkid = paylist.FirstOrDefault(t => t.flag_type == 3)?.id;
+				var czkid = paylist.FirstOrDefault(t => t.flag_type == (int)PayFlagType.储值)?.id;
 				//卡类支付方式的付款信息
 				var sks_czk = sks.Where(t => t.id_pay == czkid).ToList();
 				//储值卡余额:用于判断是否是会员储值消费订单
@@ -211,12 +212,10 @@ namespace BLL
 					czk_ye = sks_czk.Sum(t => t.je_ye).Digit(je_print_digit);
 				}
 
-				//获取当前系统时间
-				var dt_date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 				// 初始化模板相关
-				output_file_name = template.PrintName;
+				printName = template.PrintName;
 				// Excel output (Style "2") needs no printer name, so it is exempt from this check.
-				if (string.IsNullOrEmpty(output_file_name) && template.Style != "2")         //如果小票打印机未设置，并且方式不是Excel
+				if (string.IsNullOrEmpty(printName) && template.Style != "2")         //如果小票打印机未设置，并且方式不是Excel
 				{
 					ret.Success = false;
 					ret.Message.Add("小票未设置打印机");
@@ -225,7 +224,7 @@ namespace BLL
 				// Any size other than 58 or 76 is treated as 80 mm paper.
 				PaperWidth paperWidth = (template.Size == 58 ? PaperWidth._58 : (template.Size == 76 ? PaperWidth._76 : PaperWidth._80));
 				//b.读取小票的内容
-				var attributes = Utility.JsonConvert.DeserializeObject<List<TemplateAttribute>>(template?.Attribute);
+				var attributes = JsonConvert.DeserializeObject<List<TemplateAttribute>>(template?.Attribute);
 				int count = 0;
 				int.TryParse(template != null ? template.Count.ToString() : null, out count);
 				// A copy count of 0 or one that fails to parse still prints a single copy.
@@ -251,7 +250,7 @@ namespace BLL
 					{
 						Thread.Sleep(sleep);
 					}
-					IPrinter printer = new PrinterFactory().GetPrinter(output_file_name, paperWidth, null, template.Style, template.FontFamily);
+					IPrinter printer = new PrinterFactory().GetPrinter(printName, paperWidth, null, template.Style, template.FontFamily);
 					foreach (TemplateAttribute attr in attributes.Where(a => a.Data == "head"))
 					{
 						if (attr.Text.Contains("------"))
@@ -285,7 +284,7 @@ namespace BLL
 											case "LS030": str_dj = "积分兑换打印"; break;
 											case "LS040": str_dj = "换货打印"; break;
 										}
-										//新实例需求
+										//练习模式
 										if (!string.IsNullOrEmpty(test_model))
 										{
 											str_dj = test_model;
@@ -353,31 +352,31 @@ namespace BLL
 					TemplateAttribute attrsl = attributes.FirstOrDefault(t => t.Field == "detail_sl");
 					TemplateAttribute attrdj = attributes.FirstOrDefault(t => t.Field == "detail_dj");
 					TemplateAttribute attrje = attributes.FirstOrDefault(t => t.Field == "detail_je");
-					int sldlcount = 1;
+					int total_cnt = 1;
 					float each = 0.0f;
 					float start = 0.0f;
 					bool isstart = true;
 					if (attrmc != null && attrmc.Visible)
 					{
-						sldlcount++;
+						total_cnt++;
 					}
 					if (attrsl != null && attrsl.Visible)
 					{
-						sldlcount++;
+						total_cnt++;
 					}
 					if (attrdj != null && attrdj.Visible)
 					{
-						sldlcount++;
+						total_cnt++;
 					}
 					if (attrje != null && attrje.Visible)
 					{
-						sldlcount++;
+						total_cnt++;
 					}
-					// Each visible column adds one share to sldlcount, which starts at 1 because
+					// Each visible column adds one share to total_cnt, which starts at 1 because
 					// the name column takes two shares. With name, quantity, price and amount all
-					// visible, sldlcount is 5 and each is 0.2, so the name gets 0.4 of the width
+					// visible, total_cnt is 5 and each is 0.2, so the name gets 0.4 of the width
 					// and the other three get 0.2 apiece.
-					each = float.Parse((1.0 / sldlcount).ToString());
+					each = float.Parse((1.0 / total_cnt).ToString());
 					foreach (TemplateAttribute attr in attributes.Where(a => a.Data == "detail"))
 					{
 						// The "1" variants of quantity, price and amount are skipped here because
@@ -401,7 +400,7 @@ namespace BLL
 							// The column captions share one row, so a new row is opened only
 							// before the first caption; isstart keeps the other captions on that
 							// same row.
-							if (sldlcount > 1 & isstart)
+							if (total_cnt > 1 & isstart)
 							{
 								isstart = false;
 								printer.NewRow();
@@ -428,9 +427,9 @@ namespace BLL
 							}
 							if (attr.Field == "detail_mc1")
 							{
-								foreach (Model.Line line in lines)
+								foreach (Line line in lines)
 								{
-									if (sldlcount > 1)
+									if (total_cnt > 1)
 									{
 										printer.NewRow();
 									}
@@ -459,7 +458,7 @@ namespace BLL
 										printer.PrintText(mc, attrmc.FontSize, (attrmc.textalign == "1" ? StringAlignment.Center : (attrmc.textalign == "0" ? StringAlignment.Near : StringAlignment.Far)), each * 2, 0, attr.Bold, false, "");
 										start = each * 2;
 									}
-									//系统需求(2035): 如果开启设置 则不打印不称重的商品单价数量
+									//如果开启设置 则不打印不称重的商品单价数量
 									var flag = true;
 									// Quantity and price are blanked to "-" only for lines weighed
 									// by the scale (flag_czfs == 1) whose category is marked not
@@ -524,7 +523,7 @@ namespace BLL
 					}
 					bool iscxzj = true;
 					bool isfkfs = true;
-					bool isday = true;//积分
+					bool isFirstCx = true;
 					int num = 0;
 					foreach (TemplateAttribute attr in attributes.Where(a => a.Data == "total"))
 					{
@@ -550,18 +549,18 @@ namespace BLL
 							{
 								// The promotion block is printed only once per copy, even if the
 								// template holds several total_cx entries.
-								if (isday)
+								if (isFirstCx)
 								{
-									isday = false;
-									List<Model.cx_info> cxinfos = new List<Model.cx_info>();
+									isFirstCx = false;
+									List<cx_info> cxinfos = new List<cx_info>();
 									//reg中同一个活动名称只统计一次
-									var grouplines1 = lines.Where(a => a.rulename_cx_zsz != null && a.rulename_cx_zsz != "").GroupBy(d => d.rulename_cx_zsz);
+									var grouplines_zsz = lines.Where(a => a.rulename_cx_zsz != null && a.rulename_cx_zsz != "").GroupBy(d => d.rulename_cx_zsz);
 									var grouplines = lines.Where(a => a.rulename_cx != null && a.rulename_cx != "").GroupBy(d => d.rulename_cx);
 									foreach (var reg in grouplines)
 									{
 										if (reg.Key != null && reg.Key != "")
 										{
-											cxinfos.Add(new Model.cx_info()
+											cxinfos.Add(new cx_info()
 											{
 												cx_name = reg.Key,
 												cx_je = reg.Sum(a => a.je_yh_cx)
@@ -569,14 +568,14 @@ namespace BLL
 										}
 									}
 									//reg中同一个活动名称只统计一次
-									foreach (var reg in grouplines1)
+									foreach (var reg in grouplines_zsz)
 									{
 										if (reg.Key != null && reg.Key != "")
 										{
 											var one = cxinfos.FirstOrDefault(a => a.cx_name == reg.Key);
 											if (one == null)
 											{
-												cxinfos.Add(new Model.cx_info()
+												cxinfos.Add(new cx_info()
 												{
 													cx_name = reg.Key,
 													cx_je = reg.Sum(a => a.je_yh_cx_zsz)
@@ -642,7 +641,7 @@ namespace BLL
 										// on. Numbers of four characters or fewer print as they
 										// are; longer ones keep the last four, so 1234567890
 										// prints as ******7890.
-										if (payitem.flag_type == 3 && morecardxf == "1" && sk.membercard != "")
+										if (payitem.flag_type == (int)PayFlagType.储值 && morecardxf == "1" && sk.membercard != "")
 										{
 											string membercard = sk.membercard;
 											if (!string.IsNullOrEmpty(membercard) && membercard.Length > 4)
@@ -666,7 +665,7 @@ namespace BLL
 										decimal coupon_fee = 0;
 										if (decimal.TryParse(tlResult.coupon_fee, out coupon_fee) && coupon_fee > 0)
 										{
-											string zfyhmc = Utility.LangUtil.GetLanguageText_print("支付优惠", "");
+											string zfyhmc = LangUtil.GetLanguageText_print("支付优惠", "");
 											if (BaseBLL.flag_payment_use_hyid == "1")
 											{
 												var zfyh_title = this.ts_locals.FirstOrDefault(a => a.bm == "print_zfyh_title")?.value;
@@ -749,7 +748,7 @@ namespace BLL
 						for (int i = 0; i < blank; i++)
 						{
 							printer.NewRow();
-							printer.PrintText(" ", 9, System.Drawing.StringAlignment.Near, 1, 0, false, true, "");
+							printer.PrintText(" ", 9, StringAlignment.Near, 1, 0, false, true, "");
 						}
 					}
 					// The image path must match the one chosen earlier, since PrintName was

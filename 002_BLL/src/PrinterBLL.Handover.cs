@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Linq;
-using IBLL;
 using DAL;
 using Model;
+using Model.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Utility;
@@ -103,7 +103,7 @@ namespace BLL
 
                 // When this is 1 the amounts are masked. Cash detail lines print "***", and the
                 // float, change-kept and cash-takings lines are left out entirely.
-                var jb = new Td_Ls_Jb_1BLL().GetShowJe();
+                var noshow_je = new Td_Ls_Jb_1BLL().GetNoShowJe();
                 // A value that fails to parse leaves 0, meaning no blank lines and, through the
                 // check below, one copy.
                 Int32.TryParse(PrintTemplate?.Blank.ToString(), out int blank);
@@ -162,16 +162,16 @@ namespace BLL
                     printer.NewRow();
                     printer.PrintText("销售总数量:" + head.sl_sum.Digit(sl_print_digit).ToString("0.###"), 9, StringAlignment.Near);
                     printer.NewRow();
-                    printer.PrintText("销售金额:" + (jb == 1 ? "***" : head.je_xs.ToString()) + " 笔数:" + head.bs_xs, 9, StringAlignment.Near);
+                    printer.PrintText("销售金额:" + (noshow_je == 1 ? "***" : head.je_xs.ToString()) + " 笔数:" + head.bs_xs, 9, StringAlignment.Near);
                     printer.NewRow();
-                    printer.PrintText("退货金额:" + (jb == 1 ? "***" : head.je_xsth.ToString()) + " 笔数:" + head.bs_xsth, 9, StringAlignment.Near);
+                    printer.PrintText("退货金额:" + (noshow_je == 1 ? "***" : head.je_xsth.ToString()) + " 笔数:" + head.bs_xsth, 9, StringAlignment.Near);
 
                     // The combined total appears only when there are returns and is the sum of
                     // both fields. For example, 500 and -30 print 470.
                     if (head.je_xsth != 0)
                     {
                         printer.NewRow();
-                        printer.PrintText("销售总额:" + (jb == 1 ? "***" : (head.je_xs + head.je_xsth).ToString()), 9, StringAlignment.Near);
+                        printer.PrintText("销售总额:" + (noshow_je == 1 ? "***" : (head.je_xs + head.je_xsth).ToString()), 9, StringAlignment.Near);
                     }
                     printer.NewRow();
                     printer.PrintText("其中明细", 9, StringAlignment.Near);
@@ -183,7 +183,7 @@ namespace BLL
                         // Only cash (flag_type 1) amounts are masked; other payment types always
                         // print their figures.
                         var val = item.je.Digit(je_print_digit).ToString();
-                        if (pay.flag_type == 1 && jb == 1)
+                        if (pay.flag_type == (int)PayFlagType.现金 && noshow_je == 1)
                         {
                             val = "***";
                         }
@@ -207,53 +207,53 @@ namespace BLL
                     // Card returns (flag_type 7) are folded into the cash line of the top-up list
                     // below. So the top-up total and its breakdown are net of returns, while the
                     // line above still shows the top-ups alone.
-                    var card = EntityUtil.Mapper<Td_Ls_Jb_2, Td_Ls_Jb_2>(cz).ToList();
-                    var card1 = EntityUtil.Mapper<Td_Ls_Jb_2, Td_Ls_Jb_2>(th).ToList();
+                    var cardTopUps = EntityUtil.Mapper<Td_Ls_Jb_2, Td_Ls_Jb_2>(cz).ToList();
+                    var cardReturns = EntityUtil.Mapper<Td_Ls_Jb_2, Td_Ls_Jb_2>(th).ToList();
                     // The top-up section appears if there are either top-ups or card returns;
                     // without top-ups the top-up line shows 0.
-                    if (card.Count > 0 || card1.Count > 0)
+                    if (cardTopUps.Count > 0 || cardReturns.Count > 0)
                     {
                         printer.NewRow();
                         printer.PrintLine(9);
 
                         printer.NewRow();
-                        printer.PrintText("充值金额:" + card.Sum(t => t.je) + " 笔数:" + card.Sum(t => t.bs), 9, StringAlignment.Near);
+                        printer.PrintText("充值金额:" + cardTopUps.Sum(t => t.je) + " 笔数:" + cardTopUps.Sum(t => t.bs), 9, StringAlignment.Near);
 
-                        if (card1.Count > 0)
+                        if (cardReturns.Count > 0)
                         {
                             printer.NewRow();
-                            printer.PrintText("退卡金额:" + card1.Sum(t => t.je) + " 笔数:" + card1.Sum(t => t.bs), 9, StringAlignment.Near);
+                            printer.PrintText("退卡金额:" + cardReturns.Sum(t => t.je) + " 笔数:" + cardReturns.Sum(t => t.bs), 9, StringAlignment.Near);
 
-                            var ch = pays.FirstOrDefault(t => t.flag_type == 1);
+                            var ch = pays.FirstOrDefault(t => t.flag_type == (int)PayFlagType.现金);
                             if (ch != null)
                             {
-                                var c = card.FirstOrDefault(a => a.id_pay == ch.id);
+                                var c = cardTopUps.FirstOrDefault(a => a.id_pay == ch.id);
                                 if (c == null)
                                 {
                                     // With no cash top-up row, each return row is added as its
                                     // own breakdown line.
-                                    card.AddRange(card1);
+                                    cardTopUps.AddRange(cardReturns);
                                 }
                                 else
                                 {
                                     // Adds all returns to the cash top-up row. For example, a cash
                                     // top-up of 200 with returns of -50 and -20 becomes 130.
-                                    c.je += card1.Sum(t => t.je);
+                                    c.je += cardReturns.Sum(t => t.je);
                                 }
                             }
                         }
 
                         printer.NewRow();
-                        printer.PrintText("充值总额:" + card.Sum(t => t.je), 9, StringAlignment.Near);
+                        printer.PrintText("充值总额:" + cardTopUps.Sum(t => t.je), 9, StringAlignment.Near);
 
                         printer.NewRow();
                         printer.PrintText("其中充值明细", 9, StringAlignment.Near);
-                        foreach (var item in card)
+                        foreach (var item in cardTopUps)
                         {
                             var pay = pays.FirstOrDefault(t => t.id == item.id_pay);
 
                             var val = item.je.Digit(je_print_digit).ToString();
-                            if (pay.flag_type == 1 && jb == 1)
+                            if (pay.flag_type == (int)PayFlagType.现金 && noshow_je == 1)
                             {
                                 val = "***";
                             }
@@ -278,7 +278,7 @@ namespace BLL
                             var pay = pays.FirstOrDefault(t => t.id == item.id_pay);
 
                             var val = item.je.Digit(je_print_digit).ToString();
-                            if (pay.flag_type == 1 && jb == 1)
+                            if (pay.flag_type == (int)PayFlagType.现金 && noshow_je == 1)
                             {
                                 val = "***";
                             }
@@ -303,7 +303,7 @@ namespace BLL
                             var pay = pays.FirstOrDefault(t => t.id == item.id_pay);
 
                             var val = item.je.Digit(je_print_digit).ToString();
-                            if (pay.flag_type == 1 && jb == 1)
+                            if (pay.flag_type == (int)PayFlagType.现金 && noshow_je == 1)
                             {
                                 val = "***";
                             }
@@ -313,23 +313,23 @@ namespace BLL
 
                     }
 
-                    var dh = body.Where(t => t.flag_type == 6).ToList();
-                    if (dh.Count > 0)
+                    var hx = body.Where(t => t.flag_type == 6).ToList();
+                    if (hx.Count > 0)
                     {
                         printer.NewRow();
                         printer.PrintLine(9);
 
                         printer.NewRow();
-                        printer.PrintText("换现金额:" + dh.Sum(t => t.je) + " 笔数:" + dh.Sum(t => t.bs), 9, StringAlignment.Near);
+                        printer.PrintText("换现金额:" + hx.Sum(t => t.je) + " 笔数:" + hx.Sum(t => t.bs), 9, StringAlignment.Near);
 
                         printer.NewRow();
                         printer.PrintText("其中明细", 9, StringAlignment.Near);
-                        foreach (var item in dh)
+                        foreach (var item in hx)
                         {
                             var pay = pays.FirstOrDefault(t => t.id == item.id_pay);
 
                             var val = item.je.Digit(je_print_digit).ToString();
-                            if (pay.flag_type == 1 && jb == 1)
+                            if (pay.flag_type == (int)PayFlagType.现金 && noshow_je == 1)
                             {
                                 val = "***";
                             }
@@ -342,7 +342,7 @@ namespace BLL
                     printer.NewRow();
                     printer.PrintLine(9);
                     // Change kept is printed only when it is positive and amounts are not masked.
-                    if (head.je_cl > 0 && jb != 1)
+                    if (head.je_cl > 0 && noshow_je != 1)
                     {
                         printer.NewRow();
                         printer.PrintText("存零:" + head.je_cl.Digit(je_print_digit), 9, StringAlignment.Near);
@@ -362,21 +362,21 @@ namespace BLL
                         printer.PrintLine(9);
                     }
                     // The float appears only when it is positive and amounts are not masked.
-                    if (head.je_backup > 0 && jb != 1)
+                    if (head.je_backup > 0 && noshow_je != 1)
                     {
                         printer.NewRow();
                         printer.PrintText("备用金:" + head.je_backup.Digit(je_print_digit), 9, StringAlignment.Near);
                     }
 
-                    if (jb != 1)
+                    if (noshow_je != 1)
                     {
                         printer.NewRow();
                         // Cash takings are the change kept plus every body row paid with the first
                         // flag_type 1 payment, across all sections. For example, change kept 10
                         // with cash rows of 300 and 50 prints 360.
-                        printer.PrintText((pays.FirstOrDefault(x => x.flag_type == 1)?.mc ?? "现金") + "缴款:" +
+                        printer.PrintText((pays.FirstOrDefault(x => x.flag_type == (int)PayFlagType.现金)?.mc ?? "现金") + "缴款:" +
                             (head.je_cl.Digit(je_print_digit) +
-                                body.Where(t => t.id_pay == pays.FirstOrDefault(x => x.flag_type == 1)?.id).Sum(t => t.je).Digit(je_print_digit)), 9, StringAlignment.Near);
+                                body.Where(t => t.id_pay == pays.FirstOrDefault(x => x.flag_type == (int)PayFlagType.现金)?.id).Sum(t => t.je).Digit(je_print_digit)), 9, StringAlignment.Near);
                     }
 
                     // Each payment flag_type in this list gets a takings line, printed in this

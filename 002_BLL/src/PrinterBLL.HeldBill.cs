@@ -87,7 +87,7 @@ namespace BLL
                 {
                     result.Success = false;
                     result.Message.Add("请先进行小票打印设置");
-                    BaseBLL.Log.Info("请先进行小票打印设置");
+                    Log.Info("请先进行小票打印设置");
                     return result;
                 }
                 if (sheet != null && sheet.Style == "0")
@@ -97,11 +97,10 @@ namespace BLL
                     Log.Info("设置的打印方式为不打印");
                     return result;
                 }
-                var templateJson = string.Empty;
                 Td_Pos_1 head = new Td_Pos_1();
                 List<Line> lines = new List<Line>();
                 Td_Ls_Dd_1 ls_dd_1 = null;
-                bool isBudan = false;
+                bool isBuda = false;
                 // Without "_head", head stays an empty Td_Pos_1 and lines stays an empty list, so
                 // the receipt prints only template text and no item rows.
                 if (ht.ContainsKey("_head"))
@@ -127,7 +126,7 @@ namespace BLL
                     ht["_refund"].ToString();
                 }
                 // Type "buda" marks a reprint. It adds a reprint-time row under the date row.
-                if (ht.ContainsKey("type") && ht["type"].ToString() == "buda") { isBudan = true; }
+                if (ht.ContainsKey("type") && ht["type"].ToString() == "buda") { isBuda = true; }
 
 
                 List<Tb_Spfl> tb_spfls = null;
@@ -156,7 +155,6 @@ namespace BLL
                     Baseinfo baseinfo = memberBLL.GetItem(head.id_hy);
                     member.baseinfo = baseinfo;
                 }
-                string now = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
 
                 if (string.IsNullOrEmpty(default_printname))
@@ -193,7 +191,7 @@ namespace BLL
                 {
                     attrjson = sheet.Attribute;
                 }
-                List<Model.TemplateAttribute> templateArr = Utility.JsonConvert.DeserializeObject<List<Model.TemplateAttribute>>(attrjson);
+                List<TemplateAttribute> templateArr = JsonConvert.DeserializeObject<List<TemplateAttribute>>(attrjson);
                 int count=0;
                 // A missing or zero copy count still prints one copy.
                 int.TryParse(sheet?.Count.ToString(),out count);
@@ -208,7 +206,7 @@ namespace BLL
                 int.TryParse(sheet?.Blank.ToString(), out blank);
 
 
-                BaseBLL.Log.Info(string.Format("打印挂单, 单号:{0} ", head.dh));
+                Log.Info(string.Format("打印挂单, 单号:{0} ", head.dh));
 
                 // Each copy gets a fresh printer from the factory and its own Finish call, so
                 // copies go out as separate jobs.
@@ -270,17 +268,10 @@ namespace BLL
 
                                 // On a reprint, the current time is printed right after the
                                 // original date row.
-                                if (h.Field == "head_rq"&&isBudan)
+                                if (h.Field == "head_rq"&&isBuda)
                                 {
                                     printer.NewRow();
-                                    printer.PrintText("补打时间:"+ System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), h.FontSize, h.textalign == "1" ? StringAlignment.Center : h.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, 1, 0, h.Bold, true, "");
-                                }
-                                if (h.Field == "head_dh")
-                                {
-                                    string xjid = paylist.FirstOrDefault(a => a.flag_type == 66)?.id;
-                                    string wechatid = paylist.FirstOrDefault(a => a.flag_type == 10)?.id;
-                                    string zfbid = paylist.FirstOrDefault(a => a.flag_type == 5)?.id;
-                                    string czkid = paylist.FirstOrDefault(a => a.flag_type == 4)?.id;
+                                    printer.PrintText("补打时间:"+ DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), h.FontSize, h.textalign == "1" ? StringAlignment.Center : h.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, 1, 0, h.Bold, true, "");
                                 }
 
 
@@ -429,7 +420,7 @@ namespace BLL
                                                     if (spfl != null && spfl.flag_noprintzl == 1)
                                                     {
                                                         sfdypricenum = false;
-                                                        BaseBLL.Log.Info(string.Concat(new object[]
+                                                        Log.Info(string.Concat(new object[]
                                                         {
                                                             "分类 ",
                                                             spfl.mc,
@@ -445,15 +436,15 @@ namespace BLL
                                         {
                                             if (sfdypricenum)
                                             {
-                                                var shulias = Utility.DecimalExtension.Digit(line.sl, sl_print_digit).ToString();
+                                                var numstr = DecimalExtension.Digit(line.sl, sl_print_digit).ToString();
                                                 // Lines with flag_czfs 1 keep the default format of
                                                 // the rounded value. Others drop trailing zeros, so
                                                 // 2.500 prints as 2.5.
                                                 if (line.flag_czfs != 1)
                                                 {
-                                                    shulias = Utility.DecimalExtension.Digit(line.sl, sl_print_digit).ToString("0.####");
+                                                    numstr = DecimalExtension.Digit(line.sl, sl_print_digit).ToString("0.####");
                                                 }
-                                                printer.PrintText(shulias, lp_mcAttr.FontSize, lp_slAttr.textalign == "1" ? StringAlignment.Center : lp_slAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
+                                                printer.PrintText(numstr, lp_mcAttr.FontSize, lp_slAttr.textalign == "1" ? StringAlignment.Center : lp_slAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
                                             }
                                             else {
                                                 printer.PrintText("-", lp_mcAttr.FontSize, lp_slAttr.textalign == "1" ? StringAlignment.Center : lp_slAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
@@ -467,7 +458,7 @@ namespace BLL
                                             {
                                                 // A dj_tj of 0 means no special price, so the normal
                                                 // unit price is shown.
-                                                printer.PrintText((line.dj_tj == 0 ? Utility.DecimalExtension.Digit(line.dj, je_print_digit).ToString() : Utility.DecimalExtension.Digit(line.dj_tj, je_print_digit).ToString()), lp_djAttr.FontSize, lp_djAttr.textalign == "1" ? StringAlignment.Center : lp_djAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
+                                                printer.PrintText((line.dj_tj == 0 ? DecimalExtension.Digit(line.dj, je_print_digit).ToString() : DecimalExtension.Digit(line.dj_tj, je_print_digit).ToString()), lp_djAttr.FontSize, lp_djAttr.textalign == "1" ? StringAlignment.Center : lp_djAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
                                             }
                                             else {
                                                 printer.PrintText("-", lp_djAttr.FontSize, lp_djAttr.textalign == "1" ? StringAlignment.Center : lp_djAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
@@ -478,7 +469,7 @@ namespace BLL
                                         }
                                         if (lp_jeAttr != null && lp_jeAttr.Visible)
                                         {
-                                            printer.PrintText(Utility.DecimalExtension.Digit(line.je_ys, je_print_digit).ToString(), lp_jeAttr.FontSize, lp_jeAttr.textalign == "1" ? StringAlignment.Center : lp_jeAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
+                                            printer.PrintText(DecimalExtension.Digit(line.je_ys, je_print_digit).ToString(), lp_jeAttr.FontSize, lp_jeAttr.textalign == "1" ? StringAlignment.Center : lp_jeAttr.textalign == "0" ? StringAlignment.Near : StringAlignment.Far, width2, width1, l.Bold, true, "");
                                             width1 = width1 + width2;
 
                                         }

@@ -8,7 +8,6 @@ using System.Drawing.Printing;
 using System.Linq;
 using Utility;
 using DAL;
-using Model.Tasks;
 
 
 namespace BLL
@@ -60,11 +59,11 @@ namespace BLL
 
 
                 // The time printed is the moment of printing, not the moment of the adjustment.
-                string time = Convert.ToDateTime(DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss");
-                var str = new PrintDocument();
-                var defaultPrintterName = str.PrinterSettings.PrinterName;
+                string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                var pd = new PrintDocument();
+                var printName = pd.PrinterSettings.PrinterName;
                 PaperWidth type = PaperWidth.mm58;
-                Ts_Print_Template template = new DAL.Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<int>((int)Printtype.HYJFTZD)).FirstOrDefault();
+                Ts_Print_Template template = new Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<int>((int)Printtype.HYJFTZD)).FirstOrDefault();
                 //使用在线打印
                 if (template != null&&template?.flag_online==1)
                 {
@@ -72,7 +71,7 @@ namespace BLL
                 }
                 else   if (template == null)
                 {
-                    template = new DAL.Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<int>((int)Printtype.JC)).FirstOrDefault();
+                    template = new Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<int>((int)Printtype.JC)).FirstOrDefault();
                 }
                 // Style "0" means the template is set to not print at all. Returning here gives
                 // Success = false with a message, so callers see a skipped receipt the same way as
@@ -85,7 +84,7 @@ namespace BLL
                 }
                 // If neither HYJFTZD nor JC has a template, this line dereferences a null template
                 // and the catch turns that into a message.
-                if (string.IsNullOrEmpty(defaultPrintterName) && template.Style!="2")
+                if (string.IsNullOrEmpty(printName) && template.Style!="2")
                 {
                     baseResult.Success = false;
                     baseResult.Message.Add("未设置打印机");
@@ -94,33 +93,33 @@ namespace BLL
                 // Style "2" is the only style allowed to proceed without a system default printer,
                 // so any new style that prints to a real device must also be kept out by this
                 // check.
-                Utility.IPrinter printer2 = new PrinterFactory().GetPrinter(defaultPrintterName, type, null, template.Style, template.FontFamily);
-                printer2.NewRow();
+                IPrinter printer = new PrinterFactory().GetPrinter(printName, type, null, template.Style, template.FontFamily);
+                printer.NewRow();
 
-                printer2.PrintText("会员积分调整", 20, StringAlignment.Center);
-                printer2.NewRow();
-                printer2.PrintText("时间：" + time, 12, StringAlignment.Near);
-                printer2.NewRow();
-                printer2.PrintText("操作员：" + user.name, 12, StringAlignment.Near);
-                printer2.NewRow();
-                printer2.PrintText("会员姓名：" + member?.baseinfo.name, 12, StringAlignment.Near);
-                printer2.NewRow();
-                printer2.PrintText("会员电话：" + member?.baseinfo.phone, 12, StringAlignment.Near);
+                printer.PrintText("会员积分调整", 20, StringAlignment.Center);
+                printer.NewRow();
+                printer.PrintText("时间：" + time, 12, StringAlignment.Near);
+                printer.NewRow();
+                printer.PrintText("操作员：" + user.name, 12, StringAlignment.Near);
+                printer.NewRow();
+                printer.PrintText("会员姓名：" + member?.baseinfo.name, 12, StringAlignment.Near);
+                printer.NewRow();
+                printer.PrintText("会员电话：" + member?.baseinfo.phone, 12, StringAlignment.Near);
 
-                printer2.NewRow();
-                printer2.PrintLine(9);
-                printer2.NewRow();
+                printer.NewRow();
+                printer.PrintLine(9);
+                printer.NewRow();
                 // All three point values are rounded with the amount digit setting je_print_digit,
                 // not the quantity setting.
-                printer2.PrintText(string.Format("调整前积分：{0}", beforeVal.Digit(je_print_digit)), 12, StringAlignment.Near);
-                printer2.NewRow();
-                printer2.PrintText(string.Format("调整积分：{0}", jf.Digit(je_print_digit)), 12, StringAlignment.Near);
-                printer2.NewRow();
-                printer2.PrintText(string.Format("调整后积分：{0}", afterVal.Digit(je_print_digit)), 12, StringAlignment.Near);
-                printer2.NewRow();
-                printer2.PrintLine(9);
-                printer2.NewRow();
-                printer2.Finish();
+                printer.PrintText(string.Format("调整前积分：{0}", beforeVal.Digit(je_print_digit)), 12, StringAlignment.Near);
+                printer.NewRow();
+                printer.PrintText(string.Format("调整积分：{0}", jf.Digit(je_print_digit)), 12, StringAlignment.Near);
+                printer.NewRow();
+                printer.PrintText(string.Format("调整后积分：{0}", afterVal.Digit(je_print_digit)), 12, StringAlignment.Near);
+                printer.NewRow();
+                printer.PrintLine(9);
+                printer.NewRow();
+                printer.Finish();
 
                 baseResult.Success = true;
                 return baseResult;
@@ -138,7 +137,7 @@ namespace BLL
         }
         /// <summary>
 
-        /// 开单打印
+        /// 寄货单、取货单打印
 
         /// </summary>
 
@@ -167,7 +166,7 @@ namespace BLL
                     return baseResult;
                 }
 
-                Ts_Print_Template template = new DAL.Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<string>(cfg.id_template)).FirstOrDefault();
+                Ts_Print_Template template = new Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<string>(cfg.id_template)).FirstOrDefault();
                 if (template == null)
 
                 {
@@ -188,20 +187,20 @@ namespace BLL
 
 
 
-                var str = new PrintDocument();
+                var pd = new PrintDocument();
 
-                var defaultPrintterName = str.PrinterSettings.PrinterName;
+                var printName = pd.PrinterSettings.PrinterName;
                 PaperWidth type = PaperWidth.mm58;
 
                 // The printer named on the template wins over the system default printer.
                 if (!string.IsNullOrEmpty(template.PrintName))
 
                 {
-                    defaultPrintterName = template.PrintName;
+                    printName = template.PrintName;
                 }
 
-                Utility.IPrinter printer = new PrinterFactory().GetPrinter(defaultPrintterName, type, null, template.Style, template.FontFamily);
-                var tileSize = 9;
+                IPrinter printer = new PrinterFactory().GetPrinter(printName, type, null, template.Style, template.FontFamily);
+                var fontSize = 9;
                 printer.NewRow();
 
                 printer.PrintText(title, 16, StringAlignment.Center);
@@ -211,14 +210,14 @@ namespace BLL
                 printer.PrintText(shop.mc ?? "", 12, StringAlignment.Center);
 
                 printer.NewRow();
-                printer.PrintText("单号：" + dh, tileSize, StringAlignment.Near);
+                printer.PrintText("单号：" + dh, fontSize, StringAlignment.Near);
 
                 printer.NewRow();
-                printer.PrintText("收银员：" + user.name, tileSize, StringAlignment.Near);
+                printer.PrintText("收银员：" + user.name, fontSize, StringAlignment.Near);
 
                 printer.NewRow();
 
-                printer.PrintText("时间：" + time, tileSize, StringAlignment.Near);
+                printer.PrintText("时间：" + time, fontSize, StringAlignment.Near);
 
 
                 // Masks the second character of the name. For example, "张三" becomes "张*" and
@@ -237,7 +236,7 @@ namespace BLL
                 }
 
                 printer.NewRow();
-                printer.PrintText("会员姓名：" + nameStr, tileSize, StringAlignment.Near);
+                printer.PrintText("会员姓名：" + nameStr, fontSize, StringAlignment.Near);
 
 
                 var phonestr = phone;
@@ -252,7 +251,7 @@ namespace BLL
 
                 printer.NewRow();
 
-                printer.PrintText("会员电话：" + phonestr, tileSize, StringAlignment.Near);
+                printer.PrintText("会员电话：" + phonestr, fontSize, StringAlignment.Near);
 
                 printer.NewRow();
                 printer.PrintLine(9);
@@ -262,8 +261,8 @@ namespace BLL
                 if (title == "寄货单")
                 {
                     printer.NewRow();
-                    printer.PrintText("品名", tileSize, StringAlignment.Near);
-                    printer.PrintText("寄存数量", tileSize, StringAlignment.Far);
+                    printer.PrintText("品名", fontSize, StringAlignment.Near);
+                    printer.PrintText("寄存数量", fontSize, StringAlignment.Far);
 
                     printer.NewRow();
                     printer.PrintLine(9);
@@ -275,23 +274,23 @@ namespace BLL
                     {
                         // The quantity is rounded to sl_print_digit and then "0.###" drops
                         // trailing zeros, so 2.500 prints as 2.5.
-                        var sl = Convert.ToDecimal(item.sl.Digit(sl_print_digit));
+                        var sl = item.sl.Digit(sl_print_digit);
                         printer.NewRow();
-                        printer.PrintText(item.shopspName, tileSize, StringAlignment.Near, 0.5f);
-                        printer.PrintText(sl.ToString("0.###") + "/" + item.dw, tileSize, StringAlignment.Far, 1f, 0.5f);
+                        printer.PrintText(item.shopspName, fontSize, StringAlignment.Near, 0.5f);
+                        printer.PrintText(sl.ToString("0.###") + "/" + item.dw, fontSize, StringAlignment.Far, 1f, 0.5f);
                         // This comparison is against "" only, so a null bz still prints the remark
                         // row. The 取货单 branch below checks both.
                         if (item.bz != "")
                         {
                             printer.NewRow();
-                            printer.PrintText("【备注:" + item.bz + "】", tileSize, StringAlignment.Near);
+                            printer.PrintText("【备注:" + item.bz + "】", fontSize, StringAlignment.Near);
                         }
                     }
                     printer.NewRow();
                     printer.PrintLine(9);
                     printer.NewRow();
 
-                    printer.PrintText(string.Format("合计数量 {0}", list.Sum(a => a.sl).Digit(sl_print_digit)), tileSize, StringAlignment.Near);
+                    printer.PrintText(string.Format("合计数量 {0}", list.Sum(a => a.sl).Digit(sl_print_digit)), fontSize, StringAlignment.Near);
                 }
 
                 else if (title == "取货单")
@@ -300,9 +299,9 @@ namespace BLL
                     printer.NewRow();
                     // The widths 0.45 + 0.3 + 0.3 add up to more than the full row. The third
                     // column starts at 0.75, so it runs past the edge.
-                    printer.PrintText("品名", tileSize, StringAlignment.Near, 0.45f);
-                    printer.PrintText("取货数量", tileSize, StringAlignment.Far, 0.3f, 0.45f);
-                    printer.PrintText("剩余数量", tileSize, StringAlignment.Far, 0.3f, 0.75f);
+                    printer.PrintText("品名", fontSize, StringAlignment.Near, 0.45f);
+                    printer.PrintText("取货数量", fontSize, StringAlignment.Far, 0.3f, 0.45f);
+                    printer.PrintText("剩余数量", fontSize, StringAlignment.Far, 0.3f, 0.75f);
 
                     printer.NewRow();
                     printer.PrintLine(9);
@@ -310,30 +309,30 @@ namespace BLL
                     foreach (var item in list)
 
                     {
-                        var sl_qh = Convert.ToDecimal(item.sl_qh.Digit(sl_print_digit));
+                        var sl_qh = item.sl_qh.Digit(sl_print_digit);
 
                         // Remaining = stock on hand (sl_qm) minus this pickup (sl_qh), each
                         // rounded first. For example, 5 on hand and 2 picked up prints 3.
-                        var sl_sy = Convert.ToDecimal(item.sl_qm.Digit(sl_print_digit) - item.sl_qh.Digit(sl_print_digit));
+                        var sl_sy = item.sl_qm.Digit(sl_print_digit) - item.sl_qh.Digit(sl_print_digit);
 
                         printer.NewRow();
 
-                        printer.PrintText(item.mc, tileSize, StringAlignment.Near, 0.45f);
+                        printer.PrintText(item.mc, fontSize, StringAlignment.Near, 0.45f);
                         // Spec (gg) takes the place of unit (dw) when it is non-empty. When both
                         // are empty, the text ends with a bare "/".
-                        printer.PrintText(sl_qh.ToString("0.###") + "/" + (item.gg == "" ? item.dw == "" ? "" : item.dw : item.gg), tileSize, StringAlignment.Far, 0.3f, 0.45f);
-                        printer.PrintText(sl_sy.ToString("0.###") + "/" + (item.gg == "" ? item.dw == "" ? "" : item.dw : item.gg), tileSize, StringAlignment.Far, 0.3f, 0.75f);
+                        printer.PrintText(sl_qh.ToString("0.###") + "/" + (item.gg == "" ? item.dw == "" ? "" : item.dw : item.gg), fontSize, StringAlignment.Far, 0.3f, 0.45f);
+                        printer.PrintText(sl_sy.ToString("0.###") + "/" + (item.gg == "" ? item.dw == "" ? "" : item.dw : item.gg), fontSize, StringAlignment.Far, 0.3f, 0.75f);
 
                         if (item.bz != null && item.bz != "")
                         {
                             printer.NewRow();
-                            printer.PrintText("【备注:" + item.bz + "】", tileSize, StringAlignment.Near);
+                            printer.PrintText("【备注:" + item.bz + "】", fontSize, StringAlignment.Near);
                         }
                     }
                     printer.NewRow();
                     printer.PrintLine(9);
                     printer.NewRow();
-                    printer.PrintText(string.Format("合计数量 {0}", list.Sum(a => a.sl_qh).Digit(sl_print_digit)), tileSize, StringAlignment.Near);
+                    printer.PrintText(string.Format("合计数量 {0}", list.Sum(a => a.sl_qh).Digit(sl_print_digit)), fontSize, StringAlignment.Near);
                 }
 
                 printer.NewRow();
@@ -341,7 +340,7 @@ namespace BLL
                 printer.PrintLine(9);
                 printer.NewRow();
 
-                printer.PrintText("谢谢惠顾!", tileSize, StringAlignment.Near);
+                printer.PrintText("谢谢惠顾!", fontSize, StringAlignment.Near);
                 printer.NewRow();
                 printer.Finish();
 
@@ -365,7 +364,7 @@ namespace BLL
 
         /// <summary>
 
-        /// 会员充值单打印
+        /// 会员充值赠品单打印
 
         /// </summary>
 
@@ -383,7 +382,7 @@ namespace BLL
                 // This method looks up its template directly by id "100", unlike Print_JC, which
                 // goes through the config. A null template still prints on 80mm paper with the
                 // default printer.
-                Ts_Print_Template template = new DAL.Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<string>("100")).FirstOrDefault();
+                Ts_Print_Template template = new Ts_Print_TemplateDAL(dbType).Get(new ModelEnumClass<string>("100")).FirstOrDefault();
                 Td_Pos_1 head = new Td_Pos_1();
 
                 List<Line> lines = new List<Line>();
@@ -401,24 +400,22 @@ namespace BLL
                     sks = ht["_sks"] as List<Td_Pos_Sk>;
                 }
 
-                //f用于图片打印
-
-                var f = "0";
+                var output_image = "0";
                 if (ht.ContainsKey("output_image"))
 
                 {
-                    f = ht["output_image"].ToString();
+                    output_image = ht["output_image"].ToString();
                 }
 
 
                 Tb_User user = new Tb_UserBLL().GetItem(new ModelEnumClass<string>(id_user));
-                string time = Convert.ToDateTime(DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss");
+                string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 Log.Info(string.Format("打印会员充值赠品单, 单号:{0} ", head.dh));
                 // The loop runs once and prints a single copy.
                 for (int i = 0; i < 1; i++)
                 {
-                    var str = new PrintDocument();
-                    var defaultPrintterName = str.PrinterSettings.PrinterName;
+                    var pd = new PrintDocument();
+                    var printName = pd.PrinterSettings.PrinterName;
                     PaperWidth type = PaperWidth.mm80;
                     if (template == null)
 
@@ -428,7 +425,7 @@ namespace BLL
 
                     else
                     {
-                        defaultPrintterName = template?.PrintName == "" || template?.PrintName == null ? str.PrinterSettings.PrinterName : template.PrintName;
+                        printName = template?.PrintName == "" || template?.PrintName == null ? pd.PrinterSettings.PrinterName : template.PrintName;
                         // Sizes 58 and 76 map to their own widths; every other size falls back to
                         // 80mm.
                         type = template?.Size == 58 ? PaperWidth.mm58 : template.Size == 76 ? PaperWidth.mm76 : PaperWidth.mm80;
@@ -437,7 +434,7 @@ namespace BLL
                     // Image output changes the shared template object to style "1" and replaces
                     // PrintName with a png path under the application folder. Without a template
                     // the image is still written, through the driver printer.
-                    if (f == "1" && template != null)
+                    if (output_image == "1" && template != null)
 
                     {
                         template.Style = "1";
@@ -446,7 +443,7 @@ namespace BLL
 
                     }
 
-                    Utility.IPrinter printer = new PrinterFactory().GetPrinter(defaultPrintterName, type, null, template?.Style, template?.FontFamily);
+                    IPrinter printer = new PrinterFactory().GetPrinter(printName, type, null, template?.Style, template?.FontFamily);
                     printer.NewRow();
                     printer.PrintText("会员充值赠品单", 18, StringAlignment.Center);
                     printer.NewRow();
@@ -502,7 +499,7 @@ namespace BLL
 
                     // With image output, the receipt is finished to an image named by the document
                     // number instead of being sent to a printer.
-                    if (f == "1")
+                    if (output_image == "1")
                     {
                         printer.FinishImage(head.dh);
                     }
@@ -555,18 +552,18 @@ namespace BLL
 
                 //图片条形码内容
 
-                Bitmap bit = ZXingHelper.Generate2(dh, 280, 80); 
+                Bitmap bit = ZXingHelper.Generate(dh, 280, 80); 
 
                 Tb_User user = new Tb_UserBLL().GetItem(new ModelEnumClass<string>(id_user));
 
-                var str = new PrintDocument();
+                var pd = new PrintDocument();
 
-                var defaultPrintterName = str.PrinterSettings.PrinterName;
+                var printName = pd.PrinterSettings.PrinterName;
                 PaperWidth type = PaperWidth.mm58;
                 // Deposit receipts ignore templates and always use the default printer, 58mm
                 // paper, style "1" and the 宋体 font.
-                Utility.IPrinter printer = new PrinterFactory().GetPrinter(defaultPrintterName, type, null, "1", "宋体");
-                var tileSize = 9;
+                IPrinter printer = new PrinterFactory().GetPrinter(printName, type, null, "1", "宋体");
+                var fontSize = 9;
                 printer.NewRow();
 
                 printer.PrintText(title, 16, StringAlignment.Center);
@@ -577,34 +574,34 @@ namespace BLL
 
                 printer.NewRow();
 
-                printer.PrintText("时间：" + time, tileSize, StringAlignment.Near);
+                printer.PrintText("时间：" + time, fontSize, StringAlignment.Near);
 
                 printer.NewRow();
 
-                printer.PrintText("操作员：" + user.name, tileSize, StringAlignment.Near);
+                printer.PrintText("操作员：" + user.name, fontSize, StringAlignment.Near);
 
                 // 会员还款单 shows member name and phone without a document number. Every other title
                 // shows the number with customer name and phone.
                 if (title == "会员还款单")
                 {
                     printer.NewRow();
-                    printer.PrintText("会员姓名：" + name, tileSize, StringAlignment.Near);
+                    printer.PrintText("会员姓名：" + name, fontSize, StringAlignment.Near);
 
                     printer.NewRow();
-                    printer.PrintText("会员电话：" + phone, tileSize, StringAlignment.Near);
+                    printer.PrintText("会员电话：" + phone, fontSize, StringAlignment.Near);
                 }
 
                 else
                 {
                     printer.NewRow();
-                    printer.PrintText("单号：" + dh, tileSize, StringAlignment.Near);
+                    printer.PrintText("单号：" + dh, fontSize, StringAlignment.Near);
                     printer.NewRow();
-                    printer.PrintText("客户姓名：" + name, tileSize, StringAlignment.Near);
+                    printer.PrintText("客户姓名：" + name, fontSize, StringAlignment.Near);
 
 
                     printer.NewRow();
 
-                    printer.PrintText("客户电话：" + phone, tileSize, StringAlignment.Near);
+                    printer.PrintText("客户电话：" + phone, fontSize, StringAlignment.Near);
                 }
 
 
@@ -613,9 +610,9 @@ namespace BLL
 
                 printer.NewRow();
 
-                printer.PrintText(title == "会员还款单" ? "还款金额：" : "押金金额：", tileSize, StringAlignment.Near);
+                printer.PrintText(title == "会员还款单" ? "还款金额：" : "押金金额：", fontSize, StringAlignment.Near);
 
-                printer.PrintText(je ?? "", tileSize, StringAlignment.Far);
+                printer.PrintText(je ?? "", fontSize, StringAlignment.Far);
 
                 printer.NewRow();
                 printer.PrintLine(9);
@@ -624,9 +621,9 @@ namespace BLL
 
                 // The payment line repeats the full amount under the pay type label, so a single
                 // payment method is assumed.
-                printer.PrintText(pay_type + "：", tileSize, StringAlignment.Near);
+                printer.PrintText(pay_type + "：", fontSize, StringAlignment.Near);
 
-                printer.PrintText(je ?? "", tileSize, StringAlignment.Far);
+                printer.PrintText(je ?? "", fontSize, StringAlignment.Far);
 
                 printer.NewRow();
 

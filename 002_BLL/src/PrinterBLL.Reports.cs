@@ -64,7 +64,7 @@ namespace BLL
                 // template's style and font are used here.
                 PaperWidth pw = PaperWidth.PaperWidth58;
                 IPrinter printer = new PrinterFactory().GetPrinter(printname, pw, null, _print_template.Style, _print_template.FontFamily);
-                int jbcs = 9;
+                int fontSize = 9;
                 printer.NewRow();
                 printer.PrintText(title, 16, StringAlignment.Center, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
@@ -74,9 +74,9 @@ namespace BLL
                 printer.NewRow();
                 printer.PrintText("门店名称:" + shop.mc, 9, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
-                printer.PrintText("打印人:" + user.name, jbcs, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("打印人:" + user.name, fontSize, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
-                printer.PrintText("打印时间:" + date, jbcs, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("打印时间:" + date, fontSize, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
                 printer.PrintLine(9);
                 List<SybbModel> list = ht["list"] as List<SybbModel>;
@@ -86,15 +86,15 @@ namespace BLL
                 // the catch.
                 for (int i = 0; i < list.Count - 1; i++)
                 {
-                    SybbModel ytmodel = list[i];
+                    SybbModel model = list[i];
                     // Prints one "header value" line per non-null property, in the order
                     // reflection returns them, then a separator after each record.
                     foreach (var prop in infos)
                     {
-                        var val = prop.GetValue(ytmodel);
+                        var val = prop.GetValue(model);
                         if (val != null)
                         {
-                            string headeranme = string.Empty;
+                            string headername = string.Empty;
                             var attrs = prop.GetCustomAttributes(false);
                             if (attrs != null && attrs.Length > 0)
                             {
@@ -103,7 +103,7 @@ namespace BLL
                                 // throws.
                                 foreach (PropertyAttribute attr in attrs)
                                 {
-                                    headeranme =getname( attr.Name,pays);
+                                    headername =getname( attr.Name,pays);
                                 }
                             }
                             // Decimal columns that are zero or negative are skipped, so a payment
@@ -114,10 +114,10 @@ namespace BLL
                             }
                             // Properties with no header, and the 序号 column, are not printed even
                             // when they have a value.
-                            if (!string.IsNullOrEmpty(headeranme) && headeranme != "序号")
+                            if (!string.IsNullOrEmpty(headername) && headername != "序号")
                             {
                                 printer.NewRow();
-                                printer.PrintText(headeranme + " " + val.ToString(), jbcs, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
+                                printer.PrintText(headername + " " + val.ToString(), fontSize, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                             }
                         }
                     }
@@ -125,7 +125,7 @@ namespace BLL
                     printer.PrintLine(9);
                 }
                 printer.NewRow();
-                printer.PrintText("合计 " + list.LastOrDefault().je_total.ToString(), jbcs, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("合计 " + list.LastOrDefault().je_total.ToString(), fontSize, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
                 printer.Finish("");
 
@@ -154,10 +154,10 @@ namespace BLL
                 // Convert.ToInt32 throws when the part after ':' is not an integer, and pays must
                 // not be null here; either failure aborts the whole print through the caller's
                 // catch.
-                Tb_Pay pa = pays.FirstOrDefault(a => a.flag_type == Convert.ToInt32(names[1]));
-                if (pa != null)
+                Tb_Pay pay = pays.FirstOrDefault(a => a.flag_type == Convert.ToInt32(names[1]));
+                if (pay != null)
                 {
-                    return pa.mc;
+                    return pay.mc;
                 }
                 return names[0];
             }
@@ -201,7 +201,7 @@ namespace BLL
                 string printname = printdoc.PrinterSettings.PrinterName;
                 PaperWidth pw = PaperWidth.PaperWidth58;
                 IPrinter printer = new PrinterFactory().GetPrinter(printname, pw, null, _print_template.Style, _print_template.FontFamily);
-                int jbcs = 9;
+                int fontSize = 9;
                 printer.NewRow();
                 printer.PrintText(title, 16, StringAlignment.Center, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
@@ -211,9 +211,9 @@ namespace BLL
                 printer.NewRow();
                 printer.PrintText("门店名称:" + shop.mc, 9, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
-                printer.PrintText("打印人:" + user.name, jbcs, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("打印人:" + user.name, fontSize, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
-                printer.PrintText("打印时间:" + date, jbcs, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("打印时间:" + date, fontSize, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
                 printer.PrintLine(9);
 
@@ -222,9 +222,9 @@ namespace BLL
                 // Columns share the paper width as fractions: name 0-0.45, quantity 0.45-0.65,
                 // amount 0.65-1.0. Header, detail and total rows use the same splits so the
                 // figures line up.
-                printer.PrintText("品名", jbcs, StringAlignment.Near, 0.45f, 0, false, padding: true, fontStyle: FontStyle.Regular);
-                printer.PrintText("数量", jbcs, StringAlignment.Far, 0.2f, 0.45f, false, padding: true, fontStyle: FontStyle.Regular);
-                printer.PrintText("金额", jbcs, StringAlignment.Far, 0.35f, 0.65f, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("品名", fontSize, StringAlignment.Near, 0.45f, 0, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("数量", fontSize, StringAlignment.Far, 0.2f, 0.45f, false, padding: true, fontStyle: FontStyle.Regular);
+                printer.PrintText("金额", fontSize, StringAlignment.Far, 0.35f, 0.65f, false, padding: true, fontStyle: FontStyle.Regular);
                 // The last entry is the totals row. It is left out of the detail lines and printed
                 // as the 合计 row, so the list must hold at least that row.
                 for (int i = 0; i < list.Count - 1; i++)
@@ -300,8 +300,8 @@ namespace BLL
                 string yhm = ht["_user"].ToString();
                 string rq = ht["_rq"].ToString();
                 List<Nextshift_SpSale> spsale = new List<Nextshift_SpSale>();
-                List<Nextshift_SpSale> spff = new List<Nextshift_SpSale>();
-                List<Nextshift_SpSale> spff1 = new List<Nextshift_SpSale>();
+                List<Nextshift_SpSale> spfl = new List<Nextshift_SpSale>();
+                List<Nextshift_SpSale> spfl_father = new List<Nextshift_SpSale>();
                 // A missing key leaves an empty list, so that section prints only its headers. A
                 // present key holding another type makes the list null, and the loop then throws.
                 if (ht.ContainsKey("_sps"))
@@ -310,11 +310,11 @@ namespace BLL
                 }
                 if (ht.ContainsKey("_sps_fl"))
                 {
-                    spff = ht["_sps_fl"] as List<Nextshift_SpSale>;
+                    spfl = ht["_sps_fl"] as List<Nextshift_SpSale>;
                 }
                 if (ht.ContainsKey("_sps_fl_father"))
                 {
-                    spff1 = ht["_sps_fl_father"] as List<Nextshift_SpSale>;
+                    spfl_father = ht["_sps_fl_father"] as List<Nextshift_SpSale>;
                 }
                 var allpay = new Tb_PayBLL().GetAllList();
                 string printname = template.PrintName;
@@ -330,10 +330,10 @@ namespace BLL
                 }
                 Log.Info("交班商品销售报表打印");
 
-                var lastJb = new Td_Ls_Jb_1BLL().GetShowJe();
-                // An unparsable Blank leaves tq at 0, meaning no trailing blank lines. A Count of
+                var lastJb = new Td_Ls_Jb_1BLL().GetNoShowJe();
+                // An unparsable Blank leaves blank at 0, meaning no trailing blank lines. A Count of
                 // 0 is raised to 1.
-                int.TryParse(template?.Blank.ToString(), out int tq);
+                int.TryParse(template?.Blank.ToString(), out int blank);
                 int.TryParse(template?.Count.ToString(), out int count);
                 if (count == 0)
                 {
@@ -406,13 +406,13 @@ namespace BLL
                 printer.PrintText("金额", 9, StringAlignment.Far, 0.25f, 0.77f, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
                 printer.PrintLine(9);
-                for (var i = 0; i <= spff1.Count - 1; i++)
+                for (var i = 0; i <= spfl_father.Count - 1; i++)
                 {
-                    Nextshift_SpSale spff1One = spff1[i];
+                    Nextshift_SpSale spfl_fatherone = spfl_father[i];
                     printer.NewRow();
-                    printer.PrintText(spff1One.mc_spfl, 9, StringAlignment.Near, 0.55f, 0, false, padding: false, fontStyle: FontStyle.Regular);
-                    printer.PrintText(spff1One.sl.ToString(), 9, StringAlignment.Far, 0.2f, 0.55f, false, padding: true, fontStyle: FontStyle.Regular);
-                    printer.PrintText(spff1One.je.ToString(), 9, StringAlignment.Far, 0.25f, 0.75f, false, padding: true, fontStyle: FontStyle.Regular);
+                    printer.PrintText(spfl_fatherone.mc_spfl, 9, StringAlignment.Near, 0.55f, 0, false, padding: false, fontStyle: FontStyle.Regular);
+                    printer.PrintText(spfl_fatherone.sl.ToString(), 9, StringAlignment.Far, 0.2f, 0.55f, false, padding: true, fontStyle: FontStyle.Regular);
+                    printer.PrintText(spfl_fatherone.je.ToString(), 9, StringAlignment.Far, 0.25f, 0.75f, false, padding: true, fontStyle: FontStyle.Regular);
                 }
                 printer.NewRow();
                 printer.PrintLine(9);
@@ -422,21 +422,21 @@ namespace BLL
                 printer.PrintText("金额", 9, StringAlignment.Far, 0.25f, 0.77f, false, padding: true, fontStyle: FontStyle.Regular);
                 printer.NewRow();
                 printer.PrintLine(9);
-                for (var i = 0; i <= spff.Count - 1; i++)
+                for (var i = 0; i <= spfl.Count - 1; i++)
                 {
-                    Nextshift_SpSale spffone = spff[i];
+                    Nextshift_SpSale spflone = spfl[i];
                     printer.NewRow();
-                    printer.PrintText(spffone.mc_spfl, 9, StringAlignment.Near, 0.55f, 0, false, padding: false, fontStyle: FontStyle.Regular);
-                    printer.PrintText(spffone.sl.ToString(), 9, StringAlignment.Far, 0.2f, 0.55f, false, padding: true, fontStyle: FontStyle.Regular);
-                    printer.PrintText(spffone.je.ToString(), 9, StringAlignment.Far, 0.25f, 0.75f, false, padding: true, fontStyle: FontStyle.Regular);
+                    printer.PrintText(spflone.mc_spfl, 9, StringAlignment.Near, 0.55f, 0, false, padding: false, fontStyle: FontStyle.Regular);
+                    printer.PrintText(spflone.sl.ToString(), 9, StringAlignment.Far, 0.2f, 0.55f, false, padding: true, fontStyle: FontStyle.Regular);
+                    printer.PrintText(spflone.je.ToString(), 9, StringAlignment.Far, 0.25f, 0.75f, false, padding: true, fontStyle: FontStyle.Regular);
                 }
                 #endregion
 
                 // Trailing blank lines, as many as the template's Blank, feed the paper past the
                 // cutter before Finish.
-                if (tq > 0)
+                if (blank > 0)
                 {
-                    for (int h = 0; h < tq; h++)
+                    for (int h = 0; h < blank; h++)
                     {
                         printer.NewRow();
                         printer.PrintText(" ", 9, StringAlignment.Near, 1, 0, false, padding: true, fontStyle: FontStyle.Regular);

@@ -54,7 +54,7 @@ namespace BLL
                     Lines = ht["_lines"] as List<Line>;
                     Tender = ht["_sks"] as List<Td_Pos_Sk>;
                 }
-                BaseBLL.Log.Info($"打印外卖单, 单号:{td_pos_1.dh} ");
+                Log.Info($"打印外卖单, 单号:{td_pos_1.dh} ");
                 if (ht.ContainsKey("_refund"))
                 {
                     refund = ht["_refund"].ToString();
@@ -91,7 +91,7 @@ namespace BLL
                 var payms = new Tb_PayBLL().Get();
                 var sharestore = this.mc_shop;
                 var jbr = new Tb_UserBLL().GetItem(new { id = td_pos_1.id_jbr });
-                var shop = new MemberBLL().GetItem(td_pos_1.id_hy);
+                var hy = new MemberBLL().GetItem(td_pos_1.id_hy);
                 bool testdayin = false;
                 // Only the presence of the key matters; its value is ignored.
                 if (ht.ContainsKey("_czk_test")) testdayin = true;
@@ -100,7 +100,7 @@ namespace BLL
                 {
                     try
                     {
-                        DAL.Td_Pos_1DAL td_Pos_1DAL = new Td_Pos_1DAL(Model.Enums.FlagDbType.Zip);
+                        Td_Pos_1DAL td_Pos_1DAL = new Td_Pos_1DAL(FlagDbType.Zip);
                         td_Pos_1DAL.GetItem(new { dh = td_pos_1.dh });
                     }
                     catch { }
@@ -112,7 +112,7 @@ namespace BLL
                 // The stored-value card payment method is the one with flag_type 3. Its balance is
                 // the sum of je_ye over this order's tenders of that method, rounded to
                 // je_print_digit.
-                var czkid = payms.FirstOrDefault(t => t.flag_type == 3)?.id;
+                var czkid = payms.FirstOrDefault(t => t.flag_type == (int)PayFlagType.储值)?.id;
                 List<Td_Pos_Sk> czks = Tender.Where(t => t.id_pay == czkid).ToList();
                 decimal czkye = 0;
                 bool hasczke = false;
@@ -121,8 +121,6 @@ namespace BLL
                     czkye = DecimalExtension.Digit(czks.Sum(t => t.je_ye), je_print_digit);
                     hasczke = true;
                 }
-                DateTime tz = DateTime.Now;
-                var nowtime = tz.ToString("yyyy-MM-dd HH:mm:ss");
                 string PrintName = template.PrintName;
                 if (string.IsNullOrEmpty(PrintName))
                 {
@@ -168,7 +166,7 @@ namespace BLL
                 {
                     sleep = 1000 * sleep;
                 }
-                int.TryParse(template?.Blank.ToString(), out int bldcount);
+                int.TryParse(template?.Blank.ToString(), out int blank);
                 for (int index = 0; index < tcount; index++)
                 {
                     // The pause comes only between copies. With 3 copies and a 2-second sleep
@@ -186,9 +184,9 @@ namespace BLL
                         // The picture is stored as URL-token Base64 text and is decoded to bytes
                         // before being turned into an image. A textalign of "1" centres it; any
                         // other value aligns it left.
-                        System.Drawing.Image img = ConvertUtil.ToImage(HttpServerUtility.UrlTokenDecode(head.Text));
+                        Image img = ConvertUtil.ToImage(HttpServerUtility.UrlTokenDecode(head.Text));
                         printer.NewRow();
-                        printer.PrintImage(img, head.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near, head.Width, head.Height);
+                        printer.PrintImage(img, head.textalign == "1" ? StringAlignment.Center : StringAlignment.Near, head.Width, head.Height);
                     }
                     TemplateAttribute attribute = attrbs.FirstOrDefault(t => t.Field == "head");
                     if (!string.IsNullOrEmpty(attribute?.Text))
@@ -199,7 +197,7 @@ namespace BLL
                         {
                             tps = (GetTakeoutName(td_pos_1.bm_djlx_origin)) + "#" + ws.thirdSn + "外卖";
                             printer.PrintText(tps ?? "", attribute.FontSize,
-                  attribute.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near);
+                  attribute.textalign == "1" ? StringAlignment.Center : StringAlignment.Near);
 
                         }
                         else
@@ -211,7 +209,7 @@ namespace BLL
                                 attribute.Text = "退单外卖单";
                             }
                             printer.PrintText(attribute.Text ?? "", attribute.FontSize,
-                                    attribute.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near);
+                                    attribute.textalign == "1" ? StringAlignment.Center : StringAlignment.Near);
 
                         }
 
@@ -227,21 +225,21 @@ namespace BLL
                         // is printed unless this is a card test print, in which case the template
                         // text itself is printed.
                         printer.PrintText((testdayin ? head1?.Text : this.shop.mc) ?? "", head1.FontSize,
-                            head1.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near);
+                            head1.textalign == "1" ? StringAlignment.Center : StringAlignment.Near);
                     }
                     TemplateAttribute head2 = attrbs.FirstOrDefault(t => t.Field == "head2");
                     if (!string.IsNullOrEmpty(head2?.Text))
                     {
                         printer.NewRow();
                         printer.PrintText(head2.Text ?? "", head2.FontSize,
-                            head2.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near);
+                            head2.textalign == "1" ? StringAlignment.Center : StringAlignment.Near);
                     }
                     TemplateAttribute head3 = attrbs.FirstOrDefault(t => t.Field == "head3");
                     if (!string.IsNullOrEmpty(head3?.Text))
                     {
                         printer.NewRow();
                         printer.PrintText(head3.Text ?? "", head3.FontSize,
-                            head3.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near);
+                            head3.textalign == "1" ? StringAlignment.Center : StringAlignment.Near);
                     }
                     if (ws == null)
                     {
@@ -262,7 +260,7 @@ namespace BLL
                         // gives the takeout text.
                         if (attrbs.FirstOrDefault(t => t.Field == "flag_type") != null)
                         {
-                            printer.PrintText(td_pos_1.flag_type == 1 ? "堂食" : (td_pos_1.flag_type == 2 ? "外卖" : "外卖"), titleFont,
+                            printer.PrintText(td_pos_1.flag_type == (int)FlagTypes.堂食 ? "堂食" : (td_pos_1.flag_type == (int)FlagTypes.外卖 ? "外卖" : "外卖"), titleFont,
                     StringAlignment.Far);
                         }
                         if (attrbs.FirstOrDefault(t => t.Field == "dh") != null)
@@ -286,7 +284,7 @@ namespace BLL
                         if (attrbs.FirstOrDefault(t => t.Field == "hy") != null)
                         {
                             printer.NewRow();
-                            printer.PrintText($"会员：{shop?.name ?? "无"}", Fontsize, StringAlignment.Near);
+                            printer.PrintText($"会员：{hy?.name ?? "无"}", Fontsize, StringAlignment.Near);
                         }
                         var bz = string.IsNullOrEmpty(td_pos_1?.bz) ? "无" : td_pos_1.bz;
                         if (attrbs.FirstOrDefault(t => t.Field == "head_bz") != null && ws == null)
@@ -338,14 +336,14 @@ namespace BLL
                             foreach (var meal in taocan)
                             {
                                 printer.NewRow();
-                                string trr = string.Empty;
+                                string tastes = string.Empty;
                                 if (meal.taste != null && meal.taste.kw != null)
                                 {
-                                    trr = string.Join(";", meal.taste?.kw?.Select(t => t.app).ToArray());
+                                    tastes = string.Join(";", meal.taste?.kw?.Select(t => t.app).ToArray());
                                 }
                                 // The row format is name*qty, followed by a comma and the tastes
                                 // joined by ";" only when tastes exist.
-                                printer.PrintText(string.Format("{0}*{1}{2}{3}", meal.name, DecimalExtension.Digit(meal.sl, sl_print_digit), string.IsNullOrEmpty(trr) ? "" : ",", trr), Fontsize);
+                                printer.PrintText(string.Format("{0}*{1}{2}{3}", meal.name, DecimalExtension.Digit(meal.sl, sl_print_digit), string.IsNullOrEmpty(tastes) ? "" : ",", tastes), Fontsize);
                             }
                         }
                         // Any attribute whose Field merely contains body_bz turns on the item
@@ -419,13 +417,13 @@ namespace BLL
                     printer.NewRow();
                     printer.PrintLine(9);
                     printer.NewRow();
-                    int lenth = Fontsize;
+                    int wmFontsize = Fontsize;
                     if (ws != null)
                     {
-                        lenth = head1.FontSize;
+                        wmFontsize = head1.FontSize;
                         // The platform layout prints one total across all tenders, in the head1
                         // font size.
-                        printer.PrintText($"付款 {DecimalExtension.Digit(Tender.Sum(t => t.je), 2)}", lenth);
+                        printer.PrintText($"付款 {DecimalExtension.Digit(Tender.Sum(t => t.je), 2)}", wmFontsize);
                         printer.NewRow();
                     }
                     else
@@ -448,8 +446,8 @@ namespace BLL
                             StringAlignment.Far);
                         }
                     }
-                    TemplateAttribute row3 = attrbs.FirstOrDefault(t => t.Field == "hy_czkye");
-                    if (row3 != null && hasczke)
+                    TemplateAttribute czkyeAttr = attrbs.FirstOrDefault(t => t.Field == "hy_czkye");
+                    if (czkyeAttr != null && hasczke)
                     {
                         printer.NewRow();
                         printer.PrintText($"储值卡余额：{DecimalExtension.Digit(czkye, je_print_digit)}", Fontsize,
@@ -457,7 +455,7 @@ namespace BLL
                     }
                     // A card test print shows the balance whenever the attribute exists, even with
                     // no card tender, in which case it shows 0.
-                    if (testdayin && row3 != null)
+                    if (testdayin && czkyeAttr != null)
                     {
                         printer.NewRow();
                         printer.PrintText($"储值卡余额：{DecimalExtension.Digit(czkye, je_print_digit)}", Fontsize,
@@ -468,13 +466,13 @@ namespace BLL
                     if (ws != null)
                     {
                         printer.NewRow();
-                        printer.PrintText(ws.shr, lenth, StringAlignment.Near);
+                        printer.PrintText(ws.shr, wmFontsize, StringAlignment.Near);
                         printer.NewRow();
-                        printer.PrintText(ws.shr_address, lenth, StringAlignment.Near);
+                        printer.PrintText(ws.shr_address, wmFontsize, StringAlignment.Near);
                         if (!string.IsNullOrEmpty(ws.shr_phone))
                         {
                             printer.NewRow();
-                            printer.PrintText(ws.shr_phone ?? "", lenth, StringAlignment.Near);
+                            printer.PrintText(ws.shr_phone ?? "", wmFontsize, StringAlignment.Near);
                         }
                         if (!string.IsNullOrEmpty(ws.sendTime))
                         {
@@ -482,12 +480,12 @@ namespace BLL
                             // An unparseable send time becomes DateTime.MinValue and prints as
                             // 00:00:00.
                             DateTime.TryParse(ws.sendTime, out DateTime del);
-                            printer.PrintText($"{del.ToString("HH:mm:ss")}送达", lenth, StringAlignment.Near);
+                            printer.PrintText($"{del.ToString("HH:mm:ss")}送达", wmFontsize, StringAlignment.Near);
                         }
                         foreach (string note in ws.userNote.Split(','))
                         {
                             printer.NewRow();
-                            printer.PrintText($"{note}", lenth, StringAlignment.Near);
+                            printer.PrintText($"{note}", wmFontsize, StringAlignment.Near);
                         }
                     }
                     else
@@ -497,14 +495,14 @@ namespace BLL
                         {
                             printer.NewRow();
                             printer.PrintText(foot1.Text ?? "", foot1.FontSize,
-                                foot1.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near);
+                                foot1.textalign == "1" ? StringAlignment.Center : StringAlignment.Near);
                         }
                         TemplateAttribute foot2 = attrbs.FirstOrDefault(t => t.Field == "foot2");
                         if (!string.IsNullOrEmpty(foot2?.Text))
                         {
                             printer.NewRow();
                             printer.PrintText(foot2.Text ?? "", foot2.FontSize,
-                                foot2.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near);
+                                foot2.textalign == "1" ? StringAlignment.Center : StringAlignment.Near);
                         }
                         TemplateAttribute foot3 = attrbs.FirstOrDefault(t => t.Field == "foot3");
                         if (!string.IsNullOrEmpty(foot3?.Text))
@@ -516,17 +514,17 @@ namespace BLL
                         TemplateAttribute footpic = attrbs.FirstOrDefault(t => t.Field == "footpic");
                         if (footpic != null && !string.IsNullOrEmpty(footpic.Text))
                         {
-                            System.Drawing.Image img = ConvertUtil.ToImage(HttpServerUtility.UrlTokenDecode(footpic.Text));
+                            Image img = ConvertUtil.ToImage(HttpServerUtility.UrlTokenDecode(footpic.Text));
 
                             printer.NewRow();
-                            printer.PrintImage(img, footpic.textalign == "1" ? System.Drawing.StringAlignment.Center : System.Drawing.StringAlignment.Near, footpic.Width, footpic.Height);
+                            printer.PrintImage(img, footpic.textalign == "1" ? StringAlignment.Center : StringAlignment.Near, footpic.Width, footpic.Height);
                         }
                         printer.NewRow();
                     }
                     // Each blank row prints a single dot at size 9 to feed extra paper.
-                    if (bldcount > 0)
+                    if (blank > 0)
                     {
-                        for (int i = 0; i < bldcount; i++)
+                        for (int i = 0; i < blank; i++)
                         {
                             printer.NewRow();
                             printer.PrintText(".", 9);
@@ -550,7 +548,7 @@ namespace BLL
             {
                 result.Success = false;
                 result.Message.Add(ex.Message);
-                BaseBLL.Log.Error(ex);
+                Log.Error(ex);
             }
             return result;
         }

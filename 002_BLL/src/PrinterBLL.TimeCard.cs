@@ -68,7 +68,7 @@ namespace BLL
                 // "dh" and "title" must be present; a missing key gives null and ToString throws,
                 // which the catch turns into a failed result.
                 var orderId = ht["dh"].ToString();
-                var name = ht["title"].ToString();
+                var title = ht["title"].ToString();
                 // The operator is looked up by the current user's id; if no row comes back, the
                 // later dbUser.name access throws.
                 var dbUser = new Tb_UserBLL().GetItem(new { id = id_user });
@@ -95,7 +95,7 @@ namespace BLL
                 // All payment methods are loaded once so each collection row below can look up its
                 // display name by id.
                 List<Tb_Pay> pays = new Tb_PayBLL().Get();
-                Log.Info(string.Format("打印" + name + ", 单号:" + orderId + " "));
+                Log.Info(string.Format("打印" + title + ", 单号:" + orderId + " "));
 
                 //纸张宽度
                 PrintDocument pd = new PrintDocument();
@@ -121,7 +121,7 @@ namespace BLL
                 if (output_image == "1" && printCfgEntity != null)
                 {
                     printCfgEntity.Style = "1";
-                    printCfgEntity.PrintName = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
+                    printCfgEntity.PrintName = AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
                 }
                 IPrinter ptp;
                 // Style "2" selects the driverless printer, which needs no installed printer name.
@@ -135,30 +135,30 @@ namespace BLL
                     ptp = new PrinterFactory().GetPrinter(PrinterName, width);
                 }
                 // One size for every body line, so the column widths below line up across rows.
-                int remarkFontSize = 9;//备注字号
+                int fontSize = 9;
                 //打印
 
                 //标题
                 ptp.NewRow();
-                ptp.PrintText(name, 16, StringAlignment.Center);
+                ptp.PrintText(title, 16, StringAlignment.Center);
 
                 ptp.NewRow();
-                ptp.PrintText("时间：" + time, remarkFontSize);
+                ptp.PrintText("时间：" + time, fontSize);
 
                 //单号
                 ptp.NewRow();
-                ptp.PrintText("单号：" + orderId, remarkFontSize);
+                ptp.PrintText("单号：" + orderId, fontSize);
 
                 //操作员
                 ptp.NewRow();
-                ptp.PrintText("操作员：" + dbUser.name + "(" + dbUser.bm + ")", remarkFontSize);
+                ptp.PrintText("操作员：" + dbUser.name + "(" + dbUser.bm + ")", fontSize);
 
 
 
                 if (jbr != null)
                 {
                     ptp.NewRow();
-                    ptp.PrintText("营业员：" + jbr.name + "(" + jbr.bm + ")", remarkFontSize);
+                    ptp.PrintText("营业员：" + jbr.name + "(" + jbr.bm + ")", fontSize);
                 }
 
                 //会员姓名
@@ -175,7 +175,7 @@ namespace BLL
                     str_member_name = str_member_name.Substring(0, 1) + "*" + str_member_name.Substring(2);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员姓名：" + str_member_name, remarkFontSize);
+                ptp.PrintText("会员姓名：" + str_member_name, fontSize);
 
                 //会员电话
                 var str_member_phone = member?.baseinfo.phone;
@@ -186,7 +186,7 @@ namespace BLL
                     str_member_phone = str_member_phone.Substring(0, 3) + "****" + str_member_phone.Substring(7);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员电话：" + str_member_phone, remarkFontSize);
+                ptp.PrintText("会员电话：" + str_member_phone, fontSize);
 
                 //会员卡号
                 var str_member_membercard = member?.baseinfo.membercard;
@@ -198,61 +198,61 @@ namespace BLL
                     str_member_membercard = "****" + str_member_membercard.Substring(4);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员卡号：" + str_member_membercard, remarkFontSize);
+                ptp.PrintText("会员卡号：" + str_member_membercard, fontSize);
 
                 ptp.NewRow();
-                ptp.PrintLine(remarkFontSize);
+                ptp.PrintLine(fontSize);
 
                 //明细行信息打印
-                if (name == "会员次卡购买")
+                if (title == "会员次卡购买")
                 {
                     ptp.NewRow();
                     // The column widths and offsets are fractions of the paper width and must add
                     // up to 1: 0.4 + 0.2 + 0.2 + 0.2, starting at offsets 0, 0.4, 0.6 and 0.8.
-                    ptp.PrintText("次卡项目", remarkFontSize, StringAlignment.Near, (float)0.4, 0, false, true);
-                    ptp.PrintText("次数", remarkFontSize, StringAlignment.Near, (float)0.2, (float)0.4, false, true);
-                    ptp.PrintText("数量", remarkFontSize, StringAlignment.Near, (float)0.2, (float)0.6, false, true);
-                    ptp.PrintText("金额", remarkFontSize, StringAlignment.Near, (float)0.2, (float)0.8, false, true);
+                    ptp.PrintText("次卡项目", fontSize, StringAlignment.Near, (float)0.4, 0, false, true);
+                    ptp.PrintText("次数", fontSize, StringAlignment.Near, (float)0.2, (float)0.4, false, true);
+                    ptp.PrintText("数量", fontSize, StringAlignment.Near, (float)0.2, (float)0.6, false, true);
+                    ptp.PrintText("金额", fontSize, StringAlignment.Near, (float)0.2, (float)0.8, false, true);
                     ptp.NewRow();
-                    ptp.PrintLine(remarkFontSize);
+                    ptp.PrintLine(fontSize);
 
                     foreach (var item in timescard_list)
                     {
                         ptp.NewRow();
-                        ptp.PrintText(item.mc, remarkFontSize, StringAlignment.Near, (float)0.4, 0, false, true);
-                        ptp.PrintText(item.times + "次", remarkFontSize, StringAlignment.Near, (float)0.2, (float)0.4, false,
+                        ptp.PrintText(item.mc, fontSize, StringAlignment.Near, (float)0.4, 0, false, true);
+                        ptp.PrintText(item.times + "次", fontSize, StringAlignment.Near, (float)0.2, (float)0.4, false,
                             true);
-                        ptp.PrintText(item.sl.ToString("0.####"), remarkFontSize, StringAlignment.Near, (float)0.2,
+                        ptp.PrintText(item.sl.ToString("0.####"), fontSize, StringAlignment.Near, (float)0.2,
                             (float)0.6, false, true);
                         // The line amount is the sale price times the quantity, rounded for print.
                         // For example, 30 × 2 prints 60.
-                        ptp.PrintText((item.dj_xs * item.sl).Digit(je_print_digit).ToString(), remarkFontSize, StringAlignment.Near, (float)0.2, (float)0.8, false,
+                        ptp.PrintText((item.dj_xs * item.sl).Digit(je_print_digit).ToString(), fontSize, StringAlignment.Near, (float)0.2, (float)0.8, false,
                             true);
                     }
                 }
                 else
                 {
                     ptp.NewRow();
-                    ptp.PrintText("次卡项目：" + line_Timescard_Query.timecard_name, remarkFontSize);
+                    ptp.PrintText("次卡项目：" + line_Timescard_Query.timecard_name, fontSize);
                     ptp.NewRow();
-                    ptp.PrintText(string.Format("总次数：{0}", line_Timescard_Query.times_in), remarkFontSize);
+                    ptp.PrintText(string.Format("总次数：{0}", line_Timescard_Query.times_in), fontSize);
                     ptp.NewRow();
-                    ptp.PrintText(string.Format("可用次数：{0}", line_Timescard_Query.times_qm), remarkFontSize);
+                    ptp.PrintText(string.Format("可用次数：{0}", line_Timescard_Query.times_qm), fontSize);
                     ptp.NewRow();
-                    ptp.PrintText(string.Format("已用次数：{0}", line_Timescard_Query.times_out), remarkFontSize);
+                    ptp.PrintText(string.Format("已用次数：{0}", line_Timescard_Query.times_out), fontSize);
                     ptp.NewRow();
                     ptp.PrintText(string.Format("购买金额：{0}", line_Timescard_Query.dj_xs.Digit(je_print_digit)),
-                        remarkFontSize);
+                        fontSize);
                 }
 
                 ptp.NewRow();
-                ptp.PrintLine(remarkFontSize);
+                ptp.PrintLine(fontSize);
 
-                if (name == "会员次卡购买")
+                if (title == "会员次卡购买")
                 {
                     //总金额
                     ptp.NewRow();
-                    ptp.PrintText(string.Format("总金额：{0}", je.Digit(je_print_digit)), remarkFontSize);
+                    ptp.PrintText(string.Format("总金额：{0}", je.Digit(je_print_digit)), fontSize);
 
                     //付款方式打印
                     if (sks != null)
@@ -269,12 +269,12 @@ namespace BLL
                             if (item.je >= 0)
                             {
                                 //收款
-                                ptp.PrintText(string.Format("{0}：{1}", pay, item.je.Digit(je_print_digit)), remarkFontSize);
+                                ptp.PrintText(string.Format("{0}：{1}", pay, item.je.Digit(je_print_digit)), fontSize);
                             }
                             else
                             {
                                 //找零
-                                ptp.PrintText(string.Format("找零：{0}", Math.Abs(item.je).Digit(je_print_digit)), remarkFontSize);
+                                ptp.PrintText(string.Format("找零：{0}", Math.Abs(item.je).Digit(je_print_digit)), fontSize);
                             }
                         }
                     }
@@ -283,23 +283,23 @@ namespace BLL
                 {
                     //退卡金额
                     ptp.NewRow();
-                    ptp.PrintText(string.Format("退卡金额：{0}", je.Digit(je_print_digit)), remarkFontSize);
+                    ptp.PrintText(string.Format("退卡金额：{0}", je.Digit(je_print_digit)), fontSize);
 
                     //付款方式
                     ptp.NewRow();
                     // For a refund, the full refund amount is shown against a single payment type
                     // passed in by the caller.
-                    ptp.PrintText(string.Format("{0}：{1}", pay_type, je.Digit(je_print_digit)), remarkFontSize);
+                    ptp.PrintText(string.Format("{0}：{1}", pay_type, je.Digit(je_print_digit)), fontSize);
                 }
 
                 ptp.NewRow();
                 ptp.PrintLine(9);
 
-                if (name == "会员次卡购买")
+                if (title == "会员次卡购买")
                 {
                     //谢谢惠顾
                     ptp.NewRow();
-                    ptp.PrintText("谢谢惠顾！", remarkFontSize);
+                    ptp.PrintText("谢谢惠顾！", fontSize);
                 }
 
                 // Blank trailing rows feed the paper past the cutter before the job finishes.
@@ -334,8 +334,8 @@ namespace BLL
             try
             {
                 //纸张宽度
-                var pw = new PrintDocument();
-                var PrinterName = pw.PrinterSettings.PrinterName;
+                var pd = new PrintDocument();
+                var PrinterName = pd.PrinterSettings.PrinterName;
                 PaperWidth width = PaperWidth.mm58;
 
                 Ts_Print_Template printCfgEntity = null;
@@ -353,7 +353,7 @@ namespace BLL
                 var timescards = ht["timescards"] as List<Timescard_Query>;
 
                 var orderId = ht["dh"].ToString();
-                var name = ht["title"].ToString();
+                var title = ht["title"].ToString();
                 var dbUser = new Tb_UserBLL().GetItem(new { id = id_user });
                 var time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -364,7 +364,7 @@ namespace BLL
                 }
 
 
-                Log.Info(string.Format("打印" + name + ", 单号:" + orderId + " "));
+                Log.Info(string.Format("打印" + title + ", 单号:" + orderId + " "));
 
                 // Unlike opening a card, top-up printing refuses to run without a template instead
                 // of failing later on a null.
@@ -394,7 +394,7 @@ namespace BLL
                 if (output_image == "1")
                 {
                     printCfgEntity.Style = "1";
-                    printCfgEntity.PrintName = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
+                    printCfgEntity.PrintName = AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
                 }
                 IPrinter ptp;
                 if (printCfgEntity.Style == "2")
@@ -405,23 +405,23 @@ namespace BLL
                 {
                     ptp = new PrinterFactory().GetPrinter(PrinterName, width);
                 }
-                int remarkFontSize = 9;//备注字号
+                int fontSize = 9;
                 //打印
 
                 //标题
                 ptp.NewRow();
-                ptp.PrintText(name, 16, StringAlignment.Center);
+                ptp.PrintText(title, 16, StringAlignment.Center);
 
                 ptp.NewRow();
-                ptp.PrintText("时间：" + time, remarkFontSize);
+                ptp.PrintText("时间：" + time, fontSize);
 
                 //单号
                 ptp.NewRow();
-                ptp.PrintText("单号：" + orderId, remarkFontSize);
+                ptp.PrintText("单号：" + orderId, fontSize);
 
                 //操作员
                 ptp.NewRow();
-                ptp.PrintText("操作员：" + dbUser.name, remarkFontSize);
+                ptp.PrintText("操作员：" + dbUser.name, fontSize);
                 //会员姓名
                 var str_member_name = member?.baseinfo.name;
                 if (str_member_name?.Length == 2)
@@ -433,7 +433,7 @@ namespace BLL
                     str_member_name = str_member_name.Substring(0, 1) + "*" + str_member_name.Substring(2);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员姓名：" + str_member_name, remarkFontSize);
+                ptp.PrintText("会员姓名：" + str_member_name, fontSize);
 
 
                 //会员电话
@@ -443,7 +443,7 @@ namespace BLL
                     str_member_phone = str_member_phone.Substring(0, 3) + "****" + str_member_phone.Substring(7);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员电话：" + str_member_phone, remarkFontSize);
+                ptp.PrintText("会员电话：" + str_member_phone, fontSize);
 
 
                 //会员卡号
@@ -463,38 +463,38 @@ namespace BLL
                     str_member_membercard = sbSzkh.ToString();
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员卡号：" + str_member_membercard, remarkFontSize);
+                ptp.PrintText("会员卡号：" + str_member_membercard, fontSize);
 
                 ptp.NewRow();
-                ptp.PrintLine(remarkFontSize);
+                ptp.PrintLine(fontSize);
 
                 //明细行信息打印
                 ptp.NewRow();
                 //第一行:次卡明细信息
                 //次卡项目
-                ptp.PrintText("次卡项目", remarkFontSize, StringAlignment.Near, (float)0.5, 0, false, true);
-                ptp.PrintText("次数", remarkFontSize, StringAlignment.Near, (float)0.2, (float)0.5, false, true);
-                ptp.PrintText("剩余次数", remarkFontSize, StringAlignment.Near, (float)0.3, (float)0.7, false, true);
+                ptp.PrintText("次卡项目", fontSize, StringAlignment.Near, (float)0.5, 0, false, true);
+                ptp.PrintText("次数", fontSize, StringAlignment.Near, (float)0.2, (float)0.5, false, true);
+                ptp.PrintText("剩余次数", fontSize, StringAlignment.Near, (float)0.3, (float)0.7, false, true);
 
 
                 ptp.NewRow();
-                ptp.PrintLine(remarkFontSize);
+                ptp.PrintLine(fontSize);
                 foreach (var item in timescards)
                 {
                     ptp.NewRow();
-                    ptp.PrintText(item.timecard_name, remarkFontSize, StringAlignment.Near, (float)0.5, 0, false, true);
-                    ptp.PrintText(string.Format("{0}次", item.num), remarkFontSize, StringAlignment.Near, (float)0.2, (float)0.5, false, true);
+                    ptp.PrintText(item.timecard_name, fontSize, StringAlignment.Near, (float)0.5, 0, false, true);
+                    ptp.PrintText(string.Format("{0}次", item.num), fontSize, StringAlignment.Near, (float)0.2, (float)0.5, false, true);
                     // Remaining times is computed as available times minus this top-up's count.
                     // For example, times_qm 10 with num 3 prints 7.
-                    ptp.PrintText(string.Format("{0}次", item.times_qm - item.num), remarkFontSize, StringAlignment.Near, (float)0.3, (float)0.7,
+                    ptp.PrintText(string.Format("{0}次", item.times_qm - item.num), fontSize, StringAlignment.Near, (float)0.3, (float)0.7,
                         false, true);
                 }
                 ptp.NewRow();
-                ptp.PrintLine(remarkFontSize);
+                ptp.PrintLine(fontSize);
 
                 //谢谢惠顾
                 ptp.NewRow();
-                ptp.PrintText("谢谢惠顾！", remarkFontSize);
+                ptp.PrintText("谢谢惠顾！", fontSize);
 
                 ptp.NewRow();
                 ptp.NewRow();
@@ -524,7 +524,7 @@ namespace BLL
             {
                 var member = ht["member"] as Member;
                 var orderId = ht["dh"].ToString();
-                var name = ht["title"].ToString();
+                var title = ht["title"].ToString();
                 var dbUser = new Tb_UserBLL().GetItem(new { id = id_user });
                 var time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -534,17 +534,17 @@ namespace BLL
                 buy_hyfl buy_hy = null;
                 if (ht.ContainsKey("new_buy_hy"))
                     buy_hy = ht["new_buy_hy"] as buy_hyfl;
-                Tb_Hyfl OldMember = null;
+                Tb_Hyfl oldHyfl = null;
                 // Upgrade expects both the old level and the new purchase; if either is missing,
                 // the later .mc access throws into the catch.
                 if (ht.ContainsKey("old_hyfl"))
-                    OldMember = ht["old_hyfl"] as Tb_Hyfl;
+                    oldHyfl = ht["old_hyfl"] as Tb_Hyfl;
                 var output_image = "0";
                 if (ht.ContainsKey("output_image"))
                 {
                     output_image = ht["output_image"].ToString();
                 }
-                Log.Info(string.Format("打印" + name + ", 单号:" + orderId + " "));
+                Log.Info(string.Format("打印" + title + ", 单号:" + orderId + " "));
 
                 //纸张宽度
                 PrintDocument pd = new PrintDocument();
@@ -558,7 +558,7 @@ namespace BLL
                 if (output_image == "1" && printCfgEntity != null)
                 {
                     printCfgEntity.Style = "1";
-                    printCfgEntity.PrintName = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
+                    printCfgEntity.PrintName = AppDomain.CurrentDomain.BaseDirectory + "\\" + orderId + ".png";
                 }
                 if (string.IsNullOrEmpty(PrinterName) && printCfgEntity?.Style != "2" && output_image == "0")
                 {
@@ -575,31 +575,31 @@ namespace BLL
                 {
                     ptp = new PrinterFactory().GetPrinter(PrinterName, width);
                 }
-                int remarkFontSize = 9;//备注字号
+                int fontSize = 9;
 
                 //打印
 
                 //标题
                 ptp.NewRow();
-                ptp.PrintText(name, 16, StringAlignment.Center);
+                ptp.PrintText(title, 16, StringAlignment.Center);
 
                 ptp.NewRow();
-                ptp.PrintText("时间：" + time, remarkFontSize);
+                ptp.PrintText("时间：" + time, fontSize);
 
                 //单号
                 ptp.NewRow();
-                ptp.PrintText("单号：" + orderId, remarkFontSize);
+                ptp.PrintText("单号：" + orderId, fontSize);
 
                 //操作员
                 ptp.NewRow();
-                ptp.PrintText("操作员：" + dbUser.name + "(" + dbUser.bm + ")", remarkFontSize);
+                ptp.PrintText("操作员：" + dbUser.name + "(" + dbUser.bm + ")", fontSize);
 
 
 
                 if (jbr != null)
                 {
                     ptp.NewRow();
-                    ptp.PrintText("营业员：" + jbr.name + "(" + jbr.bm + ")", remarkFontSize);
+                    ptp.PrintText("营业员：" + jbr.name + "(" + jbr.bm + ")", fontSize);
                 }
 
                 //会员姓名
@@ -613,7 +613,7 @@ namespace BLL
                     str_member_name = str_member_name.Substring(0, 1) + "*" + str_member_name.Substring(2);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员姓名：" + str_member_name, remarkFontSize);
+                ptp.PrintText("会员姓名：" + str_member_name, fontSize);
 
                 //会员电话
                 var str_member_phone = member?.baseinfo.phone;
@@ -622,7 +622,7 @@ namespace BLL
                     str_member_phone = str_member_phone.Substring(0, 3) + "****" + str_member_phone.Substring(7);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员电话：" + str_member_phone, remarkFontSize);
+                ptp.PrintText("会员电话：" + str_member_phone, fontSize);
 
                 //会员卡号
                 var str_member_membercard = member?.baseinfo.membercard;
@@ -631,23 +631,23 @@ namespace BLL
                     str_member_membercard = "****" + str_member_membercard.Substring(4);
                 }
                 ptp.NewRow();
-                ptp.PrintText("会员卡号：" + str_member_membercard, remarkFontSize);
+                ptp.PrintText("会员卡号：" + str_member_membercard, fontSize);
 
                 ptp.NewRow();
-                ptp.PrintLine(remarkFontSize);
+                ptp.PrintLine(fontSize);
 
                 ptp.NewRow();
-                ptp.PrintText("原会员等级：" + OldMember.mc, remarkFontSize);
+                ptp.PrintText("原会员等级：" + oldHyfl.mc, fontSize);
                 ptp.NewRow();
-                ptp.PrintText("现会员等级：" + buy_hy.mc_hyfl, remarkFontSize);
+                ptp.PrintText("现会员等级：" + buy_hy.mc_hyfl, fontSize);
                 ptp.NewRow();
-                ptp.PrintText("有效期：" + buy_hy.expired_yearhy, remarkFontSize);
+                ptp.PrintText("有效期：" + buy_hy.expired_yearhy, fontSize);
                 ptp.NewRow();
-                ptp.PrintLine(remarkFontSize);
+                ptp.PrintLine(fontSize);
 
                 //谢谢惠顾
                 ptp.NewRow();
-                ptp.PrintText("谢谢惠顾！", remarkFontSize);
+                ptp.PrintText("谢谢惠顾！", fontSize);
 
                 ptp.NewRow();
                 ptp.NewRow();
@@ -674,7 +674,7 @@ namespace BLL
         /// </summary>
         public async void JZ_Print(List<Line> _lines, Td_Pos_1 _head, List<Td_Pos_2> _body, List<Td_Pos_Sk> _sks, Member _member, List<Timescard_Query> _timescard, bool test_model = false)
         {
-            Model.BaseResult br = new BaseResult()
+            BaseResult br = new BaseResult()
             {
                 Success = true
             };
@@ -688,47 +688,47 @@ namespace BLL
                     var datasource = _body.Mapper<Line, Td_Pos_2>();
                     foreach (var item in datasource)
                     {
-                        var xxx = datasource.FirstOrDefault(t => t.id == item.id);
-                        if (xxx != null)
+                        var line = datasource.FirstOrDefault(t => t.id == item.id);
+                        if (line != null)
                         {
                             //无码商品处理
-                            if (xxx.id_sp == "0" && xxx.id_shopsp == "0")
+                            if (line.id_sp == "0" && line.id_shopsp == "0")
                             {
-                                xxx.mc = "无码商品";
-                                xxx.gg = "个";
+                                line.mc = "无码商品";
+                                line.gg = "个";
                             }
                             else//非无码商品接着处理
                             {
-                                var shopsp = db_shopsp.GetItem(new { id = xxx.id_shopsp });
-                                xxx.mc = shopsp?.mc;
-                                xxx.id_spfl = shopsp?.id_spfl;
-                                xxx.gg = shopsp?.gg;
+                                var shopsp = db_shopsp.GetItem(new { id = line.id_shopsp });
+                                line.mc = shopsp?.mc;
+                                line.id_spfl = shopsp?.id_spfl;
+                                line.gg = shopsp?.gg;
                                 // Only an explicitly empty shop barcode falls back to the barcode
                                 // on the checkout line. A null barcode, for example when the
                                 // product is not found, takes the else branch and stays null.
                                 if (shopsp?.barcode == "")
                                 {
-                                    var my_line = _lines.FirstOrDefault(a => a.id_sp == xxx.id_sp);
+                                    var my_line = _lines.FirstOrDefault(a => a.id_sp == line.id_sp);
                                     if (my_line != null)
-                                        xxx.barcode = my_line?.barcode;
+                                        line.barcode = my_line?.barcode;
                                 }
                                 else
                                 {
-                                    xxx.barcode = shopsp?.barcode;
+                                    line.barcode = shopsp?.barcode;
                                 }
-                                xxx.dw = shopsp?.dw;
+                                line.dw = shopsp?.dw;
                             }
                         }
                     }
 
-                    var data1 = new Hashtable {
+                    var data = new Hashtable {
                         { "_head", _head},
                         { "_lines", datasource },
                         { "_sks", _sks }
                     };
                     if (test_model)
                     {
-                        data1.Add("test_model", "练习模式");
+                        data.Add("test_model", "练习模式");
                     }
                     // When time cards are involved, lines tied to a card get a "(次卡)" suffix so
                     // the receipt shows which items were paid by card.
@@ -744,25 +744,25 @@ namespace BLL
                             }
                         }
 
-                        data1.Add("timescards_total", _timescard);
+                        data.Add("timescards_total", _timescard);
                     }
                     if (_member != null)
                     {
-                        data1.Add("member", _member);
+                        data.Add("member", _member);
                     }
 
                     Log.Info("结账时小票打印 begin");
-                    br = Print_Jzd(data1);
+                    br = Print_Jzd(data);
                     Log.Info("结账时小票打印 end " + br.Message.FirstOrDefault());
 
                 }
-                catch (System.InvalidOperationException ioe)
+                catch (InvalidOperationException ioe)
                 {
-                    BaseBLL.Log.Info("FrmPayment.Print.InvalidOperationException" + ioe.Message + ioe.StackTrace);
+                    Log.Info("FrmPayment.Print.InvalidOperationException" + ioe.Message + ioe.StackTrace);
                 }
                 catch (Exception ex)
                 {
-                    BaseBLL.Log.Info("FrmPayment.Print" + ex.Message + ex.StackTrace);
+                    Log.Info("FrmPayment.Print" + ex.Message + ex.StackTrace);
                 }
                 return br;
             });

@@ -17,9 +17,7 @@ using System.Text;
 
 using System.Collections.Generic;
 
-using IBLL;
 using System.Linq.Expressions;
-using Utility.Tools;
 using System;
 using System.Drawing.Printing;
 
@@ -375,7 +373,7 @@ namespace BLL
                 {
                     // A fresh PrintDocument is created per copy to read the system default printer
                     // name.
-                    PrintDocument print = new System.Drawing.Printing.PrintDocument();
+                    PrintDocument print = new PrintDocument();
 
                     string printName = print.PrinterSettings.PrinterName;
                     PaperWidth paperWidth = PaperWidth.宽80mm;

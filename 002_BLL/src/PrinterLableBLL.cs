@@ -1,4 +1,3 @@
-using IBLL;
 using Model;
 using System;
 using System.Collections.Generic;
@@ -19,7 +18,7 @@ namespace BLL
         /// <summary>
         /// 标签数据
         /// </summary>
-        System.Collections.Generic.List<Tb_Shopsp_Query> _print_items = new System.Collections.Generic.List<Tb_Shopsp_Query>();
+        List<Tb_Shopsp_Query> _print_items = new List<Tb_Shopsp_Query>();
         /// <summary>
         /// 标签数据
         /// </summary>
@@ -27,7 +26,7 @@ namespace BLL
         /// <summary>
         /// 打印类
         /// </summary>
-        private System.Drawing.Printing.PrintDocument _doc = new System.Drawing.Printing.PrintDocument();
+        private PrintDocument _doc = new PrintDocument();
         /// <summary>
         /// 标签格式
         /// </summary>
@@ -39,9 +38,9 @@ namespace BLL
         private Tb_ShopspBLL tb_ShopspBLL = new Tb_ShopspBLL();
         private Ts_Print_ConfigBLL _ConfigBLL = new Ts_Print_ConfigBLL();
 
-        private Model.ParameterModel _local;
+        private ParameterModel _local;
 
-        public PrinterLableBLL(List<Tb_Shopsp_Query> print_items, Model.Ts_LabelFormat labelformat = null)
+        public PrinterLableBLL(List<Tb_Shopsp_Query> print_items, Ts_LabelFormat labelformat = null)
         {
             _print_items = print_items;
             _labelformat = labelformat;
@@ -89,19 +88,17 @@ namespace BLL
 
             // Missing local settings give null values rather than errors.
             string dzc_code = ts_Locals.FirstOrDefault(t => t.bm == "dzc_code")?.value;
-            string shop_name = Utility.LogonModel.shop?.mc;
+            string shop_name = LogonModel.shop?.mc;
             if(shop_name==null)
             {
                 shop_name = new Tb_ShopBLL().GetItem()?.mc;
             }
-            string user_name = Utility.LogonModel.user?.name;
-            //打印样式
-            string print_style = ts_Locals.FirstOrDefault(t => t.bm == "print_style")?.value;
+            string user_name = LogonModel.user?.name;
             string unit_type = ts_Locals.FirstOrDefault(t => t.bm == "unit_type")?.value;
             string unit_type_cc = ts_Locals.FirstOrDefault(t => t.bm == "cc_unit_type")?.value;
 
 
-            _local = new Model.ParameterModel()
+            _local = new ParameterModel()
             {
                 dzc_code = dzc_code,
                 mc_shop = shop_name,
@@ -114,7 +111,7 @@ namespace BLL
 
             //纸张宽度
             int.TryParse(_labelformat.Width, out int width);
-            int.TryParse(_labelformat.Height, out int heigth);
+            int.TryParse(_labelformat.Height, out int height);
 
             //边距
             int.TryParse(_labelformat.Left_margin, out int left);
@@ -126,7 +123,7 @@ namespace BLL
             var columnNum = Math.Max(1, Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_num)));
             var rowNum = Math.Max(1, Convert.ToInt32(Convert.ToDecimal(_labelformat.Row_num)));
             var paperWidth = width;
-            var paperHeigth = heigth;
+            var paperHeight = height;
             if (columnNum > 1 || rowNum > 1)
             {
                 var spacingWidth = Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_spacing));
@@ -134,10 +131,10 @@ namespace BLL
                 // Sheet size is labels times count plus one spacing value, not spacing per gap.
                 // Two columns of 40 with spacing 2 give 82.
                 paperWidth = width * columnNum + spacingWidth;
-                paperHeigth = heigth * rowNum + spacingHeight;
+                paperHeight = height * rowNum + spacingHeight;
             }
 
-            var print_config = new Ts_Print_ConfigBLL().GetList().Where(a => a.id == "400").FirstOrDefault();
+            var print_config = _ConfigBLL.GetList().Where(a => a.id == "400").FirstOrDefault();
             string print_style_value = print_config?.printername;
             // Style "0" means label printing is turned off, so nothing is sent to the printer.
             if (print_config?.style == "0")//无需标签打印
@@ -149,7 +146,7 @@ namespace BLL
                 // A printer saved in the print settings overrides the system default printer.
                 printerName = print_style_value;
             }
-            _doc.DefaultPageSettings.PaperSize = new PaperSize("Custum", paperWidth, paperHeigth);
+            _doc.DefaultPageSettings.PaperSize = new PaperSize("Custum", paperWidth, paperHeight);
 
             _doc.PrinterSettings.PrinterName = printerName;
             _doc.DocumentName = _doc.PrinterSettings.MaximumCopies.ToString();
@@ -158,7 +155,7 @@ namespace BLL
             // With OriginAtMargins, drawing coordinates start at the top-left margin, so label
             // positions are relative to the margins.
             _doc.OriginAtMargins = true;//设置边距 
-            _doc.DefaultPageSettings.Margins = new System.Drawing.Printing.Margins(left, right, top, bottom);
+            _doc.DefaultPageSettings.Margins = new Margins(left, right, top, bottom);
 
             // 打印 
             _doc.PrintPage -= new PrintPageEventHandler(PrintDocument_PrintPage);
@@ -184,7 +181,7 @@ namespace BLL
                 return false;
             }
 
-            i = 0;
+            _print_index = 0;
             try
             {
                 _doc.Print();
@@ -201,13 +198,13 @@ namespace BLL
         /// <summary> 
         /// 打印页面的处理函数 
         /// </summary> 
-        int i = 0;
+        int _print_index = 0;
         /// <summary>
-        /// Called once per page by PrintDocument. The field i carries the next item index across
+        /// Called once per page by PrintDocument. The field _print_index carries the next item index across
         /// pages, so each page resumes where the previous one stopped; print() resets it before
         /// each print.
         /// </summary>
-        private void PrintDocument_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
+        private void PrintDocument_PrintPage(object sender, PrintPageEventArgs e)
         {
             try
             {
@@ -221,7 +218,6 @@ namespace BLL
                 var labelTotalCount = columnNum * rowNum;
                 var spacingWidth = Convert.ToInt32(Convert.ToDecimal(_labelformat.Column_spacing));
                 var spacingHeight = Convert.ToInt32(Convert.ToDecimal(_labelformat.Row_spacing));
-                decimal.TryParse(_labelformat.UnitConvert, out decimal unitConvertfactor);
                 for (int j = 0; j < labelTotalCount; j++)
                 {
                     //列
@@ -230,18 +226,18 @@ namespace BLL
                     int labelRow = j / columnNum;
 
                     //获取根据标签格式数据设计的标签字段集合
-                    var labelAttributeList = Utility.JsonConvert.DeserializeObject<List<Ts_LabelAttribute>>(_labelformat.Designfile);
+                    var labelAttributeList = JsonConvert.DeserializeObject<List<Ts_LabelAttribute>>(_labelformat.Designfile);
 
                     // Stops filling the sheet when items run out, leaving the remaining cells of
                     // the last page blank.
-                    if (i >= _print_items.Count())
+                    if (_print_index >= _print_items.Count())
                     {
                         break;
                     }
                     // Cell origin: column index plus column times (label width plus spacing). With
                     // width 40, spacing 2, column 2 gives 2 + 2*42 = 86.
-                    var offsetX = labelColumn + labelColumn * (width + Convert.ToInt32(spacingWidth));
-                    var offsetY = labelRow + labelRow * (height + Convert.ToInt32(spacingHeight));
+                    var offsetX = labelColumn + labelColumn * (width + spacingWidth);
+                    var offsetY = labelRow + labelRow * (height + spacingHeight);
                     foreach (var labelAttribute in labelAttributeList)
                     {
 
@@ -251,7 +247,7 @@ namespace BLL
                         g.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
                         g.SmoothingMode = SmoothingMode.HighQuality;
 
-                        _print_item = _print_items[i];
+                        _print_item = _print_items[_print_index];
                         if (labelAttribute.LabelField.Contains("barcode"))
                         {
                             /*如果是90/270度需要设置成宽h = w，w = h*/
@@ -279,7 +275,7 @@ namespace BLL
                                 // Named fields are turned into text from the current item and the
                                 // local parameters; an empty field name prints the label name as
                                 // fixed text.
-                                text = ts_LabelFormatBLL.ConvertForamt(labelAttribute.LabelField, _print_item, _local);
+                                text = ts_LabelFormatBLL.ConvertFormat(labelAttribute.LabelField, _print_item, _local);
                             }
                             //字体样式
                             FontStyle fs;
@@ -302,12 +298,12 @@ namespace BLL
                         }
 
                     }
-                    i = i + 1;
+                    _print_index = _print_index + 1;
                 }
 
-                // More pages are requested only while items remain; since i only grows, the loop
+                // More pages are requested only while items remain; since _print_index only grows, the loop
                 // ends once every item has been placed.
-                if (i == _print_items.Count())
+                if (_print_index == _print_items.Count())
                 {
                     e.HasMorePages = false;
                 }

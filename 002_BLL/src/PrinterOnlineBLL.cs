@@ -90,7 +90,7 @@ namespace BLL
                         break;
                     case "flag_type":
                         // Every flag_type other than 堂食 prints as 外卖.
-                        text = head.flag_type == (int)Model.Enums.FlagTypes.堂食 ? "堂食" : (head.flag_type == (int)Model.Enums.FlagTypes.外卖 ? "外卖" : "外卖");
+                        text = head.flag_type == (int)FlagTypes.堂食 ? "堂食" : (head.flag_type == (int)FlagTypes.外卖 ? "外卖" : "外卖");
                         break;
                     case "dh":
                         // An empty user label falls back to the default caption. A label that is
@@ -98,12 +98,12 @@ namespace BLL
                         text = (component.user_label == "" ? "订单号" : component.user_label) + ":" + head.dh;
                         break;
                     case "syy":
-                        string syymc = Utility.LogonModel.user?.name;
+                        string syymc = LogonModel.user?.name;
                         if (component.ischeck)
                         {
                             // With ischeck set, the user's bm is shown, or the username when bm is
                             // empty.
-                            syymc = (Utility.LogonModel.user?.bm == "" ? Utility.LogonModel.user?.username : Utility.LogonModel.user?.bm);
+                            syymc = (LogonModel.user?.bm == "" ? LogonModel.user?.username : LogonModel.user?.bm);
                         }
                         text = (component.user_label == "" ? "收银员" : component.user_label) + ":" + syymc;
                         break;
@@ -338,7 +338,7 @@ namespace BLL
                             text = "";
                             isPrint = false;
                         }
-                        else if (head.bm_djlx == Model.Enums.FlagDjlx.LS030.ToString())
+                        else if (head.bm_djlx == FlagDjlx.LS030.ToString())
                         {
                             // For an LS030 points exchange the points spent are shown as a
                             // positive figure.
@@ -367,7 +367,7 @@ namespace BLL
                                 // points. For LS030 only the current points are used. If jf is
                                 // null, the sum is null and prints empty.
                                 decimal? jf_total = member.jf?.jf_qm + head.jf_yd_mxtotal;
-                                if (head.bm_djlx == Model.Enums.FlagDjlx.LS030.ToString())
+                                if (head.bm_djlx == FlagDjlx.LS030.ToString())
                                 {
                                     jf_total = member.jf?.jf_qm;
                                 }
@@ -460,19 +460,19 @@ namespace BLL
                         {
                             switch (p)
                             {
-                                case Model.Enums.EnumPlaceholder.je_ys:
+                                case EnumPlaceholder.je_ys:
                                     str += head.je_ys.Digit(je_print_digit).ToString();
                                     break;
-                                case Model.Enums.EnumPlaceholder.je_cxyh_detail:
+                                case EnumPlaceholder.je_cxyh_detail:
                                     str += lines.Sum(a => (a.je_yh_cx + a.je_yh_cx_zsz)).Digit(je_print_digit).ToString();
                                     break;
-                                case Model.Enums.EnumPlaceholder.je_zd_yh:
+                                case EnumPlaceholder.je_zd_yh:
                                     str += head.je_yhzd.Digit(je_print_digit).ToString();
                                     break;
-                                case Model.Enums.EnumPlaceholder.dj_ls_total:
+                                case EnumPlaceholder.dj_ls_total:
                                     str += lines.Sum(a => (a.dj_ls * a.sl)).Digit(je_print_digit).ToString();
                                     break;
-                                case Model.Enums.EnumPlaceholder.js:
+                                case EnumPlaceholder.js:
                                     // Unlike the js placeholder, this count keeps the sign of sl,
                                     // so return lines reduce it.
                                     str += lines.Sum(t => t.flag_czfs == 0 ? t.sl : 1).ToString();
@@ -490,7 +490,7 @@ namespace BLL
                         text = "" + ((component.user_label == "" || component.user_label.Contains(":") || component.user_label.Contains("：")) ? "自定义公式" : component.user_label) + ":" + cgsVal.Digit(je_print_digit);
                         break;
                     case "hy_yhtx":
-                        if (head.bm_djlx == Model.Enums.FlagDjlx.LS010.ToString() && string.IsNullOrEmpty(head.id_hy))
+                        if (head.bm_djlx == FlagDjlx.LS010.ToString() && string.IsNullOrEmpty(head.id_hy))
                         {
                             // For non-member LS010 sales this shows what member prices would save:
                             // sl times (dj_ls - dj_hy), where a dj_hy of 0 counts as no member
@@ -563,7 +563,6 @@ namespace BLL
             {
                 string printName = string.Empty;
                 string str = string.Empty;
-                Ts_Print_Config printConfig = new Ts_Print_Config();
                 string title = string.Empty;
                 Td_Pos_1 head = new Td_Pos_1();
                 List<Line> lines = new List<Line>();
@@ -589,11 +588,11 @@ namespace BLL
                     dd_1 = ht["_dd_1"] as Td_Ls_Dd_1;
                 }
                 string use_morecardxf = "0";//是否支持一次消费多张卡 
-                Member member_service1 = null;
+                Member hyinfo = null;
                 if (ht.ContainsKey("member"))
                 {
                     if (ht["member"] != null && ht["member"].ToString() != "")
-                        member_service1 = ht["member"] as Member;
+                        hyinfo = ht["member"] as Member;
                 }
                 bool isbuda = false;
                 if (ht.ContainsKey("type") && ht["type"].ToString() == "buda")
@@ -619,7 +618,7 @@ namespace BLL
                 {
                     output_image = ht["output_image"].ToString();
                 }
-                // This must run before printerName is read at line 595. With a payment result or
+                // This must run before printerName is read below. With a payment result or
                 // image output, the caller's template is switched to style 1 and its printer name
                 // becomes a PNG path named after the order number.
                 if (wxpayResult != null || output_image == "1")
@@ -628,30 +627,28 @@ namespace BLL
                     template.PrintName = AppDomain.CurrentDomain.BaseDirectory + "\\" + head.dh + ".png";
                 }
                 var paylist = new Tb_PayBLL().Get();
-                Baseinfo baseinfo = null;
                 // When the caller passes no member but the order has a member id, the member is
                 // rebuilt from the store: base info first, then balances, points and times cards
                 // when the lookup succeeds.
-                if (!string.IsNullOrEmpty(head.id_hy) && member_service1 == null)
+                if (!string.IsNullOrEmpty(head.id_hy) && hyinfo == null)
                 {
-                    member_service1 = new Member();
-                    baseinfo = new MemberBLL().GetItem(head.id_hy);
-                    member_service1.baseinfo = baseinfo;
-                    var rr = new MemberBLL().GetMemberById(head.id_hy);
-                    if (rr != null && rr.Success)
+                    hyinfo = new Member();
+                    hyinfo.baseinfo = new MemberBLL().GetItem(head.id_hy);
+                    var member_result = new MemberBLL().GetMemberById(head.id_hy);
+                    if (member_result != null && member_result.Success)
                     {
-                        Member member = rr.Data as Member;
+                        Member member = member_result.Data as Member;
                         if (member != null)
                         {
-                            member_service1.je = member.je;
-                            member_service1.jf = member.jf;
-                            member_service1.timescard = member.timescard;
+                            hyinfo.je = member.je;
+                            hyinfo.jf = member.jf;
+                            hyinfo.timescard = member.timescard;
                         }
 
                     }
                 }
 
-                if (member_service1 != null)
+                if (hyinfo != null)
                 {
                     // The multi-card setting is read only when there is a member. It decides
                     // whether each stored-value payment prints its own card, amount and balance.
@@ -668,17 +665,16 @@ namespace BLL
                     timescards_total = ht["timescards_total"] as List<Timescard_Query>;
                 }
 
-                string czkid = paylist.FirstOrDefault(t => t.flag_type == (int)Model.Enums.PayFlagType.储值)?.id;
+                string czkid = paylist.FirstOrDefault(t => t.flag_type == (int)PayFlagType.储值)?.id;
                 // Only stored-value payments made by the member on this slip are summed. Their
                 // je_ye values add up to the balance shown under je_qm_czk.
-                List<Td_Pos_Sk> sks_czk = sks?.Where(t => t.id_pay == czkid && t.id_hy == member_service1?.baseinfo?.id).ToList();
+                List<Td_Pos_Sk> sks_czk = sks?.Where(t => t.id_pay == czkid && t.id_hy == hyinfo?.baseinfo?.id).ToList();
                 decimal czkye = -1;
                 if (sks_czk != null && sks_czk.Count > 0)
                 {
                     czkye = sks_czk.Sum(t => t.je_ye).Digit(je_print_digit);
                 }
                 bool cx_打印标志 = false;
-                string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 string printerName = template.PrintName;
 
                 if (string.IsNullOrEmpty(printerName) && template.Style != "2")
@@ -750,7 +746,7 @@ namespace BLL
                     //初始化打印任务
                     IPrinter printer = new PrinterFactory().GetPrinter(printerName, paperWidth, null, printtemp.Style, printtemp.FontFamily);
 
-                    bool PrintJe = true;
+                    bool isPrint = true;
                     //根据打印模板进行打印
                     foreach (var module in list)
                     {
@@ -766,9 +762,9 @@ namespace BLL
                             foreach (var component in row.components)
                             {
                                 bool newRow = true;
-                                string placestr = string.IsNullOrEmpty(component.placeholder) ? "" : component.placeholder.ToString();
+                                string placestr = string.IsNullOrEmpty(component.placeholder) ? "" : component.placeholder;
                                 #region 特殊处理键
-                                if (placestr.ToString().Contains("pay_way_je") || placestr.ToString().Contains("paihao"))
+                                if (placestr.Contains("pay_way_je") || placestr.Contains("paihao"))
                                 {
                                     newRow = false;
                                 }
@@ -784,7 +780,7 @@ namespace BLL
                                 #endregion
                                 if (component.type == "text")
                                 {
-                                    if (!component.isShow || (!isTest && _dd != null && module.moduleId == (int)Model.Enums.ModuleId.订单信息 && !placestr.Contains("rq")))
+                                    if (!component.isShow || (!isTest && _dd != null && module.moduleId == (int)ModuleId.订单信息 && !placestr.Contains("rq")))
                                     {
                                         continue;
                                     }
@@ -806,39 +802,39 @@ namespace BLL
                                     // without repeating.
                                     if (placestr.Contains(EnumPlaceholder.ticket_name) && n == 0)
                                     {
-                                        string title2 = string.Empty;
+                                        string subTitle = string.Empty;
                                         switch (head.bm_djlx)
                                         {
                                             case "LS020":
-                                                title2 = "退货打印".GetLanguageText_print();
+                                                subTitle = "退货打印".GetLanguageText_print();
                                                 break;
                                             case "LS030":
-                                                title2 = "积分兑换打印".GetLanguageText_print();
+                                                subTitle = "积分兑换打印".GetLanguageText_print();
                                                 break;
                                             case "LS040":
-                                                title2 = "换货打印".GetLanguageText_print();
+                                                subTitle = "换货打印".GetLanguageText_print();
                                                 break;
                                             default:
                                                 break;
                                         }
                                         if (!string.IsNullOrEmpty(test_model))
                                         {
-                                            title2 = test_model.GetLanguageText_print();
+                                            subTitle = test_model.GetLanguageText_print();
                                         }
                                         if (!string.IsNullOrEmpty(title))
                                         {
-                                            title2 = title2 + "(" + title.GetLanguageText_print() + ")";
+                                            subTitle = subTitle + "(" + title.GetLanguageText_print() + ")";
                                         }
-                                        if (!string.IsNullOrEmpty(title2))
+                                        if (!string.IsNullOrEmpty(subTitle))
                                         {
                                             if (component.isShow)
                                             {
-                                                component.value = component.value + "\n" + title2;
+                                                component.value = component.value + "\n" + subTitle;
                                             }
                                             else
                                             {
                                                 component.isShow = true;
-                                                component.value = title2;
+                                                component.value = subTitle;
                                             }
                                         }
                                     }
@@ -897,7 +893,7 @@ namespace BLL
 
                                                     }
                                                     printer.NewRow();
-                                                    value = Utility.LangUtil.GetLanguageText_print("卡号") + ":" + hy_kh;
+                                                    value = LangUtil.GetLanguageText_print("卡号") + ":" + hy_kh;
                                                     printer.PrintText(value, fontsize, format, 1f, 0f, isbold);
                                                     printer.NewRow();
                                                     value = $"{pay?.mc} {item.je.Digit(je_print_digit)}";
@@ -920,7 +916,7 @@ namespace BLL
                                             // Empty, unparsable or zero values print nothing.
                                             if (payResult != null && !string.IsNullOrEmpty(payResult.coupon_fee) && decimal.TryParse(payResult.coupon_fee, out decimal coupon_fee) && coupon_fee > 0)
                                             {
-                                                string title3 = "支付优惠".GetLanguageText_print();
+                                                string zfyhLabel = "支付优惠".GetLanguageText_print();
                                                 // The payment-discount caption can be replaced by
                                                 // the local print_zfyh_title setting, but only when
                                                 // flag_payment_use_hyid is "1".
@@ -929,10 +925,10 @@ namespace BLL
                                                     string zfyh_title = ts_locals.FirstOrDefault(a => a.bm == "print_zfyh_title")?.value;
                                                     if (!string.IsNullOrEmpty(zfyh_title))
                                                     {
-                                                        title3 = zfyh_title;
+                                                        zfyhLabel = zfyh_title;
                                                     }
                                                 }
-                                                string zfyh = $"{title3}:{(coupon_fee / 100).Digit(je_digit)}";
+                                                string zfyh = $"{zfyhLabel}:{(coupon_fee / 100).Digit(je_digit)}";
                                                 printer.NewRow();
                                                 printer.PrintText(zfyh, fontsize, format, 1f, 0f, isbold);
                                             }
@@ -978,18 +974,18 @@ namespace BLL
                                         // je_yh_cx_zsz amounts, one block per rule.
                                         cx_打印标志 = true;
                                         var linezsz = lines.Where(a => a.rulename_cx_zsz != null && a.rulename_cx_zsz != "").GroupBy(d => d.rulename_cx_zsz);
-                                        var line = lines.Where(a => a.rulename_cx != null && a.rulename_cx != "").GroupBy(d => d.rulename_cx);
+                                        var linecx = lines.Where(a => a.rulename_cx != null && a.rulename_cx != "").GroupBy(d => d.rulename_cx);
                                         var cx_infos = new List<cx_info>();
 
-                                        foreach (var a2 in line)
+                                        foreach (var cxGroup in linecx)
                                         {
-                                            if (a2.Key != null && a2.Key != "")
-                                                cx_infos.Add(new cx_info { cx_name = a2.Key, cx_je = a2.Sum(a => a.je_yh_cx) });
+                                            if (cxGroup.Key != null && cxGroup.Key != "")
+                                                cx_infos.Add(new cx_info { cx_name = cxGroup.Key, cx_je = cxGroup.Sum(a => a.je_yh_cx) });
                                         }
-                                        foreach (var a1 in linezsz)
+                                        foreach (var zszGroup in linezsz)
                                         {
-                                            if (a1.Key != null && a1.Key != "")
-                                                cx_infos.Add(new cx_info { cx_name = a1.Key, cx_je = a1.Sum(a => a.je_yh_cx_zsz) });
+                                            if (zszGroup.Key != null && zszGroup.Key != "")
+                                                cx_infos.Add(new cx_info { cx_name = zszGroup.Key, cx_je = zszGroup.Sum(a => a.je_yh_cx_zsz) });
                                         }
 
 
@@ -1109,7 +1105,7 @@ namespace BLL
                                             }
                                         }
                                         #endregion
-                                        string dh_str = GetTemplateTextValue(head, lines, sks, component, member_service1, czkye, out PrintJe, isTest, isbuda);
+                                        string contextStr = GetTemplateTextValue(head, lines, sks, component, hyinfo, czkye, out isPrint, isTest, isbuda);
 
                                         // The first four characters after the colon of the order
                                         // number are dropped, for example "订单号:ABCD1234" becomes
@@ -1117,28 +1113,28 @@ namespace BLL
                                         // Substring throw, which aborts the whole print.
                                         if (component.label == "单号" && dd_1 == null)
                                         {
-                                            if (dh_str.Split(':').Length == 2)
+                                            if (contextStr.Split(':').Length == 2)
                                             {
-                                                dh_str = dh_str.Split(':')[0] + ":" + dh_str.Split(':')[1].Substring(4);
+                                                contextStr = contextStr.Split(':')[0] + ":" + contextStr.Split(':')[1].Substring(4);
                                             }
-                                            if (dh_str.Split('：').Length == 2)
+                                            if (contextStr.Split('：').Length == 2)
                                             {
-                                                dh_str = dh_str.Split('：')[0] + ":" + dh_str.Split('：')[1].Substring(4);
+                                                contextStr = contextStr.Split('：')[0] + ":" + contextStr.Split('：')[1].Substring(4);
                                             }
                                         }
-                                        // PrintJe is the out value of the last text component that
-                                        // reached GetTemplateTextValue. It also decides at line
-                                        // 1504 whether the row's divider line is drawn.
-                                        if (PrintJe && dh_str != "")
+                                        // isPrint is the out value of the last text component that
+                                        // reached GetTemplateTextValue. It also decides, after the
+                                        // row's components, whether the row's divider line is drawn.
+                                        if (isPrint && contextStr != "")
                                         {
-                                            if (dh_str.IndexOf('\n') == -1)
+                                            if (contextStr.IndexOf('\n') == -1)
                                             {
-                                                printer.PrintText(dh_str, fontsize, format, 1f, 0f, isbold);
+                                                printer.PrintText(contextStr, fontsize, format, 1f, 0f, isbold);
                                             }
                                             else
                                             {
                                                 // 进行字符串的切割操作
-                                                string[] substrings = dh_str.Split('\n');
+                                                string[] substrings = contextStr.Split('\n');
                                                 // 使用 while 循环逐行打印
                                                 int index = 0;
                                                 while (index < substrings.Length)
@@ -1159,21 +1155,21 @@ namespace BLL
                                         if (component.placeholder == "#{je_qm_czk}")
                                         {
                                             //打印新增的资金信息
-                                            if (member_service1?.je != null && !template.Attribute.Contains("je_qm_zc") && !template.Attribute.Contains("je_qm_zs"))
+                                            if (hyinfo?.je != null && !template.Attribute.Contains("je_qm_zc") && !template.Attribute.Contains("je_qm_zs"))
                                             {
                                                 printer.NewRow();
-                                                printer.PrintText($"储值卡正常余额:{member_service1.je.je_qm.Digit(je_print_digit)}", fontsize, format, 1f, 0f, isbold);
+                                                printer.PrintText($"储值卡正常余额:{hyinfo.je.je_qm.Digit(je_print_digit)}", fontsize, format, 1f, 0f, isbold);
                                                 printer.NewRow();
-                                                printer.PrintText($"储值卡赠送余额:{member_service1.je.je_qm_zs.Digit(je_print_digit)}", fontsize, format, 1f, 0f, isbold);
+                                                printer.PrintText($"储值卡赠送余额:{hyinfo.je.je_qm_zs.Digit(je_print_digit)}", fontsize, format, 1f, 0f, isbold);
                                             }
                                             //次卡
                                             if (timescards_total != null)
                                             {
-                                                foreach (Timescard_Query tq2 in timescards_total)
+                                                foreach (Timescard_Query tq in timescards_total)
                                                 {
-                                                    printer.PrintText("次卡消费".GetLanguageText_print() + ":" + tq2.timecard_name, fontsize, StringAlignment.Near, 1f, 0f, isbold);
+                                                    printer.PrintText("次卡消费".GetLanguageText_print() + ":" + tq.timecard_name, fontsize, StringAlignment.Near, 1f, 0f, isbold);
                                                     printer.NewRow();
-                                                    printer.PrintText("当前消费".GetLanguageText_print() + ":" + tq2.num_total.ToString("0.##") + "次".GetLanguageText_print() + "  " + "剩余".GetLanguageText_print() + ":" + tq2.times_qm_total.ToString("0.##") + "次".GetLanguageText_print(), fontsize, StringAlignment.Near, 1f, 0f, isbold);
+                                                    printer.PrintText("当前消费".GetLanguageText_print() + ":" + tq.num_total.ToString("0.##") + "次".GetLanguageText_print() + "  " + "剩余".GetLanguageText_print() + ":" + tq.times_qm_total.ToString("0.##") + "次".GetLanguageText_print(), fontsize, StringAlignment.Near, 1f, 0f, isbold);
                                                     printer.NewRow();
                                                 }
                                             }
@@ -1186,19 +1182,19 @@ namespace BLL
                                     {
                                         // Only the last column decides this. The header row is
                                         // hidden when its last column value is empty.
-                                        bool isRealHead = false;
+                                        bool isEmptyHead = false;
                                         foreach (var item in thead.columnSet)
                                         {
                                             if (string.IsNullOrEmpty(item.value))
                                             {
-                                                isRealHead = true;
+                                                isEmptyHead = true;
                                             }
                                             else
                                             {
-                                                isRealHead = false;
+                                                isEmptyHead = false;
                                             }
                                         }
-                                        if (isRealHead)
+                                        if (isEmptyHead)
                                         {
                                             thead.columnSet.Foreach(a =>
                                             {
@@ -1259,8 +1255,7 @@ namespace BLL
                                     if (isTest)
                                     {
                                         //打印描述表格
-                                        float position2 = 0;
-                                        position2 = 0f;
+                                        float position2 = 0f;
                                         foreach (var tbody in component.tbody.tableRowSet)
                                         {
                                             index = 1;
@@ -1466,7 +1461,7 @@ namespace BLL
                                                                 value = item.je_yh.Digit(je_print_digit).ToString();
                                                                 break;
                                                             case "bz":
-                                                                value = item.bz?.ToString();
+                                                                value = item.bz;
                                                                 if (!string.IsNullOrEmpty(value) && value.Contains("###"))
                                                                 {
                                                                     // Only the text before "###" in a line remark is
@@ -1687,7 +1682,7 @@ namespace BLL
                                         {
                                             // The order number barcode is always rendered at
                                             // 280x60 and centered.
-                                            Bitmap img = ZXingHelper.Generate2(head.dh, 280, 60);
+                                            Bitmap img = ZXingHelper.Generate(head.dh, 280, 60);
                                             printer.PrintImage(img, StringAlignment.Center, 280, 60);
                                         }
                                         catch (Exception ex)
@@ -1701,9 +1696,9 @@ namespace BLL
                                     printer.NewRow();
                                 }
                             }
-                            // The divider depends on PrintJe as left by the last text component
+                            // The divider depends on isPrint as left by the last text component
                             // evaluated in this row, or in an earlier row if this row had none.
-                            if (row.showLine && PrintJe)
+                            if (row.showLine && isPrint)
                             {
                                 printer.PrintLine();
                                 printer.NewRow();
@@ -1757,7 +1752,6 @@ namespace BLL
             {
                 string printName = string.Empty;
                 string printerName = string.Empty;
-                Ts_Print_Config printConfig = new Ts_Print_Config();
                 string title = string.Empty;
                 // The member, dh, je_pre, je_cz, je_zs, je_qm and sks keys must all be present.
                 // Unparsable amounts become 0.
@@ -1780,7 +1774,6 @@ namespace BLL
                 {
                     title = ht["_title"].ToString();
                 }
-                string czkid = paylist.FirstOrDefault(t => t.flag_type == (int)Model.Enums.PayFlagType.储值)?.id;
                 printerName = template.PrintName;
                 if (string.IsNullOrEmpty(printerName) && template.Style != "2")
                 {
@@ -1844,7 +1837,7 @@ namespace BLL
                     if (n > 0) Thread.Sleep(sleep);
                     IPrinter printer = new PrinterFactory().GetPrinter(printerName, paperWidth, null, tempStyle.Style, tempStyle.FontFamily);
 
-                    bool PrintJe = true;
+                    bool isPrint = true;
                     foreach (var module in list)
                     {
                         foreach (var row in module.rows)
@@ -1862,9 +1855,9 @@ namespace BLL
                             foreach (var component in row.components)
                             {
                                 bool newRow = true;
-                                string placestr = string.IsNullOrEmpty(component.placeholder) ? "" : component.placeholder.ToString();
+                                string placestr = string.IsNullOrEmpty(component.placeholder) ? "" : component.placeholder;
                                 #region 特殊处理键
-                                if (placestr.ToString().Contains("pay_way_je") || placestr.ToString().Contains("paihao"))
+                                if (placestr.Contains("pay_way_je") || placestr.Contains("paihao"))
                                 {
                                     newRow = false;
                                 }
@@ -1893,9 +1886,9 @@ namespace BLL
 
                                     string contextStr = "";
 
-                                    // PrintJe is reset per component here, so a hidden member
+                                    // isPrint is reset per component here, so a hidden member
                                     // field does not hide later lines.
-                                    PrintJe = component.isShow;
+                                    isPrint = component.isShow;
 
                                     if (isTest)
                                     {
@@ -1932,10 +1925,10 @@ namespace BLL
                                                     contextStr = (component.user_label == "" ? $"订单号" : component.user_label) + ":" + dh;
                                                     break;
                                                 case EnumPlaceholder.syy:
-                                                    string syymc = Utility.LogonModel.user?.name;
+                                                    string syymc = LogonModel.user?.name;
                                                     if (component.ischeck)
                                                     {
-                                                        syymc = Utility.LogonModel.user?.bm;
+                                                        syymc = LogonModel.user?.bm;
                                                     }
                                                     contextStr = (component.user_label == "" ? "收银员" : component.user_label) + ":" + syymc;
                                                     break;
@@ -1956,7 +1949,7 @@ namespace BLL
                                                     if (member == null)
                                                     {
                                                         contextStr = "";
-                                                        PrintJe = false;
+                                                        isPrint = false;
                                                         break;
                                                     }
                                                     string hyname = member.baseinfo?.name;
@@ -1977,7 +1970,7 @@ namespace BLL
                                                     if (member == null)
                                                     {
                                                         contextStr = "";
-                                                        PrintJe = false;
+                                                        isPrint = false;
                                                         break;
                                                     }
                                                     string hy_phone = member.baseinfo?.phone;
@@ -1991,14 +1984,14 @@ namespace BLL
                                                     if (member == null)
                                                     {
                                                         contextStr = "";
-                                                        PrintJe = false;
+                                                        isPrint = false;
                                                         break;
                                                     }
                                                     string hy_kh = member.baseinfo?.membercard;
                                                     if (hy_kh == "")
                                                     {
                                                         contextStr = "";
-                                                        PrintJe = false;
+                                                        isPrint = false;
                                                         break;
                                                     }
                                                     //如果是卡号不为空，隐藏卡号前面的字符用*来代替
@@ -2055,7 +2048,7 @@ namespace BLL
                                         }
                                     }
                                     #endregion
-                                    if (PrintJe && value != "")
+                                    if (isPrint && value != "")
                                     {
                                         if (value.IndexOf('\n') == -1)
                                         {
@@ -2156,7 +2149,7 @@ namespace BLL
         /// <param name="template"></param>
         /// <param name="isTest"></param>
         /// <returns></returns>
-        public BaseResult Print_(Hashtable ht, Ts_Print_Template template, Model.Enums.Printtype printtype, bool isTest = true)
+        public BaseResult Print_(Hashtable ht, Ts_Print_Template template, Printtype printtype, bool isTest = true)
         {
             BaseResult baseResult = new BaseResult { Success = true };
 
@@ -2177,7 +2170,6 @@ namespace BLL
                 {
                     title = ht["_title"].ToString();
                 }
-                string czkid = paylist.FirstOrDefault(t => t.flag_type == (int)Model.Enums.PayFlagType.储值)?.id;
                 List<Td_Pos_Sk> sks_czk = null;
                 if (ht.ContainsKey("sks"))
                 {
@@ -2245,7 +2237,7 @@ namespace BLL
                     if (n > 0) Thread.Sleep(sleep);
                     IPrinter printer = new PrinterFactory().GetPrinter(printerName, paperWidth, null, tempStyle.Style, tempStyle.FontFamily);
 
-                    bool PrintJe = true;
+                    bool isPrint = true;
                     foreach (var module in list)
                     {
                         foreach (var row in module.rows)
@@ -2261,7 +2253,7 @@ namespace BLL
                             foreach (var component in row.components)
                             {
                                 bool newRow = true;
-                                string placestr = string.IsNullOrEmpty(component.placeholder) ? "" : component.placeholder.ToString();
+                                string placestr = string.IsNullOrEmpty(component.placeholder) ? "" : component.placeholder;
                                 #region 大小
                                 int fontsize = titleFontSize;
                                 int componentfontsize = int.Parse(component.valueStyle?.fontSize ?? "1");
@@ -2320,7 +2312,7 @@ namespace BLL
                                     {
                                         string value = "";
                                         string contextStr = string.Empty;
-                                        PrintJe = component.isShow;
+                                        isPrint = component.isShow;
                                         if (isTest)
                                         {
                                             contextStr = component.value;
@@ -2329,7 +2321,7 @@ namespace BLL
                                         {
                                             // Values come from GetValue, which picks its fields by
                                             // printtype.
-                                            contextStr = GetValue(component, ht, printtype, out PrintJe);
+                                            contextStr = GetValue(component, ht, printtype, out isPrint);
                                         }
                                         value = contextStr;
                                         #region 单号、字体大小、字体、对齐方式
@@ -2348,7 +2340,7 @@ namespace BLL
                                             }
                                         }
                                         #endregion
-                                        if (PrintJe && value != "")
+                                        if (isPrint && value != "")
                                         {
                                             if (value.IndexOf('\n') == -1)
                                             {
@@ -2425,7 +2417,6 @@ namespace BLL
                                         printer.NewRow();
                                         //打印描述表格
                                         float position2 = 0f;
-                                        position2 = 0;
                                         foreach (var tbody in component.tbody.tableRowSet)
                                         {
                                             index = 1;
@@ -2474,7 +2465,7 @@ namespace BLL
                                     }
                                     try
                                     {
-                                        Bitmap img = ZXingHelper.Generate2(dh, 280, 60);
+                                        Bitmap img = ZXingHelper.Generate(dh, 280, 60);
                                         printer.PrintImage(img, StringAlignment.Center, 280, 60);
                                     }
                                     catch (Exception ex)
@@ -2521,7 +2512,7 @@ namespace BLL
         /// <param name="ht"></param>
         /// <param name="printtype"></param>
         /// <returns></returns>
-        private string GetValue(Model.Other.Component comp, Hashtable ht, Model.Enums.Printtype printtype, out bool isPrint)
+        private string GetValue(Model.Other.Component comp, Hashtable ht, Printtype printtype, out bool isPrint)
         {
             string placestr = comp.placeholder?.Replace("#{", "").Replace("}", "");
             string text = "";
@@ -2545,10 +2536,10 @@ namespace BLL
                     text = (comp.user_label == "" ? $"订单号" : comp.user_label) + ":" + dh;
                     break;
                 case EnumPlaceholder.syy:
-                    string syymc = Utility.LogonModel.user?.name;
+                    string syymc = LogonModel.user?.name;
                     if (comp.ischeck)
                     {
-                        syymc = Utility.LogonModel.user?.bm;
+                        syymc = LogonModel.user?.bm;
                     }
                     text = (comp.user_label == "" ? "收银员" : comp.user_label) + ":" + syymc;
                     break;
@@ -2756,11 +2747,11 @@ namespace BLL
         /// This prints the detail grid for times-card and stored-value slips. Each item repeats the
         /// template's body rows, with widths taken as percentages of the line.
         /// </summary>
-        private void printinfo(Model.Other.Component comp, Hashtable ht, Model.Enums.Printtype printtype, int fontsize, IPrinter printer)
+        private void printinfo(Model.Other.Component comp, Hashtable ht, Printtype printtype, int titleFontSize, IPrinter printer)
         {
             float position = 0f;
             int index2 = 0;
-            int componentfontsize = fontsize, fontSize;
+            int fontSize;
             switch (printtype)
             {
                 case Printtype.Timescard:
@@ -2805,7 +2796,7 @@ namespace BLL
                                             break;
                                     }
 
-                                    fontSize = componentfontsize;
+                                    fontSize = titleFontSize;
                                     fontSize += int.Parse(data.valueStyle.fontSize) - 1;
                                     printer.PrintText(value, fontSize, data.valueStyle.align == "" || data.valueStyle.align == "left" ? StringAlignment.Near : data.valueStyle.align == "center" ? StringAlignment.Center : StringAlignment.Far,
                                         float.Parse(data.width) / 100f, position, data.valueStyle.fontWeight == "bold", newRow);
@@ -2871,7 +2862,7 @@ namespace BLL
                                             break;
                                     }
 
-                                    fontSize = componentfontsize;
+                                    fontSize = titleFontSize;
                                     fontSize += int.Parse(data.valueStyle.fontSize) - 1;
                                     printer.PrintText(value, fontSize, data.valueStyle.align == "" || data.valueStyle.align == "left" ? StringAlignment.Near : data.valueStyle.align == "center" ? StringAlignment.Center : StringAlignment.Far,
                                         float.Parse(data.width) / 100f, position, data.valueStyle.fontWeight == "bold", newRow);

@@ -22,7 +22,7 @@ namespace BLL
         public bool Update(Model.Td_Pos_Sk model)
         {
 
-            return new Td_Pos_SkDAL(Model.Enums.FlagDbType.Self_SQLite).Update(model);
+            return new Td_Pos_SkDAL(FlagDbType.Self_SQLite).Update(model);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace BLL
                 // From here on ispay is true for mixed bills, so the line loop below rounds
                 // amounts and does not flip signs.
                 ispay = true;
-                head.bm_djlx = Model.Enums.FlagDjlx.零售并退单.ToString();
+                head.bm_djlx = FlagDjlx.零售并退单.ToString();
 
             }
             else if (head.je_ys > 0) //应该只有正交易销售才去给单头的单据类型字段赋值
@@ -81,7 +81,7 @@ namespace BLL
 
                 // The type is defaulted only for positive sales with an empty bm_djlx. A non-empty
                 // value passed in by the caller is kept.
-                head.bm_djlx = head.bm_djlx == "" ? Model.Enums.FlagDjlx.零售单.ToString() : head.bm_djlx;
+                head.bm_djlx = head.bm_djlx == "" ? FlagDjlx.零售单.ToString() : head.bm_djlx;
 
             }
 
@@ -113,7 +113,7 @@ namespace BLL
                     head.je_ys_mxtotal = -Math.Abs(head.je_ys_mxtotal);
                     head.jf_sp_mxtotal = -Math.Abs(head.jf_sp_mxtotal);
                     head.jf_yd_mxtotal = -Math.Abs(head.jf_yd_mxtotal);
-                    head.bm_djlx = Model.Enums.FlagDjlx.退单.ToString();
+                    head.bm_djlx = FlagDjlx.退单.ToString();
 
                 }
             }
@@ -126,7 +126,6 @@ namespace BLL
                 item.id_shop = head.id_shop;
                 if (ispay)   //正交易
                 {
-                    item.dj = item.dj;
                     item.dj_hy = item.dj_hy.Digit(this.dj_digit);
                     item.dj_ls = item.dj_ls.Digit(this.dj_digit);
                     item.je = item.je.Digit(this.je_digit);
@@ -137,7 +136,6 @@ namespace BLL
                     item.je_yh_total = item.je_yh_total.Digit(this.je_digit);
                     item.je_ys = item.je_ys.Digit(this.je_digit);
                     item.je_zk = item.je_zk.Digit(this.je_digit);
-                    item.sl = item.sl;
                     item.sl_cx = item.sl_cx.Digit(this.sl_digit);
                     item.sl_cx_zsz = item.sl_cx_zsz.Digit(this.sl_digit);
                 }
@@ -425,7 +423,7 @@ namespace BLL
                 // it only after the POS rows have been copied to the retail tables, so a leftover
                 // row marks a bill that was saved but not moved. dh_trade_no takes dh_pay from the
                 // last payment row.
-                Ts_Exception ts_exception = new Ts_Exception() { bz = "异常单据记录", dh = head.dh, dh_trade_no = sks.LastOrDefault()?.dh_pay, flag_solved = 0, is_new_version = 1, flag_type = 0, id = System.Guid.NewGuid().ToString(), id_bill = head.id, rq_create = DateTime.Now };
+                Ts_Exception ts_exception = new Ts_Exception() { bz = "异常单据记录", dh = head.dh, dh_trade_no = sks.LastOrDefault()?.dh_pay, flag_solved = 0, is_new_version = 1, flag_type = 0, id = Guid.NewGuid().ToString(), id_bill = head.id, rq_create = DateTime.Now };
                 conn.Insert< Ts_Exception>(ts_exception, tran: tran);
                 br.Data = head.dh;
 
@@ -591,7 +589,7 @@ namespace BLL
             List<Model.Td_Pos_2> body,
             List<Model.Line> lines,
             decimal je_pay,
-            Model.Enums.PayType pay_type,
+            PayType pay_type,
             string auth_code,
             string dh_pay,
             bool flag_notcheck_hypwd = false,
@@ -754,15 +752,14 @@ namespace BLL
                 decimal zk = item.zk == 0 ? 1 : (decimal)item.zk;
                 // Bill-level share for the line = je_yh_fp − je_yh_cx + je_yh_cx_zsz. Example: 5 −
                 // 2 + 1 = 4.
-                decimal je_zdyh = Convert.ToDecimal(item.je_yh_fp - (item.je_yh_cx ?? 0) + (item.je_yh_cx_zsz ?? 0));
+                decimal je_zdyh = item.je_yh_fp - (item.je_yh_cx ?? 0) + (item.je_yh_cx_zsz ?? 0);
 
                 var je_zk = item.dj * item.sl * (1 - zk);
                 // When je_yh_cx is null, this part is null and Convert.ToDecimal turns it into 0.
                 // Example otherwise: dj 10, sl 2, zk 0.9 gives je_zk 2; with je_yh_cx 1 and
                 // je_yh_cx_zsz 0.5 the result is 3.5.
-                var je_yh_total = item.je_yh_cx == null ? null : (decimal?)(je_zk + item.je_yh_cx) + item.je_yh_cx_zsz;
-                decimal temp = Convert.ToDecimal(je_yh_total);
-                var je_yh_total1 = temp + je_zdyh;
+                var je_yh_total = item.je_yh_cx == null ? null : je_zk + item.je_yh_cx + item.je_yh_cx_zsz;
+                var je_yh_total1 = Convert.ToDecimal(je_yh_total) + je_zdyh;
                 body.Add(new Td_Pos_2
                 {
                     zk = zk,
@@ -809,8 +806,7 @@ namespace BLL
 
             // Online orders are always paid with the method whose flag_type is 88. Without it
             // enabled the order is refused.
-            var tb_payBll = new Tb_PayDAL(dbType).GetList().FirstOrDefault(t => t.flag_type == 88);  //系统中找到线上支付后进行一系列处理
-            var id_pay = tb_payBll?.id;
+            var id_pay = new Tb_PayDAL(dbType).GetList().FirstOrDefault(t => t.flag_type == 88)?.id;  //系统中找到线上支付后进行一系列处理
 
             if (string.IsNullOrEmpty(id_pay))
             {
@@ -871,12 +867,12 @@ namespace BLL
                 {
                     hybll.CalculationIntegral(member, sks_exclusive, sks_jiesuan, ref lines, ref jf_yd);
                     head.jf_yd_mxtotal = lines.Sum(t => t.jf_sp) + jf_yd;
-                    foreach (var temp in lines)
+                    foreach (var line in lines)
                     {
-                        var td_2_temp = body.Where(a => a.id == temp.id).FirstOrDefault();
-                        if (td_2_temp != null)
+                        var body_item = body.Where(a => a.id == line.id).FirstOrDefault();
+                        if (body_item != null)
                         {
-                            td_2_temp.jf_yd = temp.jf_yd;
+                            body_item.jf_yd = line.jf_yd;
                         }
                     }
                 }
@@ -937,7 +933,7 @@ namespace BLL
             je = je.Digit(je_digit);
             Model.BaseResult br = new Model.BaseResult();
             br.Success = true;
-            Td_Pos_2DAL dal = new Td_Pos_2DAL(Model.Enums.FlagDbType.Self_SQLite);
+            Td_Pos_2DAL dal = new Td_Pos_2DAL(FlagDbType.Self_SQLite);
 
             var flag = false;
             if (je != 0)
@@ -950,17 +946,17 @@ namespace BLL
                 }
 
             }
-            foreach (var temp in list)
+            foreach (var item in list)
             {
                 if (list.Count() == 1)
                 {
-                    temp.je_payyh_fp = je.Digit(je_digit);
+                    item.je_payyh_fp = je.Digit(je_digit);
                 }
                 else
                 {
                     // The payment discount is split by each line's share of the total amount.
                     // Example: je 10 over lines of 30 and 70 gives 3 and 7.
-                    temp.je_payyh_fp = (temp.je * (je / (list.Sum(t => t.je)))).Digit(je_digit);
+                    item.je_payyh_fp = (item.je * (je / (list.Sum(t => t.je)))).Digit(je_digit);
 
                 }
             }
@@ -990,18 +986,17 @@ namespace BLL
             je = je.Digit(je_digit);
             Model.BaseResult br = new Model.BaseResult();
             br.Success = true;
-            Td_Pos_2DAL dal = new Td_Pos_2DAL(Model.Enums.FlagDbType.Self_SQLite);
-            foreach (var temp in list)
+            foreach (var item in list)
             {
                 if (list.Count() == 1)
                 {
-                    temp.je_payyh_fp = je.Digit(je_digit);
+                    item.je_payyh_fp = je.Digit(je_digit);
                 }
                 else
                 {
                     // Same proportional split as UpdatePayyhFp, but the results are never saved;
                     // only the list objects are changed.
-                    temp.je_payyh_fp = (temp.je * (je / (list.Sum(t => t.je)))).Digit(je_digit);
+                    item.je_payyh_fp = (item.je * (je / (list.Sum(t => t.je)))).Digit(je_digit);
 
                 }
             }

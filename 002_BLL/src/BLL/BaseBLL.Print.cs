@@ -11,10 +11,10 @@ namespace BLL
     {
         private Tb_Shop _shop;
 
-        protected int je_print_digit => PrintDigit("print_je_digit", 2);
-        protected int sl_print_digit => PrintDigit("print_sl_digit", 2);
-        protected int dj_print_digit => PrintDigit("print_dj_digit", 2);
-        protected int zk_digit => PrintDigit("zk_digit", 2);
+        protected int je_print_digit => Digit("print_je_digit", 2);
+        protected int sl_print_digit => Digit("print_sl_digit", 2);
+        protected int dj_print_digit => Digit("print_dj_digit", 2);
+        protected int zk_digit => Digit("zk_digit", 2);
 
         /// <summary>
         /// 本门店：登录时的门店，否则按 ts_local 的 id_shop 取
@@ -25,10 +25,5 @@ namespace BLL
         /// 本门店名称
         /// </summary>
         protected string mc_shop => shop.mc;
-
-        private int PrintDigit(string bm, int defaultValue)
-        {
-            return int.TryParse(Local(bm, ""), out int digit) ? digit : defaultValue;
-        }
     }
 }

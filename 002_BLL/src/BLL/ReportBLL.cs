@@ -1,5 +1,6 @@
 using DAL;
 using Model;
+using Model.Enums;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -65,8 +66,8 @@ namespace BLL
         public List<SybbModel> Sy(string begin, string end)
         {
             string sum(int flag_type) => "sum(case when p.flag_type = " + flag_type + " then k.je else 0 end)";
-            return List<SybbModel>("select ifnull(u.name, h.id_user) mc_user, " + sum(1) + " je_xj, " + sum(3) + " je_czk, " + sum(4) + " je_zfb, "
-                + sum(5) + " je_wx, sum(k.je) je_total from " + LsSk + " k join " + Ls1 + " h on h.id = k.id_bill left join tb_pay p on p.id = k.id_pay"
+            return List<SybbModel>("select ifnull(u.name, h.id_user) mc_user, " + sum((int)PayType.Cash) + " je_xj, " + sum((int)PayType.Coupon) + " je_czk, " + sum((int)PayType.AliPay) + " je_zfb, "
+                + sum((int)PayType.WxPay) + " je_wx, sum(k.je) je_total from " + LsSk + " k join " + Ls1 + " h on h.id = k.id_bill left join tb_pay p on p.id = k.id_pay"
                 + " left join tb_user u on u.id = h.id_user" + InRange + "group by h.id_user order by h.id_user", new { begin, end });
         }
 

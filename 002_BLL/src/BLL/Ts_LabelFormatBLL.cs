@@ -18,7 +18,7 @@ namespace BLL
         /// <summary>
         /// 标签字段的文字：商品的同名字段（dj_ls 按单价小数位），mc_shop 门店，bm_user 操作员，rq 打印日期
         /// </summary>
-        public string ConvertForamt(string field, Tb_Shopsp_Query item, ParameterModel local)
+        public string ConvertFormat(string field, Tb_Shopsp_Query item, ParameterModel local)
         {
             switch (field)
             {

@@ -1,4 +1,3 @@
-using JalriMex.CcTool.Utility;
 using System;
 using System.IO;
 

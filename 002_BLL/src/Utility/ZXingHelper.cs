@@ -9,7 +9,7 @@ namespace Utility
     /// </summary>
     public static class ZXingHelper
     {
-        public static Bitmap Generate2(string text, int width, int height)
+        public static Bitmap Generate(string text, int width, int height)
         {
             var writer = new BarcodeWriter
             {
