@@ -22,10 +22,7 @@ namespace JalriMex.Tests.Pos.Members
         public HeadOffice(string seed)
         {
             File.WriteAllText(store, seed.Replace('\'', '"'));
-            TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
-            tcp.Start();
-            BaseBLL.ApiUrl = "http://127.0.0.1:" + ((IPEndPoint)tcp.LocalEndpoint).Port + "/";
-            tcp.Stop();
+            BaseBLL.ApiUrl = "http://127.0.0.1:" + Print.PrintStore.FreePort() + "/";
         }
 
         public void Start()

@@ -48,7 +48,7 @@ namespace JalriMex.Tests.Pos.Print
         /// <summary>
         /// 本机一个无人监听的端口
         /// </summary>
-        protected static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
