@@ -129,7 +129,7 @@ namespace UI
             _allpays = new Tb_PayBLL().Get();
             int.TryParse(new Ts_LocalBLL().Get().FirstOrDefault(t => t.bm == "je_digit")?.value ?? "2", out _je_digit);
             _use_morecardxf = new Ts_ParmBLL().Get("use_morecardxf");
-            _id_pay_czk = _allpays.FirstOrDefault(t => t.flag_type == 3)?.id;
+            _id_pay_czk = _allpays.FirstOrDefault(t => t.flag_type == (int)PayFlagType.储值)?.id;
             foreach (Tb_Pay pay in _allpays)
             {
                 Button button = new Button { Name = "pay_" + pay.id, Text = pay.mc, Tag = pay, Font = txtAmount.Font, Size = new Size(100, 40) };
@@ -143,7 +143,7 @@ namespace UI
                 };
                 flpPays.Controls.Add(button);
             }
-            SelectPay(_allpays.FirstOrDefault(t => t.bm == _pay_key) ?? _allpays.FirstOrDefault(t => t.flag_type == 1) ?? _allpays.FirstOrDefault());
+            SelectPay(_allpays.FirstOrDefault(t => t.bm == _pay_key) ?? _allpays.FirstOrDefault(t => t.flag_type == (int)PayFlagType.现金) ?? _allpays.FirstOrDefault());
             Reprice();
         }
 
@@ -210,7 +210,7 @@ namespace UI
         public bool Tender(decimal amount)
         {
             decimal due = Due();
-            string refusal = _pay == null ? "没有可用的支付方式" : (amount <= 0 && due > 0 ? "请输入收款金额" : (amount > due && _pay.flag_type != 1 ? "非现金收款不能大于待收金额" : null));
+            string refusal = _pay == null ? "没有可用的支付方式" : (amount <= 0 && due > 0 ? "请输入收款金额" : (amount > due && _pay.flag_type != (int)PayFlagType.现金 ? "非现金收款不能大于待收金额" : null));
             if (refusal != null)
             {
                 Tip(refusal);

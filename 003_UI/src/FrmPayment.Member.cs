@@ -1,5 +1,6 @@
 using BLL;
 using Model;
+using Model.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -17,7 +18,7 @@ namespace UI
         private bool MemberTender(Td_Pos_Sk sk)
         {
             string bm = _pay.bm?.ToUpper();
-            if (_pay.flag_type != 3 && bm != "99" && bm != "97" && bm != "98" && bm != "94")
+            if (_pay.flag_type != (int)PayFlagType.储值 && bm != "99" && bm != "97" && bm != "98" && bm != "94")
             {
                 return true;
             }
@@ -26,7 +27,7 @@ namespace UI
                 Tip("请先选择会员");
                 return false;
             }
-            if (_pay.flag_type == 3)
+            if (_pay.flag_type == (int)PayFlagType.储值)
             {
                 return CardTender(sk);
             }

@@ -34,32 +34,32 @@ namespace UI
                 {
                     return this.br;
                 }
-                List<Td_Pos_Sk> list = this._sks.Where<Td_Pos_Sk>(this.is_czk_sk).ToList<Td_Pos_Sk>();
-                if (this.select_jfdx && ((YmYkt.param.ykt_enable != "1") && ((list != null) && (list.Count > 0))))
+                List<Td_Pos_Sk> czk_sks = this._sks.Where<Td_Pos_Sk>(this.is_czk_sk).ToList<Td_Pos_Sk>();
+                if (this.select_jfdx && ((YmYkt.param.ykt_enable != "1") && ((czk_sks != null) && (czk_sks.Count > 0))))
                 {
                     Tb_Pay jedx_pay = this._allpays.FirstOrDefault<Tb_Pay>(x => x.bm.ToUpper() == "99");
-                    List<Td_Pos_Sk> list3 = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                    List<Td_Pos_Sk> jfdx_sks = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                         if (jedx_pay != null)
                         {
                             return x.bm_pay == jedx_pay.bm;
                         }
                         return false;
                     }).ToList<Td_Pos_Sk>();
-                    decimal num = 0M;
-                    if ((list3 != null) && (list3.Count > 0))
+                    decimal je_dx = 0M;
+                    if ((jfdx_sks != null) && (jfdx_sks.Count > 0))
                     {
                         // Signed amount of each points-for-cash ("99") line. A line flagged
                         // flag_kc == 1, or one whose je_pay - je_rebate is negative, counts as
                         // -je_pay; any other line counts as je_pay - je_rebate. Example: je_pay
                         // 100 with je_rebate 10 gives 90, while je_pay 30 with flag_kc 1 gives
                         // -30.
-                        num = list3.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate));
+                        je_dx = jfdx_sks.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate));
                     }
                     // Unlike the signed sum, this keeps the gross je_pay of positive, non-flagged
                     // card lines and ignores je_rebate. Flagged or negative lines add 0. The total
                     // is rounded to _je_digit so it can be compared exactly with the card split
                     // below.
-                    decimal num2 = list.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                    decimal je_czk = czk_sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                         if (x.flag_kc != 1)
                         {
                             if ((x.je_pay - x.je_rebate) >= 0M)
@@ -73,10 +73,10 @@ namespace UI
                         }
                         return 0M;
                     }).Digit(this._je_digit);
-                    List<Model.hy_data> list4 = new List<Model.hy_data>();
+                    List<Model.hy_data> hy_datas = new List<Model.hy_data>();
                     foreach (Member_More more in this._member_mores)
                     {
-                        list4.Add(new Model.hy_data { id_hy = more.id_hy, password = more.pwd, je = more.je });
+                        hy_datas.Add(new Model.hy_data { id_hy = more.id_hy, password = more.pwd, je = more.je });
                     }
                     // Only cards with jf <= 0 carry stored-value money here. Their total must be
                     // above zero and must not exceed the bill's je_ys, or the charge is refused
@@ -103,7 +103,7 @@ namespace UI
                     // The card split entered by the user must equal the rounded card amount on the
                     // bill to the cent. Example: card lines of 50 and 30 need Member_More amounts
                     // that add to exactly 80.
-                    if (num2 != this._member_mores.Sum<Member_More>(delegate (Member_More x) {
+                    if (je_czk != this._member_mores.Sum<Member_More>(delegate (Member_More x) {
                         if (x.jf <= 0)
                         {
                             return x.je;
@@ -117,7 +117,7 @@ namespace UI
                         return this.br;
                     }
                     Hashtable hashtable = new Hashtable {
-                        { "je_pay", num2 },
+                        { "je_pay", je_czk },
                         { "auth_code", this._pay_pwd_czk },
                         { "pay_type", 3 },
                         { "dh", this._head.dh },
@@ -126,9 +126,9 @@ namespace UI
                         { "id_hy", this._head.id_hy },
                         { "bm_djlx", this._head.bm_djlx },
                         { "pwd_czk", this._pay_pwd_czk },
-                        { "je_dx", num },
+                        { "je_dx", je_dx },
                         { "je_ys", this._head.je_ys },
-                        { "data", JsonConvert.SerializeObject(list4, "") },
+                        { "data", JsonConvert.SerializeObject(hy_datas, "") },
                         { "flag_notcheck_hypwd", this.hy_isallow_freepay ? 1 : 0 }
                     };
                     // Card deduction and points-for-cash go in one request. je_pay is the gross
@@ -141,26 +141,25 @@ namespace UI
                         // Only the points balance is refreshed from the reply. The stored-value
                         // balance is refreshed further down, from the BatchConsume entry of the
                         // member's default card when there is one.
-                        this._member.jf.jf_qm = new decimal?(result.jf_qm);
+                        this._member.jf.jf_qm = result.jf_qm;
                         if (result.BatchConsume != null)
                         {
-                            hyPayResult result2 = result.BatchConsume.FirstOrDefault<hyPayResult>(delegate (hyPayResult x) {
+                            hyPayResult default_result = result.BatchConsume.FirstOrDefault<hyPayResult>(delegate (hyPayResult x) {
                                 Member_More member_more = this._member_mores.FirstOrDefault<Member_More>(p => (p.id_hy == x.id_hy) && (p.isdefault == "1"));
                                 return member_more != null;
                             });
-                            if (result2 != null)
+                            if (default_result != null)
                             {
-                                this._member.je.je_qm = new decimal?(result2.je_qm);
-                                this._member.je.je_qm_zs = new decimal?(result2.je_qm_zs);
+                                this._member.je.je_qm = default_result.je_qm;
+                                this._member.je.je_qm_zs = default_result.je_qm_zs;
                             }
                         }
                     }
                     if (!this.br.Success)
                     {
-                        string text1 = "储值卡扣款,扣积分失败";
                         if (string.IsNullOrEmpty(this.br.Message.FirstOrDefault<string>()))
                         {
-                            this.br.Message.Add(text1);
+                            this.br.Message.Add("储值卡扣款,扣积分失败");
                         }
                         // Marks the card payment id for rollback so the caller can undo the card
                         // tender after a failed deduction.
@@ -171,21 +170,21 @@ namespace UI
                 else if (this.select_jfdx)
                 {
                     Tb_Pay jedx_pay = this._allpays.FirstOrDefault<Tb_Pay>(x => x.bm.ToUpper() == "99");
-                    List<Td_Pos_Sk> list5 = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                    List<Td_Pos_Sk> jfdx_sks = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                         if (jedx_pay != null)
                         {
                             return x.bm_pay == jedx_pay.bm;
                         }
                         return false;
                     }).ToList<Td_Pos_Sk>();
-                    if ((list5 != null) && (list5.Count > 0))
+                    if ((jfdx_sks != null) && (jfdx_sks.Count > 0))
                     {
                         Hashtable hashtable2 = new Hashtable {
                             { "bm_djlx", this._head.bm_djlx },
                             { "dh", this._head.dh },
                             { "id_bill", this._head.id },
                             { "id_hy", this._member.baseinfo.id },
-                            { "je_dx", list5.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate)) },
+                            { "je_dx", jfdx_sks.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate)) },
                             { "je_ys", this._head.je_ys },
                             { "password", this._pay_pwd_czk },
                             { "flag_notcheck_hypwd", this.hy_isallow_freepay ? 1 : 0 }
@@ -193,22 +192,21 @@ namespace UI
                         this.br = new MemberBLL().MemberJfdx(hashtable2);
                         if (!this.br.Success)
                         {
-                            string text2 = "积分抵现支付失败";
                             if (string.IsNullOrEmpty(this.br.Message.FirstOrDefault<string>()))
                             {
-                                this.br.Message.Add(text2);
+                                this.br.Message.Add("积分抵现支付失败");
                             }
                             return this.br;
                         }
                         hyPay_Jf_dx dx = JsonConvert.DeserializeObject<hyPay_Jf_dx>(this.br.Data.ToString());
-                        this._member.jf.jf_qm = new decimal?(Convert.ToDecimal(dx.jf_qm));
+                        this._member.jf.jf_qm = Convert.ToDecimal(dx.jf_qm);
                     }
                 }
-                else if (((YmYkt.param.ykt_enable != "1") && ((list != null) && (list.Count > 0))) && (list.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate)) != 0M))
+                else if (((YmYkt.param.ykt_enable != "1") && ((czk_sks != null) && (czk_sks.Count > 0))) && (czk_sks.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate)) != 0M))
                 {
                     if (this._use_morecardxf == "1")
                     {
-                        decimal num3 = list.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                        decimal je_czk = czk_sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                             if ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M))
                             {
                                 return -x.je_pay;
@@ -218,7 +216,7 @@ namespace UI
                         // Unlike the points path, this uses the signed, rounded card total and
                         // every card's je regardless of jf. The same upper limit of je_ys and the
                         // non-zero rule apply.
-                        if ((num3 > this._head.je_ys) || (this._member_mores.Sum<Member_More>(x => x.je) == 0M))
+                        if ((je_czk > this._head.je_ys) || (this._member_mores.Sum<Member_More>(x => x.je) == 0M))
                         {
                             this.Log.Info("收款异常,请退出收款界面重新操作2");
                             this.br.Success = false;
@@ -227,17 +225,17 @@ namespace UI
                         }
                         // The log text differs from the message shown to the user; the user sees
                         // the generic "操作3" message.
-                        if (num3 != this._member_mores.Sum<Member_More>(x => x.je))
+                        if (je_czk != this._member_mores.Sum<Member_More>(x => x.je))
                         {
                             this.Log.Info("收款异常,储值卡消费金额与收款金额一致");
                             this.br.Success = false;
                             this.br.Message.Add("收款异常,请退出收款界面重新操作3");
                             return this.br;
                         }
-                        List<Model.hy_data> list6 = new List<Model.hy_data>();
+                        List<Model.hy_data> hy_datas = new List<Model.hy_data>();
                         foreach (Member_More more2 in this._member_mores)
                         {
-                            list6.Add(new Model.hy_data { id_hy = more2.id_hy, password = more2.pwd, je = more2.je });
+                            hy_datas.Add(new Model.hy_data { id_hy = more2.id_hy, password = more2.pwd, je = more2.je });
                         }
                         if ((this._member_mores.Sum<Member_More>(x => x.je) > this._head.je_ys) || (this._member_mores.Sum<Member_More>(x => x.je) == 0M))
                         {
@@ -251,33 +249,32 @@ namespace UI
                             { "dh", this._head.dh },
                             { "flag_type", this._head.flag_type },
                             { "id_bill", this._head.id },
-                            { "data", JsonConvert.SerializeObject(list6, "") }
+                            { "data", JsonConvert.SerializeObject(hy_datas, "") }
                         };
                         this.br = new CzkPayBLL().MoreCardsConsume(hashtable3);
                         if (this.br.Success)
                         {
-                            List<hyPayResult> list7 = JsonConvert.DeserializeObject<List<hyPayResult>>(this.br.Data.ToString());
+                            List<hyPayResult> pay_results = JsonConvert.DeserializeObject<List<hyPayResult>>(this.br.Data.ToString());
                             // The displayed balance is taken from the default card of this member,
                             // and only if that card was actually charged (xf_je > 0).
-                            hyPayResult result3 = list7.FirstOrDefault<hyPayResult>(x => this._member_mores.Any<Member_More>(delegate (Member_More p) {
+                            hyPayResult default_result = pay_results.FirstOrDefault<hyPayResult>(x => this._member_mores.Any<Member_More>(delegate (Member_More p) {
                                 if ((p.id_hy == x.id_hy) && (p.isdefault == "1"))
                                 {
                                     return x.xf_je > 0M;
                                 }
                                 return false;
                             }));
-                            if (result3 != null)
+                            if (default_result != null)
                             {
-                                this._member.je.je_qm = new decimal?(result3.je_qm);
-                                this._member.je.je_qm_zs = new decimal?(result3.je_qm_zs);
+                                this._member.je.je_qm = default_result.je_qm;
+                                this._member.je.je_qm_zs = default_result.je_qm_zs;
                             }
                         }
                         if (!this.br.Success)
                         {
-                            string text3 = "多储值卡扣款";
                             if (string.IsNullOrEmpty(this.br.Message.FirstOrDefault<string>()))
                             {
-                                this.br.Message.Add(text3);
+                                this.br.Message.Add("多储值卡扣款");
                             }
                             this.rollback_sks.Add(this._id_pay_czk);
                             return this.br;
@@ -288,25 +285,24 @@ namespace UI
                         // Single-card path. It needs at least one entry in _member_mores, because
                         // the password of entry 0 is sent; an empty list throws and ends in the
                         // generic failure below.
-                        this.br = new SaveBillBLL().Pay(this._head, this._body, this._lines, list.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate)), PayType.Coupon, this._member_mores[0].pwd, this._head.dh, this.hy_isallow_freepay, this._member, null, "");
+                        this.br = new SaveBillBLL().Pay(this._head, this._body, this._lines, czk_sks.Sum<Td_Pos_Sk>(x => ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M)) ? (0M - x.je_pay) : (x.je_pay - x.je_rebate)), PayType.Coupon, this._member_mores[0].pwd, this._head.dh, this.hy_isallow_freepay, this._member, null, "");
                         if (this.br.Success)
                         {
-                            hyPayResult result5 = JsonConvert.DeserializeObject<hyPayResult>(this.br.Data.ToString());
+                            hyPayResult pay_result = JsonConvert.DeserializeObject<hyPayResult>(this.br.Data.ToString());
                             // The on-screen balance belongs to the current member, so it is
                             // updated only when the charged card is that member's own.
                             if (this._member_mores[0].id_hy == this._member.baseinfo.id)
                             {
-                                this._member.je.je_qm = new decimal?(result5.je_qm);
-                                this._member.je.je_qm_zs = new decimal?(result5.je_qm_zs);
+                                this._member.je.je_qm = pay_result.je_qm;
+                                this._member.je.je_qm_zs = pay_result.je_qm_zs;
                             }
                         }
                     }
                     if (!this.br.Success)
                     {
-                        string text5 = "储值卡扣款失败";
                         if (string.IsNullOrEmpty(this.br.Message.FirstOrDefault<string>()))
                         {
-                            this.br.Message.Add(text5);
+                            this.br.Message.Add("储值卡扣款失败");
                         }
                         this.rollback_sks.Add(this._id_pay_czk);
                         return this.br;
@@ -314,16 +310,15 @@ namespace UI
                 }
                 if (this._ckPay != null)
                 {
-                    List<Td_Pos_Sk> list8 = this._sks.Where<Td_Pos_Sk>(x => x.bm_pay == this._ckPay.bm_pay).ToList<Td_Pos_Sk>();
-                    if ((list8 != null) && (list8.Count > 0))
+                    List<Td_Pos_Sk> ck_sks = this._sks.Where<Td_Pos_Sk>(x => x.bm_pay == this._ckPay.bm_pay).ToList<Td_Pos_Sk>();
+                    if ((ck_sks != null) && (ck_sks.Count > 0))
                     {
                         this.br = new Tb_Hy_TimeCardBLL().ckxf(this._member, this._head, this._body, ref this._timescard);
                         if (!this.br.Success)
                         {
-                            string text4 = "次卡支付失败";
                             if (string.IsNullOrEmpty(this.br.Message.FirstOrDefault<string>()))
                             {
-                                this.br.Message.Add(text4);
+                                this.br.Message.Add("次卡支付失败");
                             }
                             return this.br;
                         }
@@ -335,14 +330,14 @@ namespace UI
                 if (((this._member != null) && (this._coupons_select.Count<CouponModel>() == 0)) && this._isPay)
                 {
                     Hashtable hashtable4 = new Hashtable();
-                    List<Tb_Shopsp_Coupon> list10 = new List<Tb_Shopsp_Coupon>();
-                    List<Tb_Spfl> list11 = new Tb_SpflBLL().GetList();
+                    List<Tb_Shopsp_Coupon> coupon_sps = new List<Tb_Shopsp_Coupon>();
+                    List<Tb_Spfl> spfls = new Tb_SpflBLL().GetList();
                     foreach (Line item in this._lines)
                     {
-                        Tb_Spfl spfl = list11.FirstOrDefault<Tb_Spfl>(x => x.id == item.id_sp);
-                        list10.Add(new Tb_Shopsp_Coupon { barcode = item.barcode, bm_sp = item.bm, dj = item.dj, je = item.je, je_pay = item.je_ys, mc_sp = item.mc, sl = item.sl, sp = item.id_sp, sp_type = (spfl != null) ? spfl.path : null, xh = item.xh });
+                        Tb_Spfl spfl = spfls.FirstOrDefault<Tb_Spfl>(x => x.id == item.id_sp);
+                        coupon_sps.Add(new Tb_Shopsp_Coupon { barcode = item.barcode, bm_sp = item.bm, dj = item.dj, je = item.je, je_pay = item.je_ys, mc_sp = item.mc, sl = item.sl, sp = item.id_sp, sp_type = (spfl != null) ? spfl.path : null, xh = item.xh });
                     }
-                    string str = JsonConvert.SerializeObject(list10, "");
+                    string orderItem = JsonConvert.SerializeObject(coupon_sps, "");
                     hashtable4.Add("couponId", (this._coupon != null) ? this._coupon.couponId : null);
                     hashtable4.Add("dh", this._head.dh);
                     hashtable4.Add("je", this._lines.Sum<Line>(x => x.je));
@@ -351,11 +346,11 @@ namespace UI
                     // lines present, it becomes the signed total of all payment lines minus those
                     // two groups, floored at 0. Example: 100 total, 20 points and 10 coupon gives
                     // 70.
-                    decimal num = this._head.je_ys;
+                    decimal je_pay = this._head.je_ys;
                     if (new Ts_ParmBLL().Get("coupon_dxyhje_nomansong") == "1")
                     {
                         Tb_Pay jedx_pay = this._allpays.FirstOrDefault<Tb_Pay>(x => x.bm.ToUpper() == "99");
-                        List<Td_Pos_Sk> list12 = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                        List<Td_Pos_Sk> jfdx_sks = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                             if (jedx_pay != null)
                             {
                                 return x.bm_pay == jedx_pay.bm;
@@ -363,41 +358,41 @@ namespace UI
                             return false;
                         }).ToList<Td_Pos_Sk>();
                         Tb_Pay hyq_pay = this._allpays.Where<Tb_Pay>(x => x.bm.ToUpper() == "97").FirstOrDefault<Tb_Pay>();
-                        List<Td_Pos_Sk> list13 = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                        List<Td_Pos_Sk> hyq_sks = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                             if (hyq_pay != null)
                             {
                                 return x.bm_pay == hyq_pay.bm;
                             }
                             return false;
                         }).ToList<Td_Pos_Sk>();
-                        if ((list12.Count<Td_Pos_Sk>() > 0) || (list13.Count<Td_Pos_Sk>() > 0))
+                        if ((jfdx_sks.Count<Td_Pos_Sk>() > 0) || (hyq_sks.Count<Td_Pos_Sk>() > 0))
                         {
-                            num = this._sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                            je_pay = this._sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                                 if ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M))
                                 {
                                     return -x.je_pay;
                                 }
                                 return (x.je_pay - x.je_rebate);
-                            }) - list12.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                            }) - jfdx_sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                                 if ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M))
                                 {
                                     return -x.je_pay;
                                 }
                                 return (x.je_pay - x.je_rebate);
-                            }) - list13.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                            }) - hyq_sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                                 if ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M))
                                 {
                                     return -x.je_pay;
                                 }
                                 return (x.je_pay - x.je_rebate);
                             });
-                            if (num <= 0M)
+                            if (je_pay <= 0M)
                             {
-                                num = 0M;
+                                je_pay = 0M;
                             }
                         }
                     }
-                    hashtable4.Add("je_pay", num);
+                    hashtable4.Add("je_pay", je_pay);
                     if (this._member != null)
                     {
                         hashtable4.Add("member", this._member.baseinfo.id);
@@ -405,7 +400,7 @@ namespace UI
                         hashtable4.Add("member_name", this._member.baseinfo.name);
                         hashtable4.Add("member_phone", this._member.baseinfo.phone);
                     }
-                    hashtable4.Add("orderItem", str);
+                    hashtable4.Add("orderItem", orderItem);
                     BaseResult result6 = new CouponBLL().ConsumeById(hashtable4);
                     if (result6.Success)
                     {
@@ -428,33 +423,33 @@ namespace UI
                 if (((this._coupons_select != null) && (this._coupons_select.Count > 0)) && this._isPay)
                 {
                     Hashtable hashtable6 = new Hashtable();
-                    List<Tb_Shopsp_Coupon> list14 = new List<Tb_Shopsp_Coupon>();
-                    List<Tb_Spfl> list15 = new Tb_SpflBLL().GetList();
+                    List<Tb_Shopsp_Coupon> coupon_sps = new List<Tb_Shopsp_Coupon>();
+                    List<Tb_Spfl> spfls = new Tb_SpflBLL().GetList();
                     foreach (Line item in this._lines)
                     {
-                        Tb_Spfl spfl2 = list15.FirstOrDefault<Tb_Spfl>(x => x.id == item.id_sp);
-                        list14.Add(new Tb_Shopsp_Coupon { barcode = item.barcode, bm_sp = item.bm, dj = item.dj, je = item.je, je_pay = item.je_ys, mc_sp = item.mc, sl = item.sl, sp = item.id_sp, sp_type = (spfl2 != null) ? spfl2.path : null, xh = item.xh });
+                        Tb_Spfl spfl2 = spfls.FirstOrDefault<Tb_Spfl>(x => x.id == item.id_sp);
+                        coupon_sps.Add(new Tb_Shopsp_Coupon { barcode = item.barcode, bm_sp = item.bm, dj = item.dj, je = item.je, je_pay = item.je_ys, mc_sp = item.mc, sl = item.sl, sp = item.id_sp, sp_type = (spfl2 != null) ? spfl2.path : null, xh = item.xh });
                     }
-                    string str3 = string.Empty;
+                    string couponIds = string.Empty;
                     foreach (CouponModel model in this._coupons_select)
                     {
-                        str3 = str3 + model.couponId + ",";
+                        couponIds = couponIds + model.couponId + ",";
                     }
                     // Removes the trailing comma from the joined ids, so "a,b," becomes "a,b".
-                    if (str3.Length > 1)
+                    if (couponIds.Length > 1)
                     {
-                        str3 = str3.Substring(0, str3.Length - 1);
+                        couponIds = couponIds.Substring(0, couponIds.Length - 1);
                     }
-                    this.Log.Info("优惠券消费 优惠券id:" + str3 + "   会员id:" + this._member?.baseinfo?.id);
-                    string str2 = JsonConvert.SerializeObject(list14, "");
-                    hashtable6.Add("couponId", str3);
+                    this.Log.Info("优惠券消费 优惠券id:" + couponIds + "   会员id:" + this._member?.baseinfo?.id);
+                    string orderItem = JsonConvert.SerializeObject(coupon_sps, "");
+                    hashtable6.Add("couponId", couponIds);
                     hashtable6.Add("dh", this._head.dh);
                     hashtable6.Add("je", this._lines.Sum<Line>(x => x.je));
                     decimal num5 = this._head.je_ys;
                     if (new Ts_ParmBLL().Get("coupon_dxyhje_nomansong") == "1")
                     {
                         Tb_Pay jedx_pay = this._allpays.FirstOrDefault<Tb_Pay>(x => x.bm.ToUpper() == "99");
-                        List<Td_Pos_Sk> list16 = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                        List<Td_Pos_Sk> jfdx_sks = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                             if (jedx_pay != null)
                             {
                                 return x.bm_pay == jedx_pay.bm;
@@ -462,14 +457,14 @@ namespace UI
                             return false;
                         }).ToList<Td_Pos_Sk>();
                         Tb_Pay hyq_pay = this._allpays.Where<Tb_Pay>(x => x.bm.ToUpper() == "97").FirstOrDefault<Tb_Pay>();
-                        List<Td_Pos_Sk> list17 = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                        List<Td_Pos_Sk> hyq_sks = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                             if (hyq_pay != null)
                             {
                                 return x.bm_pay == hyq_pay.bm;
                             }
                             return false;
                         }).ToList<Td_Pos_Sk>();
-                        if ((list16.Count<Td_Pos_Sk>() > 0) || (list17.Count<Td_Pos_Sk>() > 0))
+                        if ((jfdx_sks.Count<Td_Pos_Sk>() > 0) || (hyq_sks.Count<Td_Pos_Sk>() > 0))
                         {
                             num5 = this._sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                                 if ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M))
@@ -477,13 +472,13 @@ namespace UI
                                     return -x.je_pay;
                                 }
                                 return (x.je_pay - x.je_rebate);
-                            }) - list16.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                            }) - jfdx_sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                                 if ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M))
                                 {
                                     return -x.je_pay;
                                 }
                                 return (x.je_pay - x.je_rebate);
-                            }) - list17.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                            }) - hyq_sks.Sum<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                                 if ((x.flag_kc == 1) || ((x.je_pay - x.je_rebate) < 0M))
                                 {
                                     return -x.je_pay;
@@ -504,7 +499,7 @@ namespace UI
                         hashtable6.Add("member_name", this._member.baseinfo.name);
                         hashtable6.Add("member_phone", this._member.baseinfo.phone);
                     }
-                    hashtable6.Add("orderItem", str2);
+                    hashtable6.Add("orderItem", orderItem);
                     // this.br now holds the coupon result. A failure here is logged but not
                     // returned, so later steps still run and the method may end by returning this
                     // failure.
@@ -546,9 +541,8 @@ namespace UI
                             return this.br;
                         }
                     }
-                    Tb_Pay couponPay = null;
-                    couponPay = this._allpays.FirstOrDefault<Tb_Pay>(x => x.bm.ToUpper() == "94");
-                    IEnumerable<Td_Pos_Sk> enumerable = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
+                    Tb_Pay couponPay = this._allpays.FirstOrDefault<Tb_Pay>(x => x.bm.ToUpper() == "94");
+                    IEnumerable<Td_Pos_Sk> coupon_sks = this._sks.Where<Td_Pos_Sk>(delegate (Td_Pos_Sk x) {
                         if (couponPay != null)
                         {
                             return x.bm_pay == couponPay.bm;
@@ -564,7 +558,7 @@ namespace UI
                         try
                         {
                             douyinCoupon_result result7 = JsonConvert.DeserializeObject<douyinCoupon_result>(this.br.Data.ToString());
-                            foreach (Td_Pos_Sk sk in enumerable)
+                            foreach (Td_Pos_Sk sk in coupon_sks)
                             {
                                 if (string.IsNullOrEmpty(sk.bm_yhq))
                                 {
@@ -584,24 +578,24 @@ namespace UI
                 }
                 // Cost lines are recorded for items that have id_gj but no id_yyyh and are not
                 // gifts (isgiving != 1). The result of AddSPCapCash is not checked.
-                IEnumerable<Line> source = this._lines.Where<Line>(delegate (Line x) {
+                IEnumerable<Line> gj_lines = this._lines.Where<Line>(delegate (Line x) {
                     if (string.IsNullOrEmpty(x.id_yyyh) && !string.IsNullOrEmpty(x.id_gj))
                     {
                         return x.isgiving != 1;
                     }
                     return false;
                 });
-                if (source.Count<Line>() > 0)
+                if (gj_lines.Count<Line>() > 0)
                 {
-                    List<sp_cash_info> temp_list = new List<sp_cash_info>();
-                    source.Foreach<Line>(delegate (Line item) {
-                        temp_list.Add(new sp_cash_info { id_sp = item.id_sp, bm_sp = item.bm, mc_sp = item.mc, bm_ys = item.bm_ys, mc_ys = item.mc_ys, bz = item.bz, gg_price = item.gg_price, spec_price_yj = item.spec_price_yj, id_gj = item.id_gj, isbasegx = item.isbasegx, isgg = item.isgg, isnew = item.isnew, ispack = item.ispack, iszs = item.iszs, je = item.je, je_ys = item.je_ys, pagent_bm_ys = item.pagent_bm_ys, pagent_mc_ys = item.pagent_mc_ys, pagent_px = item.pagent_px, sl = item.sl, spgg_id_ggcap = item.spgg_id_ggcap, spgg_id_unit = item.spgg_id_unit, spgg_xs_unit = item.spgg_xs_unit, spgg_xs_unittop = item.spgg_xs_unittop, xh = item.xh, spxx_cap = item.spxx_cap, spxx_cash = item.spxx_cash });
+                    List<sp_cash_info> cash_infos = new List<sp_cash_info>();
+                    gj_lines.Foreach<Line>(delegate (Line item) {
+                        cash_infos.Add(new sp_cash_info { id_sp = item.id_sp, bm_sp = item.bm, mc_sp = item.mc, bm_ys = item.bm_ys, mc_ys = item.mc_ys, bz = item.bz, gg_price = item.gg_price, spec_price_yj = item.spec_price_yj, id_gj = item.id_gj, isbasegx = item.isbasegx, isgg = item.isgg, isnew = item.isnew, ispack = item.ispack, iszs = item.iszs, je = item.je, je_ys = item.je_ys, pagent_bm_ys = item.pagent_bm_ys, pagent_mc_ys = item.pagent_mc_ys, pagent_px = item.pagent_px, sl = item.sl, spgg_id_ggcap = item.spgg_id_ggcap, spgg_id_unit = item.spgg_id_unit, spgg_xs_unit = item.spgg_xs_unit, spgg_xs_unittop = item.spgg_xs_unittop, xh = item.xh, spxx_cap = item.spxx_cap, spxx_cash = item.spxx_cash });
                     });
                     Hashtable arg = new Hashtable();
                     arg.Add("id", this._head.id);
                     arg.Add("dh", this._head.dh);
                     arg.Add("id_jbr", this._head.id_jbr ?? "");
-                    arg.Add("json_param", JsonConvert.SerializeObject(temp_list, ""));
+                    arg.Add("json_param", JsonConvert.SerializeObject(cash_infos, ""));
                     arg.Add("bz", this._head.bz);
                     new Tb_ShopspBLL().AddSPCapCash(arg);
                 }

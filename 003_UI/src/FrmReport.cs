@@ -154,7 +154,6 @@ namespace UI
 
         private void Menu_Click(object sender, EventArgs e)
         {
-            var screen = Screen.PrimaryScreen.Bounds.Width;
             // Only Label senders are handled. The label's Name selects the report.
             if (!(sender is Label label)) return;
             _reportType = label.Name;

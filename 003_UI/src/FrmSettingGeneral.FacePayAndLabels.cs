@@ -76,13 +76,8 @@ namespace UI
 
             using (MaskPanel mask = new MaskPanel(this, 10, true))
             {
-                BaseResult br = new BaseResult();
                 // Registration runs off the UI thread; the mask covers the form until it finishes.
-                br = await Task.Run<BaseResult>(() =>
-                {
-                    br = new WxFacePayBLL().Regist(htPost);
-                    return br;
-                });
+                BaseResult br = await Task.Run(() => new WxFacePayBLL().Regist(htPost));
 
                 // The serial number box is only overwritten on a successful reply that carries
                 // data; otherwise its old value stays.

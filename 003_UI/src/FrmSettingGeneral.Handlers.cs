@@ -123,7 +123,7 @@ namespace UI
                 new Model.Ts_Local(){bm="cl_je",value=cb_base_cl.SelectedValue.ToString()},
                 new Model.Ts_Local(){bm="base_jfdx_canjf",value=ck_base_jfdx_canjf.Checked?"1":"0"},
                 new Model.Ts_Local(){bm="base_hy_yh_tx",value=ck_base_hy_yh_tx.Checked?"1":"0"},
-                new Model.Ts_Local{bm="pos_gd_maxcount",value=txt_pos_gd_maxcount.Text.ToString()},
+                new Model.Ts_Local{bm="pos_gd_maxcount",value=txt_pos_gd_maxcount.Text},
                 #endregion
 
                 #region 电子秤
@@ -152,16 +152,16 @@ namespace UI
                 new Model.Ts_Local{bm="pos_spinput_queryhy",value= cb_pos_spinput_queryhy.Checked?"1":"0" },
 
                 //未上传交易
-                new Model.Ts_Local{bm="noupload_min_je",value=txt_noupload_min_je.Text.ToString()},
-                new Model.Ts_Local{bm="noupload_max_je",value=txt_noupload_max_je.Text.ToString()},
-                new Model.Ts_Local{bm="noupload_bs",value=txt_noupload_bs.Text.ToString()},
+                new Model.Ts_Local{bm="noupload_min_je",value=txt_noupload_min_je.Text},
+                new Model.Ts_Local{bm="noupload_max_je",value=txt_noupload_max_je.Text},
+                new Model.Ts_Local{bm="noupload_bs",value=txt_noupload_bs.Text},
                 #endregion
 
                 #region 超赢计算
                 new Model.Ts_Local{bm="wx_facepay_start",value=cb_wx_facepay_start.Checked?"1":"0"},
-                new Model.Ts_Local{bm="wx_facepay_mch",value=txt_wx_facepay_mch.Text.ToString()},
-                new Model.Ts_Local{bm="wx_facepay_mac",value=txt_wx_facepay_mac.Text.ToString()},
-                new Model.Ts_Local{bm="wx_facepay_devicesn",value=txt_wx_facepay_devicesn.Text.ToString()},
+                new Model.Ts_Local{bm="wx_facepay_mch",value=txt_wx_facepay_mch.Text},
+                new Model.Ts_Local{bm="wx_facepay_mac",value=txt_wx_facepay_mac.Text},
+                new Model.Ts_Local{bm="wx_facepay_devicesn",value=txt_wx_facepay_devicesn.Text},
                 new Model.Ts_Local{bm="wx_facepay_xh",value=cb_wx_facepay_xh.SelectedValue.ToString()},
                 #endregion
             };
@@ -206,7 +206,7 @@ namespace UI
             if (cb_wx_facepay_start.Checked && !string.IsNullOrEmpty(txt_wx_facepay_devicesn.Text))
             {
                 //超赢POS小票打印程序会通过此文件找SN,如果文件中没有SN,通过打印程序无法调用超赢秤
-                TextUtil.WriteToFileUTF8(@"C:\serial.txt", txt_wx_facepay_devicesn.Text.ToString(), true);
+                TextUtil.WriteToFileUTF8(@"C:\serial.txt", txt_wx_facepay_devicesn.Text, true);
             }
             //保存条码标签
             IniUtil p_ini = new IniUtil(printlableSettingIni);
@@ -271,9 +271,6 @@ namespace UI
             {
                 box.Image = UI.Properties.Resources.check_off;
             }
-            // The restart flag is set on every toggle, even if the box is switched back to its
-            // starting state.
-            _isNeedRestart = true;
         }
 
 
@@ -292,7 +289,6 @@ namespace UI
                 lbl_zdml_tip.Text = "例如：12.40抹零到12.00，15.90抹零到15.50";
             }
             else { lbl_zdml_tip.Visible = false; }
-            _isNeedRestart = true;
         }
         private void cb_SpAutoML_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -307,7 +303,6 @@ namespace UI
                 lbl_dpml_tip.Text = "例如：12.40抹零到12.00，15.90抹零到15.50";
             }
             else { lbl_dpml_tip.Visible = false; }
-            _isNeedRestart = true;
         }
         private void cb_bak_CheckedChanged(object sender, EventArgs e)
         {
@@ -575,7 +570,7 @@ namespace UI
             // Restarting the audio service runs in the background because of the fixed 5-second
             // wait. When the stop or start throws, the error is shown instead of "finished".
             this.DoWorkAsync(
-                 (br) =>
+                 (message) =>
                  {
                      ServiceController serviceController = new ServiceController("Audiosrv");
                      try
@@ -593,14 +588,14 @@ namespace UI
                      catch (Exception ex)
                      {
                          Console.WriteLine(ex.Message);
-                         br = "修复失败," + ex.Message;
+                         message = "修复失败," + ex.Message;
                      }
-                     return br;
+                     return message;
 
                  },
-                 (br) =>
+                 (message) =>
                  {
-                     using (Utility.Messages dia = new Utility.Messages(br as string ?? "修复完成,请重新播放"))
+                     using (Utility.Messages dia = new Utility.Messages(message as string ?? "修复完成,请重新播放"))
                      {
                          dia.ShowDialog(this);
                      }
@@ -703,25 +698,25 @@ namespace UI
                 // otherwise. Unparsable text counts as 0, so "ab" with up becomes "01".
                 if (time_b_mm.Focused)
                 {
-                    int.TryParse(time_b_mm.Text, out int zfb_mm);
-                    zfb_mm++;
+                    int.TryParse(time_b_mm.Text, out int mm);
+                    mm++;
                     // At the range ends (59 minutes, 23 hours, or 0 going down) the click does
                     // nothing; the value does not wrap around.
-                    if (zfb_mm > 59)
+                    if (mm > 59)
                     {
                         return;
                     }
-                    time_b_mm.Text = zfb_mm.ToString().PadLeft(2, '0');
+                    time_b_mm.Text = mm.ToString().PadLeft(2, '0');
                 }
                 else
                 {
-                    int.TryParse(time_b_hh.Text, out int zfb_hh);
-                    zfb_hh++;
-                    if (zfb_hh > 23)
+                    int.TryParse(time_b_hh.Text, out int hh);
+                    hh++;
+                    if (hh > 23)
                     {
                         return;
                     }
-                    time_b_hh.Text = zfb_hh.ToString().PadLeft(2, '0');
+                    time_b_hh.Text = hh.ToString().PadLeft(2, '0');
 
                 }
 
@@ -731,23 +726,23 @@ namespace UI
             {
                 if (time_b_mm.Focused)
                 {
-                    int.TryParse(time_b_mm.Text, out int zfb_mm);
-                    zfb_mm--;
-                    if (zfb_mm < 0)
+                    int.TryParse(time_b_mm.Text, out int mm);
+                    mm--;
+                    if (mm < 0)
                     {
                         return;
                     }
-                    time_b_mm.Text = zfb_mm.ToString().PadLeft(2, '0');
+                    time_b_mm.Text = mm.ToString().PadLeft(2, '0');
                 }
                 else
                 {
-                    int.TryParse(time_b_hh.Text, out int zfb_hh);
-                    zfb_hh--;
-                    if (zfb_hh < 0)
+                    int.TryParse(time_b_hh.Text, out int hh);
+                    hh--;
+                    if (hh < 0)
                     {
                         return;
                     }
-                    time_b_hh.Text = zfb_hh.ToString().PadLeft(2, '0');
+                    time_b_hh.Text = hh.ToString().PadLeft(2, '0');
 
                 }
 
@@ -760,23 +755,23 @@ namespace UI
             {
                 if (time_e_mm.Focused)
                 {
-                    int.TryParse(time_e_mm.Text, out int zfb_mm);
-                    zfb_mm++;
-                    if (zfb_mm > 59)
+                    int.TryParse(time_e_mm.Text, out int mm);
+                    mm++;
+                    if (mm > 59)
                     {
                         return;
                     }
-                    time_e_mm.Text = zfb_mm.ToString().PadLeft(2, '0');
+                    time_e_mm.Text = mm.ToString().PadLeft(2, '0');
                 }
                 else
                 {
-                    int.TryParse(time_e_hh.Text, out int zfb_hh);
-                    zfb_hh++;
-                    if (zfb_hh > 23)
+                    int.TryParse(time_e_hh.Text, out int hh);
+                    hh++;
+                    if (hh > 23)
                     {
                         return;
                     }
-                    time_e_hh.Text = zfb_hh.ToString().PadLeft(2, '0');
+                    time_e_hh.Text = hh.ToString().PadLeft(2, '0');
 
                 }
 
@@ -786,23 +781,23 @@ namespace UI
             {
                 if (time_e_mm.Focused)
                 {
-                    int.TryParse(time_e_mm.Text, out int zfb_mm);
-                    zfb_mm--;
-                    if (zfb_mm < 0)
+                    int.TryParse(time_e_mm.Text, out int mm);
+                    mm--;
+                    if (mm < 0)
                     {
                         return;
                     }
-                    time_e_mm.Text = zfb_mm.ToString().PadLeft(2, '0');
+                    time_e_mm.Text = mm.ToString().PadLeft(2, '0');
                 }
                 else
                 {
-                    int.TryParse(time_e_hh.Text, out int zfb_hh);
-                    zfb_hh--;
-                    if (zfb_hh < 0)
+                    int.TryParse(time_e_hh.Text, out int hh);
+                    hh--;
+                    if (hh < 0)
                     {
                         return;
                     }
-                    time_e_hh.Text = zfb_hh.ToString().PadLeft(2, '0');
+                    time_e_hh.Text = hh.ToString().PadLeft(2, '0');
 
                 }
 

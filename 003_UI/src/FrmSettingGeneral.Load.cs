@@ -134,10 +134,10 @@ namespace UI
             }
 
             //基础参数 开启语音播报
-            var sk_bb_val = tsLocals.FirstOrDefault(t => t.bm == "open_speech_yybb")?.value;
-            if (!string.IsNullOrEmpty(sk_bb_val))
+            var yybb = tsLocals.FirstOrDefault(t => t.bm == "open_speech_yybb")?.value;
+            if (!string.IsNullOrEmpty(yybb))
             {
-                ck_base_yybb.Checked = sk_bb_val == "1" ? true : false;
+                ck_base_yybb.Checked = yybb == "1" ? true : false;
             }
             else
             {
@@ -230,7 +230,7 @@ namespace UI
             cb_SpAutoML.ValueMember = "Value";
 
             //基础参数 商品排序
-            Dictionary<string, string> focusPosDictionary = new Dictionary<string, string>
+            Dictionary<string, string> spOrderByDictionary = new Dictionary<string, string>
             {
                 { LangUtil.GetLanguageText("默认排序"), "0"},
                 { LangUtil.GetLanguageText("按商品编码"), "bm"},
@@ -241,7 +241,7 @@ namespace UI
                 { LangUtil.GetLanguageText("按商品销量排序"),"salecount_desc"},
                 { LangUtil.GetLanguageText("按商品热度排序"),"hot_desc"}
             };
-            cb_sp_orderby.DataSource = new BindingSource(focusPosDictionary, null);
+            cb_sp_orderby.DataSource = new BindingSource(spOrderByDictionary, null);
             cb_sp_orderby.DisplayMember = "Key";
             cb_sp_orderby.ValueMember = "Value";
             //基础参数 订单列表 货币别
@@ -357,10 +357,10 @@ namespace UI
                 ck_base_payfail_canhand.Checked = canhand == "0" ? false : true;
             }
             ck_base_payfail_canhand.Tag = "base_payfail_canhand";
-            var canofps = tsLocals.FirstOrDefault(t => t.bm == "base_onlinepay_first")?.value ?? "0";
-            if (!string.IsNullOrEmpty(canofps))
+            var onlinepay_first = tsLocals.FirstOrDefault(t => t.bm == "base_onlinepay_first")?.value ?? "0";
+            if (!string.IsNullOrEmpty(onlinepay_first))
             {
-                ck_base_onlinepay_first.Checked = canofps == "0" ? false : true;
+                ck_base_onlinepay_first.Checked = onlinepay_first == "0" ? false : true;
             }
             ck_base_onlinepay_first.Tag = "base_onlinepay_first";
 
@@ -476,10 +476,6 @@ namespace UI
             {
                 ck_realtimepromotion.Checked = false;
             }
-            // The flag is cleared after every programmatic assignment above, so changes that
-            // handlers reacted to during loading are not counted as user changes needing a
-            // restart.
-            _isNeedRestart = false;
             // Wider screens stretch the rows. For example, with a 1366 wide container, value
             // panels become 866 and full-width labels become 1316.
             if (this.container.Width > 1024)
@@ -543,7 +539,7 @@ namespace UI
             {
                 // A parameter code with no entry in Parm_Pos_Code is skipped, so it disables
                 // nothing.
-                string tagEquals = Parm_Pos_Code.ContainsKey(item.parmcode) ? Parm_Pos_Code[item.parmcode].ToString() : string.Empty;
+                string tagEquals = Parm_Pos_Code.ContainsKey(item.parmcode) ? Parm_Pos_Code[item.parmcode] : string.Empty;
                 if (!string.IsNullOrEmpty(tagEquals))
                 {
                     foreach (Control result in FindControlsByTag(container, tagEquals))
@@ -741,10 +737,7 @@ namespace UI
             cb_wx_facepay_start_CheckedChanged(cb_wx_facepay_start, null);
             // The handler is attached only after the model has been set, so loading does not
             // trigger verification. Only later selection changes do.
-            cb_wx_facepay_xh.SelectedIndexChanged += (_o, _e) =>
-            {
-                btn_wx_facepay_Verify_Click(null, null);
-            };
+            cb_wx_facepay_xh.SelectedIndexChanged += RunFacePayVerify;
             #endregion
 
             // This runs last so the scroll setup sees the final sizes and visibility of all rows.

@@ -15,8 +15,6 @@ namespace UI
 {
     public partial class FrmSettingGeneral : FormBase
     {
-        //记录收银机配置页面 是否需要重启 winform
-        private bool _isNeedRestart = false;
         private FrmKeyboardNew frmKeyboard;
         private IContainer components;
         private Panel header;
@@ -326,7 +324,6 @@ namespace UI
         /// </summary>
         private void btnGoback_Click(object sender, EventArgs e)
         {
-            Form frmKeyboardNew = null;
             // Closing a form removes it from Application.OpenForms. Enumeration must stop right
             // after the Close call, because carrying on over the changed collection throws
             // InvalidOperationException. As a result, only the first open on-screen keyboard is
@@ -335,8 +332,7 @@ namespace UI
             {
                 if (form is FrmKeyboardNew)
                 {
-                    frmKeyboardNew = form;
-                    frmKeyboardNew.Close();
+                    form.Close();
                     break;
                 }
             }

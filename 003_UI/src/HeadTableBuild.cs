@@ -152,7 +152,7 @@ namespace UI
 
             }
             //上一单
-            Label SYDLabeal = new Label()
+            Label SYDLabel = new Label()
             {
                 AutoSize = false,
                 ForeColor = _frmLsTable._reportColDetails.theme_color == "black" ? Color.White : Color.Black,
@@ -165,10 +165,10 @@ namespace UI
             // The three value labels are named "before_ys", "before_ss" and "before_zl" so they
             // can be found later by name and updated with the last sale's figures. Renaming them
             // breaks that lookup.
-            flp.Controls.Add(SYDLabeal);
+            flp.Controls.Add(SYDLabel);
 
             //应收
-            Label BeforeYSLabeal = new Label()
+            Label BeforeYSLabel = new Label()
             {
                 AutoSize = false,
                 ForeColor = _frmLsTable._reportColDetails.theme_color == "black" ? Color.White : Color.Black,
@@ -178,7 +178,7 @@ namespace UI
                 Margin = new Padding(5, 0, 0, 0),
                 TextAlign = ContentAlignment.MiddleCenter
             };
-            flp.Controls.Add(BeforeYSLabeal);
+            flp.Controls.Add(BeforeYSLabel);
             // The value labels are 30 pixels tall with 10-pixel top and bottom margins, which
             // centres them in the 50-pixel panel.
             Label BeforeYS = new Label()
@@ -195,7 +195,7 @@ namespace UI
             flp.Controls.Add(BeforeYS);
 
             //实收
-            Label beforeSSLabeal = new Label()
+            Label beforeSSLabel = new Label()
             {
                 AutoSize = false,
                 ForeColor = _frmLsTable._reportColDetails.theme_color == "black" ? Color.White : Color.Black,
@@ -205,7 +205,7 @@ namespace UI
                 Margin = new Padding(5, 0, 0, 0),
                 TextAlign = ContentAlignment.MiddleCenter
             };
-            flp.Controls.Add(beforeSSLabeal);
+            flp.Controls.Add(beforeSSLabel);
             Label beforeSS = new Label()
             {
                 Name = "before_ss",
@@ -220,7 +220,7 @@ namespace UI
             flp.Controls.Add(beforeSS);
 
             //找零
-            Label beforeZLLabeal = new Label()
+            Label beforeZLLabel = new Label()
             {
                 AutoSize = false,
                 ForeColor = _frmLsTable._reportColDetails.theme_color == "black" ? Color.White : Color.Black,
@@ -230,7 +230,7 @@ namespace UI
                 Margin = new Padding(5, 0, 0, 0),
                 TextAlign = ContentAlignment.MiddleCenter
             };
-            flp.Controls.Add(beforeZLLabeal);
+            flp.Controls.Add(beforeZLLabel);
             Label beforeZL = new Label()
             {
                 Name = "before_zl",
@@ -280,10 +280,10 @@ namespace UI
                                     // Because the 批发 case is handled above, the first branch of
                                     // this conditional is never taken here. In practice the
                                     // minimum is dj_hy, dj_hy2 or dj_hy3.
-                                    decimal minPirce = member.baseinfo.flag_yhlx == (int)YHLX.批发 ? l.dj_ls :
+                                    decimal minPrice = member.baseinfo.flag_yhlx == (int)YHLX.批发 ? l.dj_ls :
                                                    (member.baseinfo.flag_yhlx == (int)YHLX.批发2 ? l.dj_hy : (member.baseinfo.flag_yhlx == (int)YHLX.批发3 ? l.dj_hy2 : l.dj_hy3));
                                     // A minimum of 0 means no minimum is set, so the flag is kept.
-                                    if (minPirce != 0 && l.dj > minPirce)
+                                    if (minPrice != 0 && l.dj > minPrice)
                                     {
                                         l.flag_dj = 0;
                                     }
@@ -310,7 +310,7 @@ namespace UI
         {
             try
             {
-                var label1 = _Panle_Retail.Controls.Find("btnMember", true).FirstOrDefault() as Control;
+                var label1 = _Panle_Retail.Controls.Find("btnMember", true).FirstOrDefault();
                 if (label1 is Label)
                 {
                     label1.Tag = _frmLsTable._member;
@@ -322,7 +322,6 @@ namespace UI
                 }
                 //更新界面会员价和会员积分信息
                 BLL.PriceFactory priceFactory = new BLL.PriceFactory();
-                _Panle_Retail.Controls.Find<FlowLayoutPanel>(false).FirstOrDefault();
 
                 var memberPrice = priceFactory.Create();
                 var list = _frmLsTable._lines;
@@ -350,7 +349,7 @@ namespace UI
         /// </summary>
         public void btnyyy_Click(object sender, EventArgs e)
         {
-            var control = _Panle_Retail.Controls.Find("btnyyy", true).FirstOrDefault() as Control;
+            var control = _Panle_Retail.Controls.Find("btnyyy", true).FirstOrDefault();
             if (control is Label labelyyy)
             {
                 using (FrmWaiter frm = new FrmWaiter(_frmLsTable._user))

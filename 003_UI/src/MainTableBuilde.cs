@@ -45,7 +45,7 @@ namespace UI
             titlemenus = new List<MenuEntity>
             {
                     new MenuEntity{Name="更多功能",Code="btnMore" ,  Image = Properties.Resources.btn_more, Sort=10} ,
-                    new MenuEntity{Name="???",Code="btnyiwen" ,  Image = Properties.Resources.yiwen, Sort=20},
+                    new MenuEntity{Name="帮助",Code="btnyiwen" ,  Image = Properties.Resources.yiwen, Sort=20},
                     new MenuEntity{Name="上传数据",Code="btnUpload" ,  Image = Properties.Resources.upload, Sort=30},
                     new MenuEntity{Name="下载数据",Code="btnDownload" ,  Image = Properties.Resources.download, Sort=40},
                     new MenuEntity{Name="是否联网",Code="lblWLAN" ,  Image = Properties.Resources.wlan, Sort=50},
@@ -234,7 +234,6 @@ namespace UI
                 Name = "flpMenu",
                 Size = new Size(550, 70)
             };
-            var mainController = new MainController();
             // The fixed 550-pixel width fits 550 / 70 = 7 slots, which is exactly the number of
             // menu entries. Narrowing the panel silently drops the last-sorted menus.
             int countmenu = NavigationBarPanle.Width / 70;

@@ -30,7 +30,7 @@ namespace UI
 
             XPanel btnScanPay = new XPanel()
             {
-                Anchor = ((AnchorStyles)(AnchorStyles.Bottom | AnchorStyles.Left)),
+                Anchor = AnchorStyles.Bottom | AnchorStyles.Left,
                 Location = new System.Drawing.Point(11, 0),
                 Name = "btnScanPay",
                 Size = new System.Drawing.Size(Convert.ToInt32(this._Panle_Pay.Width / 2.5) - 5, 54),
@@ -60,7 +60,6 @@ namespace UI
                 Location = new System.Drawing.Point(40, 15),
                 Size = new System.Drawing.Size(40, 27),
             };
-            btnScanPay.Controls.Add(lblScanIcon);
             btnScanPay.Controls.Add(lblScanText);
 
             // The icon, the text and the panel all route to the same handler, so a click anywhere
@@ -72,7 +71,7 @@ namespace UI
             XPanel btnPayment = new XPanel()
             {
                 //默认不向右边放大
-                Anchor = ((AnchorStyles)(AnchorStyles.Bottom | AnchorStyles.Right)),
+                Anchor = AnchorStyles.Bottom | AnchorStyles.Right,
                 Location = new System.Drawing.Point(Convert.ToInt32(_Panle_Pay.Width / 2.5) + 10, 0),
                 Margin = new System.Windows.Forms.Padding(0),
                 Name = "btnPayment",
@@ -105,7 +104,7 @@ namespace UI
             if (fullHeight < 768 && fullWidth < 1024)
             {
                 //向右边放大,覆盖
-                btnPayment.Anchor = ((AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right));
+                btnPayment.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
                 // On screens smaller than 1024x768 in both dimensions, the payment button is
                 // anchored left and right. Narrowing the panel by 100 therefore narrows the button
                 // by 100 too. The label is re-centred against the new width.
@@ -286,7 +285,6 @@ namespace UI
                 }
 
                 PriceFactory priceFactory = new PriceFactory();                
-                var flp_centmix_mode = this._frmLsTable.panel_head_area.Controls.Find<FlowLayoutPanel>(false)?.FirstOrDefault();
 
                 var _lines = _frmLsTable._lines;
                 // The line list is passed by ref because Execute may hand back a different list.
@@ -356,14 +354,14 @@ namespace UI
                         {
                             // For this member type only the discount flag is cleared. Level prices
                             // are left as they are.
-                            if (o.baseinfo.flag_yhlx == 1)
+                            if (o.baseinfo.flag_yhlx == (int)YHLX.批发)
                             {
                                 line.flag_zk = 0;
                             }
                             else if (line.flag_dj == 1 && line.dj_ls != 0)
                             {
                                 //价格取等级价
-                                decimal dj = o.baseinfo.flag_yhlx == 1 ? line.dj_ls : o.baseinfo.flag_yhlx == 2 ? line.dj_hy : o.baseinfo.flag_yhlx == 3 ? line.dj_hy2 : line.dj_hy3;
+                                decimal dj = o.baseinfo.flag_yhlx == (int)YHLX.批发 ? line.dj_ls : o.baseinfo.flag_yhlx == (int)YHLX.批发2 ? line.dj_hy : o.baseinfo.flag_yhlx == (int)YHLX.批发3 ? line.dj_hy2 : line.dj_hy3;
                                 //如果当前会员没有会员价,则取消会员价
                                 if (dj != 0 && line.dj > dj)
                                 {

@@ -10,7 +10,6 @@ namespace UI
 {
     public class Retail
     {
-        static BLL.GrantBLL grantBLL = new BLL.GrantBLL();
         /// <summary>
         /// Static, so every Retail instance shares the most recently constructed panel and form.
         /// </summary>
@@ -77,7 +76,7 @@ namespace UI
                             {
                                 foreach (var line in _frmLs._lines)
                                 {
-                                    if (member.baseinfo.flag_yhlx == 1)
+                                    if (member.baseinfo.flag_yhlx == (int)YHLX.批发)
                                     {
                                         line.flag_zk = 0; //会员 优惠类型  1:永久固定折扣
                                     }
@@ -86,11 +85,11 @@ namespace UI
                                         decimal dj_hy = 0;
                                         // The value 1 was already handled by the branch above, so
                                         // inside this else-if dj_hy is never taken from dj_ls.
-                                        if (member.baseinfo.flag_yhlx == 1)
+                                        if (member.baseinfo.flag_yhlx == (int)YHLX.批发)
                                         {
                                             dj_hy = line.dj_ls;
                                         }
-                                        else if (member.baseinfo.flag_yhlx == 2)
+                                        else if (member.baseinfo.flag_yhlx == (int)YHLX.批发2)
                                         {
                                             dj_hy = line.dj_hy;
                                         }
@@ -99,7 +98,7 @@ namespace UI
                                             // Any flag_yhlx outside 1, 2 and 3, including 0, takes
                                             // dj_hy3, so a new price type must be added as its own
                                             // branch before this fallback.
-                                            dj_hy = member.baseinfo.flag_yhlx == 3 ? line.dj_hy2 : line.dj_hy3; // 0非会员价 会员优惠类型  1:会员优惠价 2:拓展会员价1 3:拓展会员价2,
+                                            dj_hy = member.baseinfo.flag_yhlx == (int)YHLX.批发3 ? line.dj_hy2 : line.dj_hy3; // 0非会员价 会员优惠类型  1:会员优惠价 2:拓展会员价1 3:拓展会员价2,
                                         }
                                         // A line keeps its member price flag only while its
                                         // current price dj is at or below the new member's price;
@@ -315,11 +314,6 @@ namespace UI
             {
                 using (FrmPaymentScan frm = new FrmPaymentScan(_frmLs._lines, _frmLs._member, null, _frmLs._user, "", "", _frmLs._id_bill, BillController.dh))
                 {
-                    frm._lines = _frmLs._lines;
-                    frm._member = _frmLs._member;
-                    frm._user = _frmLs._user;
-                    frm._rqCode = "";
-                    frm._id_bill = _frmLs._id_bill;
                     frm._dh = BillController.dh;
                     if (frm.ShowDialog(_frmLs) == DialogResult.OK)
                     {
@@ -437,24 +431,24 @@ namespace UI
                     if (_frmLs._member?.baseinfo?.id != o.baseinfo.id) {
                     foreach (var line in _frmLs._lines)
                     {
-                        if (o.baseinfo.flag_yhlx == 1)
+                        if (o.baseinfo.flag_yhlx == (int)YHLX.批发)
                         {
                                 line.flag_zk = 0; //会员 优惠类型  1:永久固定折扣
                         }
                         else if (line.flag_dj == 1 && line.dj_ls != 0)
                         {
                             decimal dj_hy = 0;
-                            if (o.baseinfo.flag_yhlx == 1)
+                            if (o.baseinfo.flag_yhlx == (int)YHLX.批发)
                             {
                                 dj_hy = line.dj_ls;
                             }
-                            else if (o.baseinfo.flag_yhlx == 2)
+                            else if (o.baseinfo.flag_yhlx == (int)YHLX.批发2)
                             {
                                 dj_hy = line.dj_hy;
                             }
                             else
                             {
-                                dj_hy = o.baseinfo.flag_yhlx == 3 ? line.dj_hy2 : line.dj_hy3; // 0非会员价 会员优惠类型  1:会员优惠价 2:拓展会员价1 3:拓展会员价2,
+                                dj_hy = o.baseinfo.flag_yhlx == (int)YHLX.批发3 ? line.dj_hy2 : line.dj_hy3; // 0非会员价 会员优惠类型  1:会员优惠价 2:拓展会员价1 3:拓展会员价2,
                             }
 
                             if (dj_hy != 0 && line.dj > dj_hy)
