@@ -7,8 +7,6 @@ using System.Diagnostics;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -230,16 +228,8 @@ namespace JalriMex.Tests.Pos.Settings
         public void FacePayRegistrationFillsTheDeviceNumberFromTheHeadOffice()
         {
             string store = Path.Combine(Path.GetTempPath(), "headoffice-" + Guid.NewGuid() + ".json"), serial = @"C:\serial.txt", apiUrl = BaseBLL.ApiUrl;
-            TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
-            tcp.Start();
-            int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-            tcp.Stop();
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs/headoffice/headoffice.py")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            }
-            Process headOffice = Process.Start(new ProcessStartInfo("python3", $"\"{dir}/stubs/headoffice/headoffice.py\" --port {port} --store \"{store}\" --merchant M100") { UseShellExecute = false, RedirectStandardOutput = true });
+            int port = Print.PrintStore.FreePort();
+            Process headOffice = Process.Start(new ProcessStartInfo("python3", $"\"{Print.PrintStore.Stub("headoffice/headoffice.py")}\" --port {port} --store \"{store}\" --merchant M100") { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {
                 Assert.Equal("ready", headOffice.StandardOutput.ReadLine());
