@@ -73,11 +73,11 @@ namespace JalriMex.CcTool.BLL
             {
                 if (string.IsNullOrEmpty(_Url))
                 {
-                    var _url = ini.GetValue("Product", "Url");
-                    if (!string.IsNullOrEmpty(_url))
+                    var url = ini.GetValue("Product", "Url");
+                    if (!string.IsNullOrEmpty(url))
                     {
-                        _Url = _url;
-                        return _url;
+                        _Url = url;
+                        return url;
                     }
 
                     _Url = "http://esl.example";
@@ -231,8 +231,7 @@ namespace JalriMex.CcTool.BLL
                 var reqID = new Random().Next(1000, 9999);
                 Log.Info($"[{reqID}]请求报文：{url.ToLower()}?{param}");
                 var resp = _client.PostAsync(url, param);
-                var text = $"{resp}";
-                Log.Info($"[{reqID}]返回报文：{text}");
+                Log.Info($"[{reqID}]返回报文：{resp}");
                 if (resp != null)
                 {
                     return JsonConvert.DeserializeObject<T>(resp, false);

@@ -53,14 +53,13 @@ namespace JalriMex.CcTool.BLL
 
                 communicator.OnUdpDataReceived += (evData, remoteEndPoint) =>
                 {
-                    var serviceResult = JsonConvert.DeserializeObject<BaseResult>(CodingUtil.BytesToString(evData), false)
-                                        ?? new BaseResult
-                                        {
-                                            Success = false,
-                                            Message = new List<string> { "下传失败！" }
-                                        };
+                    res = JsonConvert.DeserializeObject<BaseResult>(CodingUtil.BytesToString(evData), false)
+                          ?? new BaseResult
+                          {
+                              Success = false,
+                              Message = new List<string> { "下传失败！" }
+                          };
 
-                    res = serviceResult;
                     connected = res.Success;
                     Log.Info($"{remoteEndPoint.Address}{res.Message.FirstOrDefault()}");
                 };
@@ -116,12 +115,12 @@ namespace JalriMex.CcTool.BLL
 
                     Log.Info($"正在下传商品：品名={sp.mc}、单价={sp.dj_ls}、单位={sp.dw}、称重方式={(sp.flag_czfs == 1 ? "称重" : "计件")}");
 
-                    var dexml = CodingUtil.StringToBytes(JsonConvert.SerializeObject(sp));
+                    var data = CodingUtil.StringToBytes(JsonConvert.SerializeObject(sp));
                     try
                     {
                         if (connected)
                         {
-                            communicator.SendUdpDataAsync(dexml);
+                            communicator.SendUdpDataAsync(data);
                             succCount++;
                             var txt = $"正在下传第{succCount}个商品！";
                             if (succCount == list.Count)

@@ -48,11 +48,7 @@ namespace JalriMex.CcTool.BLL
                     System.IO.File.Delete(configFile);
                 }
 
-                // This is the same path as configFile; the address section is written into the
-                // file that was just deleted.
-                string pluTXT = tempDir + "ScaleAddress.ini";
                 string scaleNoList = "";
-                string xcrjScaleNoList = "";
                 int no = 1;
                 string IP = ip.ip ?? "";
                 string Port = ip.port ?? "";
@@ -83,15 +79,10 @@ namespace JalriMex.CcTool.BLL
 
                 foreach (var content in contents)
                 {
-                    TextUtil.WriteToFile(pluTXT, content, false, encoding);
+                    TextUtil.WriteToFile(configFile, content, false, encoding);
                 }
 
                 scaleNoList += $"{no}" + ",";
-
-                if (ip.xcrj)
-                {
-                    xcrjScaleNoList += $"{no}" + ",";
-                }
 
                 string pluTxtFile = tempDir + "plu.txt";
 
@@ -111,34 +102,19 @@ namespace JalriMex.CcTool.BLL
                 {
                     var row = items[i].rj ?? "";
                     var plu = items[i].plu ?? "";
-                    var Ucode = plu;
-
-                    // The last four digits of the PLU are kept, or it is left-padded to four
-                    // digits. Ucode is computed here but never used in the output row.
-                    if (Ucode.Length >= 4)
-                    {
-                        Ucode = Ucode.Substring(Ucode.Length - 4, 4);
-                    }
-                    else
-                    {
-                        Ucode = Ucode.PadLeft(4, '0');
-                    }
 
                     var price = items[i].dj_ls;
 
-                    // The price in cents is padded to 6 digits, so 3.5 becomes "000350". Pr is not
-                    // used; the row carries the raw price instead.
-                    var Pr = (Math.Round(Convert.ToDouble(price), 2) * 100).ToString() ?? "";
-                    Pr = Pr.PadLeft(6, '0');
-                    var Ddate = items[i].flag_czfs.ToString();
+                    // The row carries the raw price.
+                    var czfs = items[i].flag_czfs.ToString();
                     var FlDays = items[i].yxq.ToString().PadLeft(3, '0');
                     var Pname = items[i].mc.ToString();
-                    var InputDate = items[i].dw.ToString().Trim();
+                    var dw = items[i].dw.ToString().Trim();
                     var IWgh = "0";
 
                     if (items[i].flag_czfs == 1)
                     {
-                        if (InputDate == "500g" || InputDate == "斤")
+                        if (dw == "500g" || dw == "斤")
                         {
                             // The code 3 is used for weighed items priced per 500 g; all other
                             // items get 0.
@@ -153,7 +129,7 @@ namespace JalriMex.CcTool.BLL
                     // One timestamp is written into all the date fields of the row.
                     var nowTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-                    string str = $"{plu},{plu},2,3,{Pname},{price},0,0,0,0,0,0,0,{Ddate},0,0,0,{InputDate},1,0,0,{nowTime},1,0,{FlDays},{nowTime},0,0,0,{nowTime},0,0,{nowTime},{nowTime},0,1,1,1,1,{IWgh},{Pname}";
+                    string str = $"{plu},{plu},2,3,{Pname},{price},0,0,0,0,0,0,0,{czfs},0,0,0,{dw},1,0,0,{nowTime},1,0,{FlDays},{nowTime},0,0,0,{nowTime},0,0,{nowTime},{nowTime},0,1,1,1,1,{IWgh},{Pname}";
 
                     TextUtil.WriteToFile(pluTxtFile, str, false, encoding);
                 }

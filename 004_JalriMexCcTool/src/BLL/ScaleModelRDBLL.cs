@@ -172,11 +172,11 @@ namespace JalriMex.CcTool.BLL
                             {
                                 // rj is matched as a decimal string, so "01" does not match slot
                                 // 1.
-                                Tb_Shopsp crItem = items.FirstOrDefault(t => t.rj == $"{ii + 1}");
+                                Tb_Shopsp rjItem = items.FirstOrDefault(t => t.rj == $"{ii + 1}");
 
-                                if (crItem != null)
+                                if (rjItem != null)
                                 {
-                                    plu_rj[ii] = Convert.ToInt32(crItem.plu);
+                                    plu_rj[ii] = Convert.ToInt32(rjItem.plu);
                                     // The whole table is sent again each time a slot is filled, so
                                     // one table can be sent up to 84 times.
                                     rtscaleTransferHotkey(plu_rj, 0);
@@ -187,11 +187,11 @@ namespace JalriMex.CcTool.BLL
                             plu_rj = new int[84];
                             for (int ii = 0; ii < 84; ii++)
                             {
-                                Tb_Shopsp cxItem = items.FirstOrDefault(t => t.rj == $"{ii + 84 + 1}");
+                                Tb_Shopsp rjItem = items.FirstOrDefault(t => t.rj == $"{ii + 84 + 1}");
 
-                                if (cxItem != null)
+                                if (rjItem != null)
                                 {
-                                    plu_rj[ii] = Convert.ToInt32(cxItem.plu);
+                                    plu_rj[ii] = Convert.ToInt32(rjItem.plu);
                                     rtscaleTransferHotkey(plu_rj, 1);
                                 }
                             }
@@ -200,11 +200,11 @@ namespace JalriMex.CcTool.BLL
                             plu_rj = new int[84];
                             for (int ii = 0; ii < 56; ii++)
                             {
-                                Tb_Shopsp dhItem = items.FirstOrDefault(t => t.rj == $"{ii + 168 + 1}");
+                                Tb_Shopsp rjItem = items.FirstOrDefault(t => t.rj == $"{ii + 168 + 1}");
 
-                                if (dhItem != null)
+                                if (rjItem != null)
                                 {
-                                    plu_rj[ii] = Convert.ToInt32(dhItem.plu);
+                                    plu_rj[ii] = Convert.ToInt32(rjItem.plu);
                                     rtscaleTransferHotkey(plu_rj, 2);
                                 }
                             }

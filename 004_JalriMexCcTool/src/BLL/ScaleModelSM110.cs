@@ -88,10 +88,10 @@ namespace JalriMex.CcTool.BLL
                     var shelf = item.yxq.ToString() ?? "";
                     var imn = item.mc ?? "";
                     var type = item.flag_czfs == 1 ? "0" : "1";
-                    var sell = item.cd ?? "";
+                    var origin = item.cd ?? "";
                     // The fixed columns follow the field order expected by plu_template.json;
                     // adding or removing a comma shifts every later field.
-                    string pluData = $"{atc},{barcode},{imn},,,,{upb},{type},{bm_dzc},5,{shelf},0,1,17,997,{sell},,,,,,,,,,,1,0,1,EAN";
+                    string pluData = $"{atc},{barcode},{imn},,,,{upb},{type},{bm_dzc},5,{shelf},0,1,17,997,{origin},,,,,,,,,,,1,0,1,EAN";
 
                     TextUtil.WriteToFile(pluCSV, pluData, false, Encoding.GetEncoding("gb2312"));
                 }

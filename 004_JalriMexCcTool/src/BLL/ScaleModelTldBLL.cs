@@ -42,14 +42,14 @@ namespace JalriMex.CcTool.BLL
                     // 12.345 becomes 12.3500000.
                     string dj = Math.Round(Convert.ToDouble(item.dj_ls),2).ToString("f7");
                     string yxq = item.yxq.ToString()??"";
-                    string _type = item.flag_czfs == 1 ? "0" : "1";
+                    string type = item.flag_czfs == 1 ? "0" : "1";
                     string mc = item.mc;
-                    var line = $"{barcode},{barcode},0,{dj},0,0,1,{yxq},0,0,{_type},0,0,{mc},,0,0,0,1,1,0,0,0,0,0";
+                    var line = $"{barcode},{barcode},0,{dj},0,0,1,{yxq},0,0,{type},0,0,{mc},,0,0,0,1,1,0,0,0,0,0";
                     // Only the first item's line is written with flag true, so the file is written
                     // fresh at the first item and the later lines add to it. WriteLine ends the
                     // later lines; the first one gets its line end here.
-                    bool b = item.Equals(list[0]) ? true : false;
-                    TextUtil.WriteToFile(plu_file, b ? line + Environment.NewLine : line, b, null);
+                    bool first = item.Equals(list[0]);
+                    TextUtil.WriteToFile(plu_file, first ? line + Environment.NewLine : line, first, null);
                 }
 
                 if (ht.ContainsKey("export"))
@@ -68,20 +68,20 @@ namespace JalriMex.CcTool.BLL
                 ini.SetValue("CONFIG", "THREADNUM", "100");
                 ini.SetValue("CONFIG", "COMPORT", "0");
                 ini.SetValue("CONFIG", "MEDIA", "1");
-                string str_0 = tempDir + "scaletrans.ini";
+                string transFile = tempDir + "scaletrans.ini";
                 ini.SetValue($"{index + 1}", "NAME", "TEST" + (index + 1).ToString());
                 ini.SetValue($"{index + 1}", "IP", ips.ip);
                 ini.SetValue($"{index + 1}", "PORT", "3001");
-                TextUtil.WriteToFile(str_0, $"{index + 1}:" + plu_file, true, null);
+                TextUtil.WriteToFile(transFile, $"{index + 1}:" + plu_file, true, null);
                 StringBuilder str = new StringBuilder();
-                str.Append(str_0);
+                str.Append(transFile);
                 // The scale is pinged first, so an unreachable scale returns before the transfer
                 // is attempted.
-                BaseResult result1 = PingIP(ips.ip);
-                if (!result1.Success)
+                BaseResult pingIPResult = PingIP(ips.ip);
+                if (!pingIPResult.Success)
                 {
-                    MessageChange.Invoke(result1.Message.FirstOrDefault());
-                    return result1;
+                    MessageChange.Invoke(pingIPResult.Message.FirstOrDefault());
+                    return pingIPResult;
                 }
                 // The transfer returns the number of files sent; none sent, or a negative code, is
                 // a failure.

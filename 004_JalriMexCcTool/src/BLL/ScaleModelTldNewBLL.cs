@@ -49,7 +49,7 @@ namespace JalriMex.CcTool.BLL
                 // Items are changed on a mapped copy, so padding and the plu fallback do not alter
                 // the caller's list.
                 var shopsps = EntityUtil.Mapper<Tb_Shopsp, Tb_Shopsp>(list);
-                var shopsps_1 = new List<Tb_Shopsp>();
+                var validShopsps = new List<Tb_Shopsp>();
                 foreach (var item in shopsps)
                 {
                     // An empty plu takes the barcode before the barcode itself is validated, so a
@@ -95,7 +95,7 @@ namespace JalriMex.CcTool.BLL
                         continue;
                     }
                     item.barcode = barcode;
-                    shopsps_1.Add(item);
+                    validShopsps.Add(item);
                 }
 
 				bool export=false;
@@ -109,22 +109,22 @@ namespace JalriMex.CcTool.BLL
                 {
                     page_size = 500;
                 }
-                int count = shopsps_1.Count;
+                int count = validShopsps.Count;
                 // Page count rounds up; for example 1201 items at 500 per page gives 3 pages, the
                 // last holding 201. An empty list gives 0 pages, so result keeps its initial
                 // failure and no hotkeys are written.
                 int pageCount = (int)Math.Ceiling((double)count / page_size);
                 for (int i = 0; i < pageCount; i++)
                 {
-                    List<Tb_Shopsp> shopsps_tmp = shopsps_1.Skip(i * page_size).Take(page_size).ToList();
+                    List<Tb_Shopsp> pageShopsps = validShopsps.Skip(i * page_size).Take(page_size).ToList();
                     // Each page overwrites result, so after the loop it reflects only the last
                     // page; any earlier failure has already returned.
-                    result = Write_xml(ips, shopsps_tmp, dzc_bs,export);
+                    result = Write_xml(ips, pageShopsps, dzc_bs,export);
                     var msg = $"正在传输第{i+1}页，共{pageCount}页数，总条数{count}";
                     Log.Info(msg);
                     if (!result.Success)
                     {
-                        Log.Info("传秤失败=>" + JsonConvert.SerializeObject(shopsps_tmp, ""));
+                        Log.Info("传秤失败=>" + JsonConvert.SerializeObject(pageShopsps, ""));
                         MessageChange?.Invoke(result.Message.FirstOrDefault());
                         return result;
                     }
@@ -143,7 +143,7 @@ namespace JalriMex.CcTool.BLL
                 if (result.Success)
                 {
                     //写传秤热键
-                    BaseResult hotKeyResult = Write_hot_key_xml(ips, shopsps_1);
+                    BaseResult hotKeyResult = Write_hot_key_xml(ips, validShopsps);
                     if (!hotKeyResult.Success)
                     {
                         result = hotKeyResult;
@@ -183,28 +183,27 @@ namespace JalriMex.CcTool.BLL
             {
                 Directory.CreateDirectory(tempDir);
             }
-            string logDir = DirUtil.TldNewDir + "Data";
-            string logDir_1 = DirUtil.TldNewDir + "Log";
-            string logDir_2 = DirUtil.TldNewDir + "LogConfigs";
+            string dataDir = DirUtil.TldNewDir + "Data";
+            string logDir = DirUtil.TldNewDir + "Log";
+            string logConfigsDir = DirUtil.TldNewDir + "LogConfigs";
             // Clears the Data, Log and LogConfigs folders under the library folder before each
             // page, so each run starts without earlier data or logs.
+            if (Directory.Exists(dataDir))
+            {
+                Directory.Delete(dataDir, true);
+            }
             if (Directory.Exists(logDir))
             {
                 Directory.Delete(logDir, true);
             }
-            if (Directory.Exists(logDir_1))
+            if (Directory.Exists(logConfigsDir))
             {
-                Directory.Delete(logDir_1, true);
-            }
-            if (Directory.Exists(logDir_2))
-            {
-                Directory.Delete(logDir_2, true);
+                Directory.Delete(logConfigsDir, true);
             }
             string path1 = tempDir + "Data.xml";
             string path2 = tempDir + "Command.xml";
             string path3 = tempDir + "ScaleList.xml";
             string path4 = tempDir + "Task.xml";
-            string path5 = tempDir + "TaskResult.xml";
             {
                 XmlDocument xdoc = new XmlDocument();
                 XmlDeclaration xmldecl;
@@ -325,8 +324,7 @@ namespace JalriMex.CcTool.BLL
             // the library is not called.
             if (export)
             {
-                var result_1=new BaseResult(){ Data = path1, Success = true };
-				return result_1;
+                return new BaseResult(){ Data = path1, Success = true };
             }
             {
                 XmlDocument xdoc = new XmlDocument();
@@ -442,13 +440,7 @@ namespace JalriMex.CcTool.BLL
         private BaseResult Write_hot_key_xml(Ts_IpAddress ips, List<Tb_Shopsp> shopsps)
         {
             BaseResult result = new BaseResult();
-            bool xcrj = false;
-            if (ips.xcrj)
-            {
-                xcrj = true;
-            }
-
-            if (!xcrj)
+            if (!ips.xcrj)
             {
                 result.Success = true;
                 return result;
@@ -672,8 +664,8 @@ namespace JalriMex.CcTool.BLL
         	BaseResult result = new BaseResult();
         		
         	// The folder already ends in a backslash, so the paths contain a double separator.
-        	bool ss = ExecuteTaskInFile(task_id, filepath+ "\\Task.xml", filepath+ "\\TaskResult.xml", false);
-        	if (!ss)
+        	bool started = ExecuteTaskInFile(task_id, filepath+ "\\Task.xml", filepath+ "\\TaskResult.xml", false);
+        	if (!started)
         	{
         		result.Success=false;
         		result.Message.Clear();
@@ -688,7 +680,7 @@ namespace JalriMex.CcTool.BLL
         	for (int i = 0; i < 10000; i++)
         	{
         		IntPtr szOutput = QueryTask(szInput);
-        		string str_1 = Marshal.PtrToStringAnsi(szOutput);
+        		string resultXml = Marshal.PtrToStringAnsi(szOutput);
         		// The returned buffer is copied into a managed string first and then released with
         		// the library's own Free.
         		Free(szOutput);
@@ -696,7 +688,7 @@ namespace JalriMex.CcTool.BLL
 				// A null resolver prevents external entities in the returned XML from being
 				// fetched.
 				xdoc.XmlResolver = null;
-        		xdoc.LoadXml(str_1);
+        		xdoc.LoadXml(resultXml);
         		
         		
 	        	// Statuses other than Complete or Error, or a missing TaskStatus node, keep the

@@ -85,21 +85,18 @@ namespace JalriMex.CcTool.BLL
                         row = row.PadLeft(4, '0');
                     }
 
-                    var bmdzc = bm_dzc;//部门
                     // This round-trip through a string keeps the price with its original decimal
-                    // places in the file; Pr is not used.
+                    // places in the file.
                     var price = decimal.Parse(items[i].dj_ls.ToString() ?? "");
 
-                    var Pr = (Math.Round(Convert.ToDouble(price), 2)*100).ToString() ?? "";
-                    Pr = Pr.PadLeft(6, '0');
                     // Weighed items are written as 1 and counted items as 2.
-                    var Ddate = items[i].flag_czfs == 1 ? "1" : "2";
+                    var type = items[i].flag_czfs == 1 ? "1" : "2";
                     var limittime = (items[i].yxq.ToString() ?? "").PadLeft(3, '0');
                     var Iname = items[i].mc ?? "";
 
-                    string bleInfo = "PLU\t" + plu + "\t" + bmdzc + "\t" + plu + "\t" + Iname + "\t" + price.ToString() + "\t" + Ddate + "\t" + "1" + "\t" + limittime + "\t" + row;
+                    string pluData = "PLU\t" + plu + "\t" + bm_dzc + "\t" + plu + "\t" + Iname + "\t" + price.ToString() + "\t" + type + "\t" + "1" + "\t" + limittime + "\t" + row;
 
-                    TextUtil.WriteToFile(pluTXT, bleInfo);
+                    TextUtil.WriteToFile(pluTXT, pluData);
                 }
 
                 if (ht.ContainsKey("export"))

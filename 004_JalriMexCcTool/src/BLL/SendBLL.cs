@@ -237,13 +237,12 @@ namespace JalriMex.CcTool.BLL
                 // tb_shopsp_esl rows by the original row ids, kept in ids above.
                 item.id = item.barcode;
                 item.id_sp = null;
-                item.id = item.barcode;
                 item.id_shop = eslshop;
                 item.ip = reportip;
                 item.mac = reportmac;
                 item.ip_local = reportiplocal;
                 // The MQTT setting "1" becomes flag_nosyncprice = 1.
-                item.flag_nosyncprice = flag_nosyncprice == true ? 1 : 0;
+                item.flag_nosyncprice = flag_nosyncprice ? 1 : 0;
                 item.flag_source = 4;
             }
             int pageSize = 0; int pageCount;
@@ -270,7 +269,6 @@ namespace JalriMex.CcTool.BLL
                 };
                 string items = Newtonsoft.Json.JsonConvert.SerializeObject(listLimit, settings);
                 Log.Info(string.Format("开始上传商品信息，共{0}条", listLimit.Count()));
-                paramDict.Clear();
                 paramDict.Add("appid", obj.AppID);
                 paramDict.Add("data", items);
                 paramDict.Add("ts", GetTimeStamp());
@@ -579,11 +577,10 @@ namespace JalriMex.CcTool.BLL
                                 return result;
                             }
                             Hashtable param = new Hashtable();
-                            param.Clear();
                             param.Add("ips", item);
                             if (flag_group)
                             {
-                                var resitems = items.ToList();
+                                List<Tb_Shopsp> resitems;
                                 // Grouped send. A scale with no group gets the items of group_no.
                                 // A scale in group_no gets only the checked items of that group.
                                 // Any other scale gets its own group's items.
@@ -690,7 +687,7 @@ namespace JalriMex.CcTool.BLL
                             {
                                 ips = JsonConvert.DeserializeObject<List<Ts_IpAddress>>(TextUtil.ReadToFile(DirUtil.IPConfig));
                             }
-                            var mode = new Ts_IpAddress
+                            var model = new Ts_IpAddress
                             {
                                 xh = item.rownumber,
                                 check = true,
@@ -711,15 +708,15 @@ namespace JalriMex.CcTool.BLL
                             {
                                 // Local settings are matched by xh (server rownumber). If the
                                 // server order changes, the settings attach to the wrong scale.
-                                var local = ips.FirstOrDefault(t => t.xh == mode.xh);
+                                var local = ips.FirstOrDefault(t => t.xh == model.xh);
                                 if (local != null)
                                 {
-                                    mode.check = local.check;
-                                    mode.bm_zh = local.bm_zh;
-                                    mode.mc_zh = local.mc_zh;
-                                    mode.xcrj = local.xcrj;
+                                    model.check = local.check;
+                                    model.bm_zh = local.bm_zh;
+                                    model.mc_zh = local.mc_zh;
+                                    model.xcrj = local.xcrj;
                                 }
-                                resList.Add(mode);
+                                resList.Add(model);
                             }
                         }
                     }

@@ -49,7 +49,7 @@ namespace JalriMex.CcTool.BLL
                 url = $"http://update.example/esb.axd/upgrade";
             }
             //获取程序名称
-            var producename = PNameUtil.GetPName();
+            var productname = PNameUtil.GetPName();
             //获取当前应用程序路径
             var filename = Process.GetCurrentProcess().MainModule.FileName;
             //允许appkey
@@ -60,7 +60,7 @@ namespace JalriMex.CcTool.BLL
             ini.SetValue("Update", "APPNAME", appname + "更新");
             ini.SetValue("Update", "Url", url);
             ini.SetValue("Update", "FileName", filename);
-            ini.SetValue("Update", "ProductName", producename);
+            ini.SetValue("Update", "ProductName", productname);
             var version = ini.GetValue("Update", "Version");
             if (string.IsNullOrEmpty(version))
             {
@@ -70,7 +70,7 @@ namespace JalriMex.CcTool.BLL
 
             var hpara = new Dictionary<string, string>
             {
-                { "obj", "{AllowKey:'" + key + "',ID:'" + kid + "',Soft:'[{bm_soft:\\'" + producename + "\\',version:\\'" + version + "\\'}]'}" }
+                { "obj", "{AllowKey:'" + key + "',ID:'" + kid + "',Soft:'[{bm_soft:\\'" + productname + "\\',version:\\'" + version + "\\'}]'}" }
             };
             
             var resp = DoPost(url, hpara, true);

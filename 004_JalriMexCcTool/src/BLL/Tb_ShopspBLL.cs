@@ -104,7 +104,6 @@ namespace JalriMex.CcTool.BLL
                 }
             });
             //更新mqtt修改的商品
-            int countUpdateMqtt = 0;
             this.DAL.ExecTransaction((conn, tran) => {
                 foreach (var item in listUpdateMqtt) {
                     //日期要新于本地保存的日期否则不保存
@@ -119,7 +118,6 @@ namespace JalriMex.CcTool.BLL
                     conn.Execute(string.Format("update tb_shopsp_cc set dj_ls = {0}, dw = '{1}' , mc = '{2}' , flag_czfs = {3}, dj_tj = {4}, dj_hy = {5}, rq_tj_b = '{6}',rq_tj_e = '{7}',rq_create = '{8}' where barcode='{9}'",
                         item.dj_ls, EscapeSql(item.dw), EscapeSql(item.mc), item.flag_czfs,item.dj_tj,item.dj_hy,EscapeSql(Convert.ToString(item.rq_tj_b)),EscapeSql(Convert.ToString(item.rq_tj_e)),EscapeSql(item.rq_create),EscapeSql(item.barcode)), tran);
                     Log.Info("价签系统修改商品：" + JsonConvert.SerializeObject(item, ""));
-                    countUpdateMqtt++;
                 }
             });
 
@@ -133,13 +131,13 @@ namespace JalriMex.CcTool.BLL
             Log.Info("总商品记录数：" + list.Count);
             // ModelComparer decides which records count as exact duplicates; the barcode grouping
             // below then keeps one record per barcode even when the records differ.
-            var listTmp1 = list.Distinct(new ModelComparer()).ToList();//去除重复对象
-            int c1 = listTmp1.Count();
-            Log.Info($"重复条码记录数：{list.Count() - listTmp1.Count()}");
+            var listDistinct = list.Distinct(new ModelComparer()).ToList();//去除重复对象
+            int countDistinct = listDistinct.Count();
+            Log.Info($"重复条码记录数：{list.Count() - listDistinct.Count()}");
             //判断是否还有重复的记录，如果一个分组中有多条记录，只保留一条记录，其余记录移除
-            var grouptList = listTmp1.GroupBy(t => t.barcode).ToList();
-            if (grouptList.Count > 0) {
-                foreach (var group in grouptList) {
+            var groupList = listDistinct.GroupBy(t => t.barcode).ToList();
+            if (groupList.Count > 0) {
+                foreach (var group in groupList) {
                     // Preference order for the survivor of a barcode group: active weighed item,
                     // then active counted or normal item, then inactive undeleted, then deleted,
                     // then whatever comes first. The first match in list order wins at each tier.
@@ -158,21 +156,21 @@ namespace JalriMex.CcTool.BLL
                     }
                     if (model1 != null) {
                         foreach (var item in group.Where(t => !t.Equals(model1)).ToList()) {
-                            listTmp1.Remove(item);
+                            listDistinct.Remove(item);
                         }
                     }
                 }
             }
 
-            // Records with an empty name are dropped after deduplication, so c1 counts the
+            // Records with an empty name are dropped after deduplication, so countDistinct counts the
             // deduplicated set and the log reports only the rows removed by this filter.
-            listTmp1 = listTmp1.Where(t=>!string.IsNullOrEmpty(t.mc)).ToList();
-            if (c1 > listTmp1.Count) {
-                Log.Info($"过滤商品名称为空的数据，共{c1 - listTmp1.Count}条");
+            listDistinct = listDistinct.Where(t=>!string.IsNullOrEmpty(t.mc)).ToList();
+            if (countDistinct > listDistinct.Count) {
+                Log.Info($"过滤商品名称为空的数据，共{countDistinct - listDistinct.Count}条");
             }
 
             Log.Info("新增商品临时表开始");
-            foreach (var item in listTmp1) {
+            foreach (var item in listDistinct) {
                 item.mc = item.mc?.Trim()??"";
                 if (String.IsNullOrEmpty(item.zjm)) {
                     item.zjm = WordsHelper.GetFirstPinyin(item.mc);
@@ -184,7 +182,7 @@ namespace JalriMex.CcTool.BLL
                         item.dw = "个";
                     }
                 }
-                // A default rq_create only affects listTmp1. The mapped temp rows get their
+                // A default rq_create only affects listDistinct. The mapped temp rows get their
                 // rq_create overwritten with the same timestamp just below.
                 if (String.IsNullOrEmpty(item.rq_create)) {
                     item.rq_create = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -204,7 +202,7 @@ namespace JalriMex.CcTool.BLL
             }
 
             //插入商品临时表
-            var listTmp = EntityUtil.Mapper<Tb_Shopsp_Tmp, Tb_Shopsp>(listTmp1);
+            var listTmp = EntityUtil.Mapper<Tb_Shopsp_Tmp, Tb_Shopsp>(listDistinct);
 
             {
                 // Every temp row carries one shared timestamp. This makes the whole batch newer
@@ -224,16 +222,15 @@ namespace JalriMex.CcTool.BLL
                 res=conn.BatchInsert(listTmp,500,tran);
             });
             Log.Info($"新增商品临时表结束，共{res}条");
-            //y查询修改的商品，将数据更新到总商品表
+            //查询修改的商品，将数据更新到总商品表
             var listNeedUpdate = new List<Tb_Shopsp>();
-            var idSpList = new List<string>();
             // These rows keep their id but changed barcode. They are matched on id and are always
             // queued for update, with no check for field changes.
             var listCC1 = this.DAL.QueryList<Tb_Shopsp_Tmp>("select * from tb_shopsp_cc_tmp where id in (select id from tb_shopsp_cc) and barcode not in (select barcode from tb_shopsp_cc);").ToList();
             if (listCC1.Count > 0) {
                 var listCC = this.DAL.QueryList<Tb_Shopsp>();
                 foreach (var item in EntityUtil.Mapper<Tb_Shopsp, Tb_Shopsp_Tmp>(listCC1)) {
-                    var m1 = listTmp1.FirstOrDefault(t => t.id == item.id);
+                    var m1 = listDistinct.FirstOrDefault(t => t.id == item.id);
                     var m2 = listCC.FirstOrDefault(t => t.id == item.id);
                     if (m1 != null && m2 != null)
                     {
@@ -250,12 +247,6 @@ namespace JalriMex.CcTool.BLL
                             m1.dj_tj = m2.dj_tj;
                         }
 
-                        // Same code with a new name. id_sp is collected here, but this method
-                        // never reads idSpList afterwards.
-                        if (m1.bm == m2.bm && m1.mc != m2.mc)
-                        {
-                            idSpList.Add(m1.id_sp);
-                        }
                         // In only_update_fields mode, the stored row is copied and only the listed
                         // fields are taken from the incoming record, so every other stored column
                         // is preserved.
@@ -288,7 +279,7 @@ namespace JalriMex.CcTool.BLL
             if (listCC2.Count > 0) {
                 var listCC = this.DAL.QueryList<Tb_Shopsp>();
                 foreach (var item in EntityUtil.Mapper<Tb_Shopsp, Tb_Shopsp_Tmp>(listCC2)) {
-                    var m1 = listTmp1.FirstOrDefault(t => t.barcode == item.barcode);
+                    var m1 = listDistinct.FirstOrDefault(t => t.barcode == item.barcode);
                     var m2 = listCC.FirstOrDefault(t => t.barcode == item.barcode);
                     if (m1 != null && m2 != null)
                     {
@@ -304,10 +295,6 @@ namespace JalriMex.CcTool.BLL
                         // survives a backend sync.
                         if (String.IsNullOrEmpty(m1.lablecode)) {
                             m1.lablecode = m2.lablecode;
-                        }
-                        if (m1.bm == m2.bm && m1.mc != m2.mc)
-                        {
-                            idSpList.Add(m1.id_sp);
                         }
                         if (m1.mc != m2.mc || m1.dj_ls != m2.dj_ls || m1.dw != m2.dw || m1.flag_delete != m2.flag_delete || m1.flag_state != m2.flag_state || m1.dj_tj != m2.dj_tj || m1.dj_hy != m2.dj_hy || m1.gg != m2.gg || m1.cd != m2.cd || m1.flag_czfs != m2.flag_czfs || m1.barcode != m2.barcode || m1.bm != m2.bm || m1.zjm != m2.zjm || m1.bz != m2.bz || m1.brand != m2.brand || m1.rj != m2.rj || m1.plu != m2.plu || m1.rq_tj_b != m2.rq_tj_b || m1.rq_tj_e != m2.rq_tj_e || m1.bm_gys != m2.bm_gys || m1.bm_gz != m2.bm_gz || m1.cx_time_b != m2.cx_time_b || m1.cx_time_e != m2.cx_time_e || m1.yxq != m2.yxq) {
                             if (only_update_fields)
@@ -750,12 +737,12 @@ and ( sp.flag_czfs = 1 or sp.flag_czfs = 2 )
                 item.id_shop = "1";
                 item.id_kcsp = item.id;
 
-                var parh_path = model.mc_spfl;//分类全路径
+                var path_spfl = model.mc_spfl;//分类全路径
                 // mc_spfl is expected as "code-name", for example "01-Fruit". The part before the
                 // first '-' becomes the category id, and anything after the second segment is
                 // ignored.
-                if (!string.IsNullOrEmpty(parh_path) && parh_path.Contains("-")) {
-                    var arr = parh_path.Split('-');
+                if (!string.IsNullOrEmpty(path_spfl) && path_spfl.Contains("-")) {
+                    var arr = path_spfl.Split('-');
                     if (arr.Length > 1) {
                         item.id_spfl = arr[0];
                     }
@@ -765,9 +752,9 @@ and ( sp.flag_czfs = 1 or sp.flag_czfs = 2 )
             List<Tb_Spfl> listSpfl = new List<Tb_Spfl>();
             var list_spfl = list.GroupBy(x=>x.mc_spfl).Select(group=> new Tb_Shopsp { mc_spfl = group.Key }).ToList();
             foreach (var item in list_spfl) {
-                var parh_path = item.mc_spfl;//分类全路径
-                if (!string.IsNullOrEmpty(parh_path) && parh_path.Contains("-")) {
-                    var arr = parh_path.Split('-');
+                var path_spfl = item.mc_spfl;//分类全路径
+                if (!string.IsNullOrEmpty(path_spfl) && path_spfl.Contains("-")) {
+                    var arr = path_spfl.Split('-');
                     if (arr.Length > 1) {                        
                         var model = new Tb_Spfl() {
                             id = arr[0],
@@ -915,7 +902,7 @@ and ( sp.flag_czfs = 1 or sp.flag_czfs = 2 )
                         {
                             t.rq = Convert.ToDateTime(t.rq).ToString("yyyy-MM-dd HH:mm:ss");
                             t.mc_zdr = t.name_create;
-                            var model = this.DAL.GetItem<Tb_Shop>(new i<string>(id_shop));
+                            var model = this.DAL.GetItem<Tb_Shop>(new PrimaryKey<string>(id_shop));
                             t.mc_shop = model?.mc;
                         }
                         result.Data = list;
@@ -950,17 +937,17 @@ and ( sp.flag_czfs = 1 or sp.flag_czfs = 2 )
                     foreach (var t in list)
                     {
                         t.rq = Convert.ToDateTime(t.rq).ToString("yyyy-MM-dd HH:mm:ss");
-                        var model = this.DAL.GetItem<Tb_Shop>(new i<string>(id_shop));
+                        var model = this.DAL.GetItem<Tb_Shop>(new PrimaryKey<string>(id_shop));
                         t.mc_shop = model?.mc;
                     }
 
 
-                    List<Td_Bill_Head_Cxd> l1, l2;
-                    l1 = list.OrderByDescending(t => t.rq).ToList();
-                    l2 = l1.Skip(pageIndex * pageSize).Take(pageSize).ToList();
-                    result.Data = l2;
+                    List<Td_Bill_Head_Cxd> listSorted, listPage;
+                    listSorted = list.OrderByDescending(t => t.rq).ToList();
+                    listPage = listSorted.Skip(pageIndex * pageSize).Take(pageSize).ToList();
+                    result.Data = listPage;
                     result.Message.Clear();
-                    result.Message.Add(l1.Count().ToString());
+                    result.Message.Add(listSorted.Count().ToString());
                     result.Level = JalriMex.CcTool.Model.Enums.ErrorLevel.Warning;
                     result.Success = true;
                     return result;

@@ -115,7 +115,7 @@ namespace JalriMex.CcTool.DAL
         /// <summary>
         /// 按主键取一条
         /// </summary>
-        public T GetItem<T>(i<string> key) where T : new()
+        public T GetItem<T>(PrimaryKey<string> key) where T : new()
         {
             using (var conn = Open())
             {

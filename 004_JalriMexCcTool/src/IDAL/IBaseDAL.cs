@@ -19,7 +19,7 @@ namespace JalriMex.CcTool.IDAL
 
         List<T> QueryList<T>(Hashtable ht = null) where T : new();
 
-        T GetItem<T>(i<string> key) where T : new();
+        T GetItem<T>(PrimaryKey<string> key) where T : new();
 
         int BatchInsert<T>(List<T> list, int size = 500, IDbTransaction tran = null);
 

@@ -77,9 +77,9 @@ namespace JalriMex.CcTool.Model
     /// <summary>
     /// 主键
     /// </summary>
-    public class i<T>
+    public class PrimaryKey<T>
     {
-        public i(T id)
+        public PrimaryKey(T id)
         {
             this.id = id;
         }
