@@ -50,8 +50,8 @@ namespace JalriMex.CcTool.UI
                             foreach (Model.Lang item in _newLang)
                             {
                                 //如果Key在excel中不存在则表示该Key是新增的
-                                var isNewLang = LangUtil.langs?.FirstOrDefault(t => t.key.Replace("\r\n", "").Trim() == item.key.Replace("\r\n", "").Trim());
-                                if (isNewLang == null)
+                                var existing = LangUtil.langs?.FirstOrDefault(t => t.key.Replace("\r\n", "").Trim() == item.key.Replace("\r\n", "").Trim());
+                                if (existing == null)
                                 {
                                     isUpdate = true;
                                     // New keys get an empty value so a translator can fill them in

@@ -26,7 +26,7 @@ namespace JalriMex.CcTool.UI
         {
             foreach (Control control in ctrl.Controls)
             {
-                SetContainerLanguage(control);
+                SetContainerStyle(control);
             }
         }
 
@@ -34,7 +34,7 @@ namespace JalriMex.CcTool.UI
         /// 设置容器控件样式
         /// </summary>
         /// <param name="ctrl"></param>
-        private static void SetContainerLanguage(Control ctrl)
+        private static void SetContainerStyle(Control ctrl)
         {
             if (ctrl is LabelEx)
             {
@@ -81,7 +81,7 @@ namespace JalriMex.CcTool.UI
                 // TitleEx children are not walked.
                 foreach (Control control in ctrl.Controls)
                 {
-                    SetContainerLanguage(control);
+                    SetContainerStyle(control);
                 }
             }
         }

@@ -84,11 +84,11 @@ namespace JalriMex.CcTool.Utility
       result.EnsureSuccessStatusCode();
       if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
       {
-        using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+        using (Stream stream = result.Content.ReadAsStreamAsync().Result)
         {
-          using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+          using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress))
           {
-            using (StreamReader streamReader = new StreamReader(result3))
+            using (StreamReader streamReader = new StreamReader(gzip))
             {
               return streamReader.ReadToEndAsync().Result;
             }
@@ -113,11 +113,11 @@ namespace JalriMex.CcTool.Utility
         result.EnsureSuccessStatusCode();
         if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
         {
-          using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+          using (Stream stream = result.Content.ReadAsStreamAsync().Result)
           {
-            using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+            using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress))
             {
-              using (StreamReader streamReader = new StreamReader(result3))
+              using (StreamReader streamReader = new StreamReader(gzip))
               {
                 return streamReader.ReadToEndAsync().Result;
               }
@@ -153,11 +153,11 @@ namespace JalriMex.CcTool.Utility
         result.EnsureSuccessStatusCode();
         if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
         {
-          using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+          using (Stream stream = result.Content.ReadAsStreamAsync().Result)
           {
-            using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+            using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress))
             {
-              using (StreamReader streamReader = new StreamReader(result3))
+              using (StreamReader streamReader = new StreamReader(gzip))
               {
                 return streamReader.ReadToEndAsync().Result;
               }
@@ -187,11 +187,11 @@ namespace JalriMex.CcTool.Utility
         result.EnsureSuccessStatusCode();
         if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
         {
-          using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+          using (Stream stream = result.Content.ReadAsStreamAsync().Result)
           {
-            using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+            using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress))
             {
-              using (StreamReader streamReader = new StreamReader(result3))
+              using (StreamReader streamReader = new StreamReader(gzip))
               {
                 return streamReader.ReadToEndAsync().Result;
               }
@@ -219,18 +219,18 @@ namespace JalriMex.CcTool.Utility
             multipartFormDataContent.Add(new StringContent(parameter.Value), string.Format("\"{0}\"", parameter.Key));
           }
 
-          string text = Path.GetFileNameWithoutExtension(fileName);
-          string fileName2 = Path.GetFileName(fileName);
-          multipartFormDataContent.Add(new ByteArrayContent(File.ReadAllBytes(fileName)), text, Uri.EscapeDataString(fileName2));
+          string name = Path.GetFileNameWithoutExtension(fileName);
+          string file = Path.GetFileName(fileName);
+          multipartFormDataContent.Add(new ByteArrayContent(File.ReadAllBytes(fileName)), name, Uri.EscapeDataString(file));
           HttpResponseMessage result = this.client.PostAsync(url, multipartFormDataContent).Result;
           result.EnsureSuccessStatusCode();
           if (result.IsSuccessStatusCode && result.Content.Headers.ContentEncoding.Contains("gzip"))
           {
-            using (Stream result2 = result.Content.ReadAsStreamAsync().Result)
+            using (Stream stream = result.Content.ReadAsStreamAsync().Result)
             {
-              using (GZipStream result3 = new GZipStream(result2, CompressionMode.Decompress))
+              using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress))
               {
-                using (StreamReader streamReader = new StreamReader(result3))
+                using (StreamReader streamReader = new StreamReader(gzip))
                 {
                   return streamReader.ReadToEndAsync().Result;
                 }
@@ -270,11 +270,11 @@ namespace JalriMex.CcTool.Utility
     {
       try
       {
-        long num = 0L;
-        long? num2 = 0;
+        long localLength = 0L;
+        long? remoteLength = 0;
         if (File.Exists(fileName))
         {
-          num = new FileInfo(fileName).Length;
+          localLength = new FileInfo(fileName).Length;
         }
 
         using (HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Head, fileUrl))
@@ -282,8 +282,8 @@ namespace JalriMex.CcTool.Utility
           using (var httpResponseMessage = client.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead).Result)
           {
             httpResponseMessage.EnsureSuccessStatusCode();
-            num2 = httpResponseMessage.Content.Headers.ContentLength ?? -1;
-            if (num2.GetValueOrDefault() == num & num2.HasValue)
+            remoteLength = httpResponseMessage.Content.Headers.ContentLength ?? -1;
+            if (remoteLength.GetValueOrDefault() == localLength & remoteLength.HasValue)
             {
               return;
             }
@@ -295,26 +295,26 @@ namespace JalriMex.CcTool.Utility
         // appended, any other reply replaces the file.
         using (HttpRequestMessage getMessage = new HttpRequestMessage(HttpMethod.Get, fileUrl))
         {
-          if (num > 0 && num < num2)
+          if (localLength > 0 && localLength < remoteLength)
           {
-            getMessage.Headers.Range = new RangeHeaderValue(num, null);
+            getMessage.Headers.Range = new RangeHeaderValue(localLength, null);
           }
           using (var httpResponseMessage = client.SendAsync(getMessage, HttpCompletionOption.ResponseHeadersRead).Result)
           using (FileStream stream = new FileStream(fileName, httpResponseMessage.StatusCode == HttpStatusCode.PartialContent ? FileMode.Append : FileMode.Create, FileAccess.Write))
           {
             using (Stream result = httpResponseMessage.Content.ReadAsStreamAsync().Result)
             { 
-              byte[] array = new byte[8192];
-              int num6;
-              long num7 = num;
-              while ((num6 = result.ReadAsync(array, 0, array.Length).Result) > 0)
+              byte[] buffer = new byte[8192];
+              int read;
+              long downloaded = localLength;
+              while ((read = result.ReadAsync(buffer, 0, buffer.Length).Result) > 0)
               {
-                stream.WriteAsync(array, 0, num6).Wait();
-                num7 += num6;
-                if (num2.HasValue)
+                stream.WriteAsync(buffer, 0, read).Wait();
+                downloaded += read;
+                if (remoteLength.HasValue)
                 {
-                  double num8 = (double)num7 / (double)num2.Value * 100.0;
-                  string.Format("正在下载，总{0}KB，已下载：{1}KB，进度：{2:F2}%", num2 / 1024L, num7 / 1024L, num8);
+                  double percent = (double)downloaded / (double)remoteLength.Value * 100.0;
+                  string.Format("正在下载，总{0}KB，已下载：{1}KB，进度：{2:F2}%", remoteLength / 1024L, downloaded / 1024L, percent);
                 }
               }
             }
@@ -323,19 +323,15 @@ namespace JalriMex.CcTool.Utility
 
         Log.Info("完成下载=>" + fileName);
       }
-      catch (Exception ex2)
+      catch (Exception ex)
       {
-        Log.Info(ex2);
+        Log.Info(ex);
       }
     }
 
     public void Dispose()
     {
-      HttpClient httpClient = client;
-      if (httpClient != null)
-      {
-        httpClient.Dispose();
-      }
+      client?.Dispose();
     }
   }
 }

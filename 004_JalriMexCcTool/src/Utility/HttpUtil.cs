@@ -39,7 +39,6 @@ namespace JalriMex.CcTool.Utility
       }
       catch (Exception ex)
       {
-        string message = ex.Message;
         // passed on, so that the caller reports the failure instead of taking it for an empty reply
         throw;
       }
@@ -54,7 +53,7 @@ namespace JalriMex.CcTool.Utility
 
     public static string Post(string httpUrl,string jsonData)
     {
-      string resut = "";
+      string result = "";
       Log.Debug("请求报文：" + httpUrl);
       HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(httpUrl);
       httpWebRequest.Method = "POST";
@@ -70,16 +69,16 @@ namespace JalriMex.CcTool.Utility
       {
         using (HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
         {
-          resut = HttpUtility.UrlDecode(new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8).ReadToEnd());
+          result = HttpUtility.UrlDecode(new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8).ReadToEnd());
         }
       }
       catch (WebException ex)
       {
         Log.Error("HttpUtil=>PostJson=>WebException：" + ex.Message);
-        return resut;
+        return result;
       }
 
-      return resut;
+      return result;
     }
 
     /// <summary>

@@ -120,7 +120,6 @@ namespace JalriMex.CcTool.Utility
       }
       catch (Exception ex)
       {
-        string Message = ex.Message;
         return str;
       }
     }

@@ -116,14 +116,14 @@ namespace JalriMex.CcTool.Utility
                 if (!File.Exists(fontFile))
                 {
                     // DllDir is used as a path prefix, so it must end with a separator.
-                    string targetFile = DirUtil.DllDir;
-                    string downFile = targetFile + "sysfont.zip";
+                    string targetDir = DirUtil.DllDir;
+                    string zipFile = targetDir + "sysfont.zip";
                     // When the font is missing, the bundled archive is written and extracted into
                     // DllDir.
-                    File.WriteAllBytes(downFile, Resources.SysFont);
-                    if (File.Exists(downFile))
+                    File.WriteAllBytes(zipFile, Resources.SysFont);
+                    if (File.Exists(zipFile))
                     {
-                        ZipUtil.ExeAllDeComp(downFile, targetFile, true, false);
+                        ZipUtil.ExeAllDeComp(zipFile, targetDir, true, false);
                     }
                 }
 

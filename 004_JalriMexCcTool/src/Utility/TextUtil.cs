@@ -66,10 +66,10 @@ namespace JalriMex.CcTool.Utility
 
             //read
             StreamReader sr = new StreamReader(fileName, encoding);
-            string html = sr.ReadToEnd();
+            string text = sr.ReadToEnd();
             sr.Close();
 
-            return html;
+            return text;
         }
 
         /// <summary>
@@ -81,10 +81,10 @@ namespace JalriMex.CcTool.Utility
             //read
             FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             StreamReader sr = new StreamReader(fs, Encoding.GetEncoding("gb2312"));
-            string html = sr.ReadToEnd();
+            string text = sr.ReadToEnd();
             sr.Close();
 
-            return html;
+            return text;
         }
     }
 }

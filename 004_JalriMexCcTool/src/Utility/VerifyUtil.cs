@@ -63,14 +63,14 @@ namespace JalriMex.CcTool.Utility
         {
             // Only the first character is checked. An ASCII letter gives false; a character
             // outside \x00-\xff gives true.
-            Regex reg1 = new Regex(@"^[^\x00-\xff]");//只匹配中文 
-            Regex zhengze = new Regex(@"^[a-zA-Z]");
-            if (zhengze.IsMatch(str))
+            Regex nonLatin1 = new Regex(@"^[^\x00-\xff]");//只匹配中文 
+            Regex letter = new Regex(@"^[a-zA-Z]");
+            if (letter.IsMatch(str))
             {
                 return false;
             }
 
-            return reg1.IsMatch(str);
+            return nonLatin1.IsMatch(str);
         }
 
         /// <summary>
@@ -97,8 +97,7 @@ namespace JalriMex.CcTool.Utility
                 return false;
             }
 
-            char charSplit = '.';
-            string[] sIP = strIP.Split(charSplit);
+            string[] sIP = strIP.Split('.');
             if (sIP.Length != 4)
             {
                 return false;

@@ -43,14 +43,14 @@ namespace JalriMex.CcTool.Utility
                     // The first number is years since 2020; the others are the two-digit pieces at
                     // positions 4 and 6. E.g. "xxxx0512" read in 2024 gives "4.5.12". Non-numeric
                     // pieces become 0, and fewer than 8 characters throws.
-                    int _year_ = 2020;
-                    int _white_ = DateTime.Now.Year - _year_;
-                    int _blue_ = 0;
-                    int.TryParse(version.Substring(4, 2), out _blue_);
-                    int _red_ = 0;
-                    int.TryParse(version.Substring(6, 2), out _red_);
+                    int baseYear = 2020;
+                    int major = DateTime.Now.Year - baseYear;
+                    int minor = 0;
+                    int.TryParse(version.Substring(4, 2), out minor);
+                    int build = 0;
+                    int.TryParse(version.Substring(6, 2), out build);
                     // Cached on first read, so the year part stays fixed while the process runs.
-                    _winversion = string.Format("{0}.{1}.{2}", _white_, _blue_, _red_);
+                    _winversion = string.Format("{0}.{1}.{2}", major, minor, build);
                 }
 
                 return _winversion;

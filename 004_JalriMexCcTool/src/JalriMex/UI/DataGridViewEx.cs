@@ -172,8 +172,7 @@ namespace JalriMex.UI
                         // The header text is blanked to spaces so only the checkbox painted by
                         // DataGridViewCheckBoxHeaderCell shows. An empty grid always starts with
                         // the header unchecked.
-                        DataGridViewCheckBoxHeaderCell ch = new DataGridViewCheckBoxHeaderCell();
-                        checkBoxColumn.HeaderCell = ch;
+                        checkBoxColumn.HeaderCell = new DataGridViewCheckBoxHeaderCell();
                         checkBoxColumn.HeaderCell.Value = "      ";
                         checkBoxColumn.Width = 60;
 
@@ -195,13 +194,13 @@ namespace JalriMex.UI
                 try
                 {
                     int width = 0;
-                    List<DataGridViewStyle> list2 = new List<DataGridViewStyle>();
+                    List<DataGridViewStyle> styles = new List<DataGridViewStyle>();
                     foreach (DataGridViewColumn item in dgv.Columns)
                     {
                         if (item.Visible)
                         {
                             width += item.Width;
-                            list2.Add(new DataGridViewStyle { ColumnWidth = item.Width, ColumnName = item.Name });
+                            styles.Add(new DataGridViewStyle { ColumnWidth = item.Width, ColumnName = item.Name });
                         }
                     }
 
@@ -209,11 +208,11 @@ namespace JalriMex.UI
                     // visible columns together. The widths are then written back as starting
                     // proportions for fill.
                     dgv.AutoSizeColumnsMode = dgv.Width > width + 20 ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
-                    if (list2.Any() && dgv.AutoSizeColumnsMode == DataGridViewAutoSizeColumnsMode.Fill)
+                    if (styles.Any() && dgv.AutoSizeColumnsMode == DataGridViewAutoSizeColumnsMode.Fill)
                     {
                         foreach (DataGridViewColumn item in dgv.Columns)
                         {
-                            var style = list2.FirstOrDefault(t => t.ColumnName == item.Name);
+                            var style = styles.FirstOrDefault(t => t.ColumnName == item.Name);
                             if (style != null)
                             {
                                 item.Width = style.ColumnWidth;
@@ -223,12 +222,10 @@ namespace JalriMex.UI
                 }
                 catch (Exception ex)
                 {
-                    string error = ex.Message;
                 }
             }
             catch (Exception ex)
             {
-                string error = ex.Message;
             }
             finally
             {
@@ -307,7 +304,6 @@ namespace JalriMex.UI
             }
             catch (Exception ex)
             {
-                string error = ex.Message;
             }
         }
 
@@ -438,7 +434,7 @@ namespace JalriMex.UI
             DataGridViewAdvancedBorderStyle advancedBorderStyle,
             DataGridViewPaintParts paintParts)
         {
-            //重写print方法，使得DataGridView的列头显示复选框
+            //重写Paint方法，使得DataGridView的列头显示复选框
             base.Paint(graphics, clipBounds, cellBounds,
                 rowIndex, dataGridViewElementState, value,
                 formattedValue, errorText, cellStyle,

@@ -17,9 +17,9 @@ namespace System.Windows.Forms
             {
                 if (item is Label)
                 {
-                    Label temp = item as Label;
-                    temp.Tag = Color.White;
-                    temp.ForeColor = Color.FromArgb(94, 94, 94);
+                    Label label = item as Label;
+                    label.Tag = Color.White;
+                    label.ForeColor = Color.FromArgb(94, 94, 94);
                 }
             }
         }
@@ -109,21 +109,21 @@ namespace System.Windows.Forms
             {
                 if (item is Label)
                 {
-                    Label temp = item as Label;
-                    temp.Tag = Color.White;
-                    temp.ForeColor = Color.FromArgb(94, 94, 94);
-                    temp.Refresh();
+                    Label label = item as Label;
+                    label.Tag = Color.White;
+                    label.ForeColor = Color.FromArgb(94, 94, 94);
+                    label.Refresh();
                 }
             }
             // Sender is null when Value matched a control that is not a Label. All tabs are then
             // cleared and no event is raised.
-            Label state = sender as Label;
-            if (state != null)
+            Label clicked = sender as Label;
+            if (clicked != null)
             {
-                state.Tag = _backcolor;
-                state.ForeColor = Color.White;
-                state.Refresh();
-                _settab = state.TabIndex;
+                clicked.Tag = _backcolor;
+                clicked.ForeColor = Color.White;
+                clicked.Refresh();
+                _settab = clicked.TabIndex;
                 ValueChanged?.Invoke(_settab, e);
             }
         }
